@@ -1,0 +1,16 @@
+using Microsoft.Xna.Framework;
+
+namespace Fenmevan
+{
+    /// <summary>
+    /// On-screen gamepad; LeftDPad gives the current direction vector.
+    /// </summary>
+    public interface IGamePad
+    {
+        void Update(GameTime gameTime);
+
+        Vector2 LeftDPad { get; }
+
+        void ResetLayout();
+    }
+}

@@ -1,0 +1,13 @@
+namespace Fenmevan.Map
+{
+    /// <summary>
+    /// The kind of map; pvp and pvpArena are separate values.
+    /// </summary>
+    public enum MapType
+    {
+        normal,
+        pvp,
+        boss,
+        pvpArena
+    }
+}

@@ -1,0 +1,61 @@
+namespace Fenmevan.Utils.Const
+{
+    /// <summary>
+    /// Implicit values that follow declaration order; appending at the end keeps existing numbers
+    /// stable.
+    /// </summary>
+    public enum AttackAnimation
+    {
+        None,
+        Melee,
+        Arrow,
+        Magic,
+        ThrowingKnife,
+        HandMagic,
+        Rock,
+        Pearl,
+        Boulder,
+        BoulderBreak,
+        Volt,
+        LightningBolt,
+        WolfBite,
+        Fireball,
+        Tornado,
+        IceSpike,
+        Avalanche,
+        ShieldBash,
+        DoubleShot,
+        WispProjectile,
+        WispHit,
+        ElecBolt,
+        RockSpike,
+        MagicFireball,
+        MagicLizard,
+        Backstab,
+        PowerPunch,
+        RicochetShot,
+        StickyArrow,
+        StickyGoo,
+        ExplosiveBolt,
+        BoltExplosion,
+        KnockbackBolt,
+        KnockbackEffect,
+        AxeThrow,
+        QuickPunch,
+        HeadShot,
+        FinishingBlow,
+        ComboPunch,
+        AssassinStrike,
+        SkeletonHand,
+        WitchMagic,
+        PumpkinThrow,
+        BubbleAttack,
+        BubblesExplosion,
+        BoneThrow,
+        SandAttack,
+        Stinger,
+        DoubleStinger,
+        Music,
+        LightningSpike
+    }
+}
