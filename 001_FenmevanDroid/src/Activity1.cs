@@ -94,7 +94,7 @@ namespace Fenmevan.Droid
         /// </summary>
         void GetDisplaySize(out int width, out int height)
         {
-            var size = new Point();
+            var size = new Android.Graphics.Point();
             WindowManager.DefaultDisplay.GetRealSize(size);
             Console.WriteLine("Default Real Size: " + size);
 

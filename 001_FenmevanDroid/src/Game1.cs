@@ -54,7 +54,7 @@ namespace Fenmevan.Droid
                 // 20 above the bottom. For a GUI width of 800 the side is 320 and its top is at
                 // GuiHeight - 340. Multiplying before dividing keeps integer truncation to one
                 // step.
-                int guiWidth = GameConfig.Orientation == WindowOrientation.Horizontal ? GameConfig.GuiWidth : GameConfig.GuiHeight;
+                int guiWidth = GameConfig.Orientation == WindowOrientation.Landscape ? GameConfig.GuiWidth : GameConfig.GuiHeight;
                 int virtualGamePadSize = guiWidth * 2 / 5;
                 var tex = Content.Load<Texture2D>("gamePad");
                 _virtualGamePad = new VirtualGamePad
@@ -85,10 +85,10 @@ namespace Fenmevan.Droid
                 // bottom.
                 if (Graphics.GraphicsDevice != null && _virtualGamePad != null)
                 {
-                    var guiWidth = GameConfig.Orientation == WindowOrientation.Horizontal ? GameConfig.GuiWidth : GameConfig.GuiHeight;
+                    var guiWidth = GameConfig.Orientation == WindowOrientation.Landscape ? GameConfig.GuiWidth : GameConfig.GuiHeight;
                     var virtualGamePadSize = guiWidth * 2 / 5;
                     _virtualGamePad.DestRect = new Rectangle(10, GameConfig.GuiHeight - virtualGamePadSize - 20, virtualGamePadSize, virtualGamePadSize);
-                    var screenWidth = GameConfig.Orientation == WindowOrientation.Horizontal ? Window.ClientBounds.Width : Window.ClientBounds.Height;
+                    var screenWidth = GameConfig.Orientation == WindowOrientation.Landscape ? Window.ClientBounds.Width : Window.ClientBounds.Height;
                     var screenGamePadSize = screenWidth * 2 / 5;
                     _virtualGamePad.ScreenRect = new Rectangle(10, Window.ClientBounds.Height - screenGamePadSize, screenGamePadSize, screenGamePadSize);
                 }

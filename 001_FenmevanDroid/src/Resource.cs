@@ -1,5 +1,7 @@
 #pragma warning disable 1591
 
+[assembly: global::Android.Runtime.ResourceDesignerAttribute("Fenmevan.Droid.Resource", IsApplication=true)]
+
 namespace Fenmevan.Droid
 {
 	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
@@ -38,6 +40,9 @@ namespace Fenmevan.Droid
 			
 			// aapt resource value: 0x7f020002
 			public const int splash = 2130837506;
+			
+			// aapt resource value: 0x7f020003
+			public const int splash_screen = 2130837507;
 			
 			static Drawable()
 			{

@@ -32,7 +32,7 @@ namespace Fenmevan {
         public static int GuiHeight => VirtualHeight;
         public static int DPI { get; set; }
 
-        public static string IPAddress = "203.0.113.10";
+        public static string IPAddress = Environment.GetEnvironmentVariable("FENMEVAN_SERVER_ADDRESS") ?? "203.0.113.10";
         public static int LoginPort = 1334;
         public static Dictionary<string, BitmapFont> Fonts { get; internal set; } = new Dictionary<string, BitmapFont>();
 

@@ -1,3 +1,4 @@
+global using Const = Fenmevan.Utils.Const;
 using Microsoft.Xna.Framework;
 using Fenmevan.WorldContent;
 

@@ -5,7 +5,7 @@ namespace Fenmevan
     /// <summary>
     /// On-screen gamepad; LeftDPad gives the current direction vector.
     /// </summary>
-    public interface IGamePad
+    public interface IGamePad : Gui.Controls.IControl
     {
         void Update(GameTime gameTime);
 

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Reflection;
 using Fenmevan.Gui;
 using Fenmevan.Utils.Const;
-using Const = Fenmevan.Utils.Const;
 using DialogueData = Fenmevan.Database.DialogueData;
 
 namespace Fenmevan.Database

@@ -3,7 +3,7 @@ using Newtonsoft.Json.Converters;
 using Fenmevan.Utils;
 using System;
 using System.Collections.Generic;
-using static Fenmevan.Utils.Const;
+using Fenmevan.Utils.Const;
 
 namespace Fenmevan.Database
 {

@@ -238,9 +238,9 @@ namespace Fenmevan.Entities
 
                 IHandle handle = _handleManager.GetEntityAtPosition(position);
 
-                // Hidden monsters, bosses and None entities cannot be clicked, though other types
+                // Hidden monsters, bosses and players cannot be clicked, though other types
                 // are not checked for IsHidden.
-                if (handle == null || ((handle.EntityType == EntityType.Monster || handle.EntityType == EntityType.None ||
+                if (handle == null || ((handle.EntityType == EntityType.Monster || handle.EntityType == EntityType.Player ||
                     handle.EntityType == EntityType.Boss) && ((ICharacter)handle).IsHidden))
                     return null;
 
@@ -251,9 +251,9 @@ namespace Fenmevan.Entities
                     _clickCount = 1;
                 }
 
-                // EntityType.None other than the local player is handled here: a first click sends
+                // EntityType.Player other than the local player is handled here: a first click sends
                 // a target request and starts the timer, a second within 500 ms attacks.
-                if (handle.EntityType == EntityType.None && handle.Handle != Account.Instance.Player.Handle)
+                if (handle.EntityType == EntityType.Player && handle.Handle != Account.Instance.Player.Handle)
                 {
                     if (_clickCount == 2 && ((DateTime.Now - _time).TotalMilliseconds < 500))
                     {

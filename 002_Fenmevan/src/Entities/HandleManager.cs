@@ -89,7 +89,7 @@ namespace Fenmevan.Entities
                     if (result == true)
                         return null;
 
-                    if (second == null && character != null && !character.IsAlive && character.EntityType == EntityType.None && rect.Contains(position))
+                    if (second == null && character != null && !character.IsAlive && character.EntityType == EntityType.Player && rect.Contains(position))
                         second = handle;
 
                 }

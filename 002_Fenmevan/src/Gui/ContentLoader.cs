@@ -7,7 +7,7 @@ using Fenmevan.Database;
 using Fenmevan.Entities;
 using Fenmevan.Gui.GuiScreens;
 using Fenmevan.Map;
-using Fenmevan.Network.FenmevanClient;
+using static Fenmevan.Network.FenmevanClient;
 using System;
 using System.ComponentModel;
 

@@ -5,7 +5,6 @@ using MonoGame.Extended.Gui;
 using MonoGame.Extended.Gui.Controls;
 using MonoGame.Extended.TextureAtlases;
 using Fenmevan.Database;
-using Fenmevan.Framework;
 using Fenmevan.Gui.Controls;
 using Fenmevan.Gui.GuiScreens;
 using Fenmevan.Network;
@@ -656,7 +655,7 @@ namespace Fenmevan.Gui
                         // back.
                         EquipSlot slot = item.GetEquipSlot(item.Category);
                         var currentEquipped = Account.Instance.Player.Inventory.GetItem(slot);
-                        if (slot != EquipSlot.None)
+                        if (slot != EquipSlot.Null)
                         {
                             if (obj.Activate())
                             {

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using MonoGame.Extended.Graphics.Effects;
 using MonoGame.Extended.Tiled;
 using MonoGame.Extended.Tiled.Renderers;
-using Fenmevan.Screen;
 
 namespace Fenmevan.Map {
     /// <summary>

@@ -6,9 +6,7 @@ using MonoGame.Extended.Collisions;
 using MonoGame.Extended.Tiled;
 using MonoGame.Extended.Tiled.Renderers;
 using Fenmevan.Entities.Systems.Update;
-using Fenmevan.Entities.Update;
 using Fenmevan.Map;
-using Fenmevan.Network.Packets.Client;
 using Fenmevan.Utils;
 using Fenmevan.Utils.Const;
 using Fenmevan.WorldContent;
@@ -254,6 +252,10 @@ namespace Fenmevan.Map {
 		}
 		public bool GetMapActions(Vector2 position, Microsoft.Xna.Framework.Game game) {
 			return _mapActions.GetObjects(position);
+		}
+		public int GetTileId(TiledMapTileLayer layer, Point position) {
+			layer.TryGetTile((ushort)(position.X / 20), (ushort)(position.Y / 20), out TiledMapTile? tile);
+			return tile.HasValue ? tile.Value.GlobalIdentifier - 1 : 0;
 		}
 
 		/// <summary>

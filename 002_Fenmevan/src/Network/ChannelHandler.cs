@@ -78,7 +78,7 @@ namespace Fenmevan.Network
             player.MapId = packet.GetInt();
             // Positions arrive as tile bytes and are scaled to pixels. For example, tile (10, 4)
             // with a scale of 32 gives (320, 128). A byte limits maps to tiles 0 to 255.
-            player.Position = new Vector2(packet.GetByte() * (int)MapRenderer.GlobalScale, packet.GetByte() * (int)MapRenderer.GlobalScale);
+            player.Position = new Vector2(packet.GetByte() * GameConfig.PixelSize, packet.GetByte() * GameConfig.PixelSize);
             var applyFall = packet.GetByte();
             player.Z = applyFall;
             CharacterHelper.GetStats(player, packet);
@@ -139,7 +139,7 @@ namespace Fenmevan.Network
             // applied to the player.
             var handle = packet.GetInt();
             CharacterHelper.GetCharacterAppearances(packet, Account.Instance.Player);
-            Account.Instance.Player.Position = new Vector2(locationX * (int)MapRenderer.GlobalScale, locationY * (int)MapRenderer.GlobalScale);
+            Account.Instance.Player.Position = new Vector2(locationX * GameConfig.PixelSize, locationY * GameConfig.PixelSize);
             Account.Instance.Player.Z = z;
             Account.Instance.Player.SetDirection(direction);
             Account.Instance.Player.Channel = channel;
@@ -397,8 +397,8 @@ namespace Fenmevan.Network
                 // The field order is handle, X, Y, Z, direction, max HP, HP, speed, the appearance
                 // block, then the appearing flag. A change on the server side must be matched
                 // here.
-                var locationX = packet.GetByte() * (int)MapRenderer.GlobalScale;
-                var locationY = packet.GetByte() * (int)MapRenderer.GlobalScale;
+                var locationX = packet.GetByte() * GameConfig.PixelSize;
+                var locationY = packet.GetByte() * GameConfig.PixelSize;
                 var z = packet.GetByte();
                 var directionInt = packet.GetByte();
                 var mhp = packet.GetInt();
@@ -447,8 +447,8 @@ namespace Fenmevan.Network
                 // A leaving entity can no longer be attacking us. When the last attacker is gone,
                 // the in-combat condition is cleared.
                 Account.Instance.Player.Attackers.Remove(handle);
-                if (Account.Instance.Player.Attackers.Count == 0 && Account.Instance.Player.Conditions.Has(Const.Condition.InCombat))
-                    Account.Instance.Player.Conditions.Remove(Const.Condition.InCombat);
+                if (Account.Instance.Player.Attackers.Count == 0 && Account.Instance.Player.Conditions.Has(Const.ConditionIds.Combat))
+                    Account.Instance.Player.Conditions.Remove(Const.ConditionIds.Combat);
 
                 var entity = EntityRenderer.GetCharacter(handle);
                 // Entities are only flagged here and removed later by the renderer, not destroyed
@@ -483,8 +483,8 @@ namespace Fenmevan.Network
             // The speed byte is read to keep the packet aligned but not used. The lunge uses the
             // character's current speed.
             var handle = packet.GetInt();
-            var locationX = packet.GetByte() * (int)MapRenderer.GlobalScale;
-            var locationY = packet.GetByte() * (int)MapRenderer.GlobalScale;
+            var locationX = packet.GetByte() * GameConfig.PixelSize;
+            var locationY = packet.GetByte() * GameConfig.PixelSize;
             var speed = packet.GetByte();
             Direction direction = (Direction)packet.GetByte();
 
@@ -573,8 +573,8 @@ namespace Fenmevan.Network
         public void SP_PLAYERSLIDE(FenmevanClient client, Packet packet)
         {
             var handle = packet.GetInt();
-            var locationX = packet.GetByte() * (int)MapRenderer.GlobalScale;
-            var locationY = packet.GetByte() * (int)MapRenderer.GlobalScale;
+            var locationX = packet.GetByte() * GameConfig.PixelSize;
+            var locationY = packet.GetByte() * GameConfig.PixelSize;
             var speed = packet.GetByte();
 
             try
@@ -612,8 +612,8 @@ namespace Fenmevan.Network
         public void SP_MOVE_DIR(FenmevanClient client, Packet packet)
         {
             var handle = packet.GetInt();
-            var locationX = packet.GetByte() * (int)MapRenderer.GlobalScale;
-            var locationY = packet.GetByte() * (int)MapRenderer.GlobalScale;
+            var locationX = packet.GetByte() * GameConfig.PixelSize;
+            var locationY = packet.GetByte() * GameConfig.PixelSize;
             var speed = packet.GetByte();
             Direction direction = (Direction)packet.GetByte();
 
@@ -631,7 +631,7 @@ namespace Fenmevan.Network
                 character.Move(destination, direction.ToVector(), false);
                 // Mounted characters speed up by 0.5 per step until they reach 5. For example, 3.0
                 // becomes 3.5 after one step.
-                if (character.Mount != Const.MountTypes.None && character.Speed < 5)
+                if (character.Mount != Const.MountIds.None && character.Speed < 5)
                     character.SetSpeed(character.Speed += 0.5f);
             }
             catch (Exception)
@@ -678,7 +678,7 @@ namespace Fenmevan.Network
             Direction direction = (Direction)packet.GetByte();
             // Server correction for the local player: it snaps back to the server's tile, Z and
             // facing after a blocked move.
-            Account.Instance.Player.Collision(new Vector2(locationX * (int)MapRenderer.GlobalScale, locationY * (int)MapRenderer.GlobalScale), z, direction.ToVector());
+            Account.Instance.Player.Collision(new Vector2(locationX * GameConfig.PixelSize, locationY * GameConfig.PixelSize), z, direction.ToVector());
         }
 
         [PacketHandler((int)Client.SP_EMOTE)]
@@ -767,7 +767,7 @@ namespace Fenmevan.Network
                     {
                         target.AddDamage(damage, startHP, endHP);
                         if (damage > 0)
-                            target.AddText(damage.ToString(), isCritical ? Const.TextRenderType.Crit : Const.TextRenderType.None);
+                            target.AddText(damage.ToString(), isCritical ? Const.TextRenderType.Critical : Const.TextRenderType.Attack);
                         else
                             target.AddText((-damage).ToString(), Const.TextRenderType.HP);
                     }
@@ -788,7 +788,7 @@ namespace Fenmevan.Network
                         };
                         attacker.SetTarget(target);
                         attacker.Attack(target, animations);
-                        if (target.EntityType == Const.EntityType.Character && Account.Instance.Player.Party.HasMemberByHandle(playerHandle))
+                        if (target.EntityType == Const.EntityType.Player && Account.Instance.Player.Party.HasMemberByHandle(playerHandle))
                             Account.Instance.Player.Party.UpdateMemberHP(playerHandle, target.Stats);
                     }
                 }
@@ -850,10 +850,10 @@ namespace Fenmevan.Network
             if (ability != null)
             {
                 // The cooldown comes from the ability data in seconds and is turned into ms, then
-                // cut by Ascension's level times its value. For example, 10 s with level 2 and
+                // cut by ReduceCooldown's level times its value. For example, 10 s with level 2 and
                 // value 0.1 gives 8000 ms.
                 var cooldown = ability.Data.cool * 1000;
-                var ability2 = Account.Instance.Player.Abilities.Get((short)Const.Ability.Ascension);
+                var ability2 = Account.Instance.Player.Abilities.Get((short)Const.AbilityIds.ReduceCooldown);
                 if (ability2 != null)
                     cooldown = (int)(cooldown * (1 - ability2.Level * ability2.Value));
                 ability.Cooldown = cooldown;
@@ -1050,7 +1050,7 @@ namespace Fenmevan.Network
                     Account.Instance.Player.SetTarget(null);
                 Account.Instance.Player.Attackers.Remove(handle);
                 if (Account.Instance.Player.Attackers.Count == 0)
-                    Account.Instance.Player.Conditions.Remove(Const.Condition.InCombat);
+                    Account.Instance.Player.Conditions.Remove(Const.ConditionIds.Combat);
 
                 // Gets the same renderer as EntityRenderer, but through the service container.
                 var entityManager = Game.Services.GetService<EntityRenderer>();
@@ -1168,8 +1168,8 @@ namespace Fenmevan.Network
         public void SP_ADD_LOOT(FenmevanClient client, Packet packet)
         {
             var handle = packet.GetInt();
-            var lootX = packet.GetByte() * (int)MapRenderer.GlobalScale;
-            var lootY = packet.GetByte() * (int)MapRenderer.GlobalScale;
+            var lootX = packet.GetByte() * GameConfig.PixelSize;
+            var lootY = packet.GetByte() * GameConfig.PixelSize;
             // A loot pile holds up to 255 item entries.
             var count = packet.GetByte();
 
@@ -1371,7 +1371,7 @@ namespace Fenmevan.Network
                 {
                     // _lock is held only while the character's position changes, so the change
                     // does not run alongside spawns and removals.
-                    character.Position = new Vector2(x * (int)MapRenderer.GlobalScale, y * (int)MapRenderer.GlobalScale);
+                    character.Position = new Vector2(x * GameConfig.PixelSize, y * GameConfig.PixelSize);
                     character.Z = z;
                     character.SetAnimation(AnimationComponent.AnimationState.Idle);
                     // The tile is reset to Empty after a teleport rather than looked up.
@@ -1412,7 +1412,7 @@ namespace Fenmevan.Network
             // The target is kept in WarpPosition and applied in SP_MOVE_ZONE_OK.
             CharacterSend.CP_WARP_OK();
             var currentMap = Account.Instance.Player.MapId;
-            player.WarpPosition = new Vector2(targetX * (int)MapRenderer.GlobalScale, targetY * (int)MapRenderer.GlobalScale);
+            player.WarpPosition = new Vector2(targetX * GameConfig.PixelSize, targetY * GameConfig.PixelSize);
             player.WarpDirection = direction;
             Send.CP_CHANGE_ROOM(-mirrorId, -currentMap);
             foreach (var move in Account.Instance.Player.Movements)
@@ -1487,7 +1487,7 @@ namespace Fenmevan.Network
             var y = packet.GetByte();
             var type = (Const.EntityType)packet.GetByte();
             var level = packet.GetByte();
-            var test = TempObjectHandler.CreateObject(Game, handle, x * (int)MapRenderer.GlobalScale, y * (int)MapRenderer.GlobalScale, level, type);
+            var test = TempObjectHandler.CreateObject(Game, handle, x * GameConfig.PixelSize, y * GameConfig.PixelSize, level, type);
             if (test != null)
                 EntityRenderer.CreateInteresting(test);
         }
@@ -1505,7 +1505,7 @@ namespace Fenmevan.Network
             if (item != null)
             {
                 // Positions arrive in tiles and are scaled to pixels.
-                item.Position = new Vector2(x, y) * (int)MapRenderer.GlobalScale;
+                item.Position = new Vector2(x, y) * GameConfig.PixelSize;
                 var transform = item.Entity?.Get<Transform2>();
                 if (transform != null)
                     transform.Position = item.Position;
@@ -1590,7 +1590,7 @@ namespace Fenmevan.Network
                             var anim = test.GetAnimations(0, character, Const.AnimationPatternId.SingleFront);
                             var temp = new SpriteAnimation(state, anim.First(), Game);
                             var entity = EntityRenderer.CreateInteresting(temp);
-                            if (character.EntityType == Const.EntityType.Character && Account.Instance.Player.Party.HasMemberByHandle(handle))
+                            if (character.EntityType == Const.EntityType.Player && Account.Instance.Player.Party.HasMemberByHandle(handle))
                                 Account.Instance.Player.Party.UpdateMemberHP(handle, character.Stats);
                         }
                     }
@@ -2444,7 +2444,7 @@ namespace Fenmevan.Network
             var handle = packet.GetInt();
             Account.Instance.Player.Attackers.Remove(handle);
             if (Account.Instance.Player.Attackers.Count == 0)
-                Account.Instance.Player.Conditions.Remove(Const.Condition.InCombat);
+                Account.Instance.Player.Conditions.Remove(Const.ConditionIds.Combat);
         }
 
         [PacketHandler((int)Client.SP_RECEIVE_PARTY_INVITE)]

@@ -5,8 +5,6 @@ using Fenmevan.Entities.Helpers;
 using Fenmevan.Entities.Systems;
 using Fenmevan.Gui.GuiScreens;
 using Fenmevan.Network.Chat;
-using Fenmevan.Network.Handlers;
-using Fenmevan.FenmevanWeb;
 using Fenmevan.Utils;
 using Fenmevan.Utils.Const;
 using Fenmevan.WorldContent;

@@ -10,7 +10,6 @@ using Fenmevan.Entities.Systems;
 using Fenmevan.Gui;
 using Fenmevan.Gui.GuiScreens;
 using Fenmevan.Network.Chat;
-using Fenmevan.Network.Handlers;
 using Fenmevan.Utils;
 using Fenmevan.Utils.Const;
 using Fenmevan.WorldContent;
@@ -47,11 +46,11 @@ namespace Fenmevan.Network
             GuiSystem.Screens.Add(chatScreen);
             Send.CP_CHANGE_ROOM(-mapId, 0);
 
-            // Authority levels below 3, or exactly 4, join the GM room. Levels above 1 also join
+            // Authority levels below 3, or exactly 4, join the CM room. Levels above 1 also join
             // the Admin and GeneralGM rooms.
             if (Account.Instance.Authority < 3
                 || Account.Instance.Authority == 4)
-                Send.CP_CHANGE_ROOM((int)ChatRooms.GM, 0);
+                Send.CP_CHANGE_ROOM((int)ChatRooms.CM, 0);
 
             if(Account.Instance.Authority > 1)
             {
@@ -171,13 +170,13 @@ namespace Fenmevan.Network
                     // Each event adds its own template text. An event with a rate of 0 or less
                     // adds nothing, but an Info line is still posted with empty text.
                     if (line.Key == EventType.RealmXP && line.Value.Rate > 0)
-                        message += DbManager.FindMessage(MsgType.PlusExp.ToString()).Replace("[x]", line.Value.Rate.ToString()).Replace("[y]", time);
+                        message += DbManager.FindMessage("PlusExp").Replace("[x]", line.Value.Rate.ToString()).Replace("[y]", time);
                     if (line.Key == EventType.RealmNormalLoot && line.Value.Rate > 0)
-                        message += DbManager.FindMessage(MsgType.PlusNLoot.ToString()).Replace("[x]", line.Value.Rate.ToString()).Replace("[y]", time);
+                        message += DbManager.FindMessage("PlusNLoot").Replace("[x]", line.Value.Rate.ToString()).Replace("[y]", time);
                     if (line.Key == EventType.RealmLegendaryLoot && line.Value.Rate > 0)
-                        message += DbManager.FindMessage(MsgType.PlusLLoot.ToString()).Replace("[x]", line.Value.Rate.ToString()).Replace("[y]", time);
+                        message += DbManager.FindMessage("PlusLLoot").Replace("[x]", line.Value.Rate.ToString()).Replace("[y]", time);
                     if (line.Key == EventType.PlayerXP && line.Value.Rate > 0)
-                        message += DbManager.FindMessage(MsgType.PlusExp.ToString()).Replace("[x]", line.Value.Rate.ToString()).Replace("[y]", time);
+                        message += DbManager.FindMessage("PlusExp").Replace("[x]", line.Value.Rate.ToString()).Replace("[y]", time);
 
                     var chatmessage = new ChatMessage(message, MessageType.Info, -Account.Instance.Player.MapId);
                     screen.OnMessageReceived("", chatmessage);
@@ -222,7 +221,7 @@ namespace Fenmevan.Network
             }
             // Named arguments are evaluated in source order, so the packet is read as room id,
             // then name, then connection byte, matching the wire order.
-            screen.AddUserToList(roomId: packet.GetInt(), charname: packet.GetString(12), userconn: packet.GetByte());
+            screen.AddUserToList(room: packet.GetInt(), nick: packet.GetString(12), auth: packet.GetByte());
         }
 
         [PacketHandler(PacketDefinitions.SP_PLAYER_LEFT_CHAT)]
@@ -231,7 +230,7 @@ namespace Fenmevan.Network
             ChatScreen screen = (ChatScreen)GuiSystem.Screens.GetScreen(ScreenIndex.ChatScreen.ToString());
             // When there is no chat screen, the packet is left unread and the leave is ignored.
             if(screen != null)
-                screen.RemoveUserFromList(roomId: packet.GetInt(), charname: packet.GetString(12), userconn: packet.GetByte());
+                screen.RemoveUserFromList(room: packet.GetInt(), nick: packet.GetString(12), auth: packet.GetByte());
         }
 
         [PacketHandler(PacketDefinitions.SP_PLAYER_CONN_CHANGED)]

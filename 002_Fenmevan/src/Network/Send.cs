@@ -451,7 +451,7 @@ namespace Fenmevan.Network
         internal static void CP_PROMOTE(string name, byte promotion)
         {
             // Accounts at or above BuildMaster authority return without sending.
-            if (Account.Instance.Authority >= (byte)Utils.Const.Authorities.BuildMaster) return;
+            if (Account.Instance.Authority >= AuthorityType.BuildMaster) return;
             Packet packet = new Packet(Op.CP_PROMOTE);
             packet.PutString(name, 12);
             packet.PutByte(promotion);

@@ -129,7 +129,7 @@ namespace Fenmevan.Screens
                 GuiSystem.Draw(gameTime);
                 // During a fade transition, a full-GUI black rectangle with the current alpha is
                 // drawn over everything.
-                if (GuiSystemExt.Fade != GuiSystemExt.Transition.None)
+                if (GuiSystemExt.Fade != GuiSystemExt.Transition.Idle)
                 {
                     GuiSystem.Renderer.Begin();
                     GuiSystem.Renderer.FillRectangle(

@@ -5,7 +5,6 @@ using MonoGame.Extended.Gui;
 using MonoGame.Extended.Input.InputListeners;
 using Newtonsoft.Json;
 using Fenmevan.Entities.Systems.Update;
-using Fenmevan.Graphics;
 using Fenmevan.Network;
 using Fenmevan.Network.Crypto;
 using Fenmevan.Utils.Const;
@@ -20,7 +19,7 @@ namespace Fenmevan.Utils
 {
   public static class Utility
   {
-    public static string RemoveLineEndings(string value)
+    public static string RemoveLineEndings(this string value)
     {
       // Null or empty input is returned as is, so callers may get null back.
       if (string.IsNullOrEmpty(value))
@@ -44,7 +43,7 @@ namespace Fenmevan.Utils
 
     }
 
-    public static bool HasValidCharacters(string value)
+    public static bool HasValidCharacters(this string value)
     {
       // Allows only ASCII letters, digits, underscore, hyphen and space; an empty string fails
       // because of the "+"; null throws.

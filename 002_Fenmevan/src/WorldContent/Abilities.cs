@@ -7,7 +7,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using static Fenmevan.Utils.Const;
+using Fenmevan.Utils.Const;
 
 namespace Fenmevan.WorldContent
 {

@@ -6,9 +6,7 @@ using Microsoft.Xna.Framework;
 using Fenmevan.Network;
 using Fenmevan.Utils;
 using Fenmevan.Database;
-using Fenmevan.Network.Payload;
 using Fenmevan.WorldContent;
-using Fenmevan.Informations;
 
 namespace Fenmevan.WorldContent
 {

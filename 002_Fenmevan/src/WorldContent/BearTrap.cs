@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Fenmevan.Entities;
 using Fenmevan.Utils.Const;
 using MonoGame.Extended.TextureAtlases;
-using Fenmevan.Utils.Const.Items;
 
 namespace Fenmevan.WorldContent
 {

@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Fenmevan.Utils;
 using MonoGame.Extended.TextureAtlases;
 using System;
-using static Fenmevan.Utils.Const;
+using Fenmevan.Utils.Const;
 
 namespace Fenmevan.WorldContent
 {

@@ -189,7 +189,7 @@ namespace Fenmevan.WorldContent
         /// <summary>
         /// The finite flag chooses which bounds are returned.
         /// </summary>
-        Rectangle GetBounds(bool finite);
+        Rectangle GetBounds(bool finite = false);
     }
 
     /// <summary>

@@ -1,6 +1,6 @@
 using System;
 
-using static Fenmevan.Utils.Const;
+using Fenmevan.Utils.Const;
 
 namespace Fenmevan.WorldContent
 {

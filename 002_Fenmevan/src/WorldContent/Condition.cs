@@ -1,7 +1,7 @@
 using Fenmevan.Database;
 using Fenmevan.Utils;
 using MonoGame.Extended.TextureAtlases;
-using static Fenmevan.Utils.Const;
+using Fenmevan.Utils.Const;
 
 namespace Fenmevan.WorldContent
 {

@@ -1,7 +1,6 @@
 using MonoGame.Extended.Entities;
 using Microsoft.Xna.Framework;
 using Fenmevan.Entities;
-using Fenmevan.Utils.Const.Items;
 using Fenmevan.Utils.Const;
 using MonoGame.Extended.TextureAtlases;
 

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using MonoGame.Extended.TextureAtlases;
 using Fenmevan.Network;
 using Fenmevan.Utils.Const;
-using Fenmevan.Utils.Tools;
 
 namespace Fenmevan.WorldContent
 {

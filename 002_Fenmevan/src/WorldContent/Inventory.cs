@@ -3,7 +3,6 @@ using Fenmevan.Database;
 using Fenmevan.Entities;
 using Fenmevan.Entities.Components;
 using Fenmevan.Utils.Const;
-using Fenmevan.Utils.TypeParsers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -77,7 +76,7 @@ namespace Fenmevan.WorldContent
 
             _equip = new Dictionary<EquipSlot, Item>(EQUIPSLOTCOUNT);
             foreach (EquipSlot slot in Enum.GetValues(typeof(EquipSlot)).Cast<EquipSlot>())
-                if (slot != EquipSlot.None)
+                if (slot != EquipSlot.Null)
                     _equip.Add(slot, new DummyEquipItem(_game, slot));
 
             _itemsWorldIndex = new Dictionary<int, Item>();
@@ -572,9 +571,9 @@ namespace Fenmevan.WorldContent
             if (player.Stats.Hp > player.Stats.MaxHp) player.Stats.Hp = player.Stats.MaxHp;
             if (player.Stats.Mp > player.Stats.MaxMp) player.Stats.Mp = player.Stats.MaxMp;
             var light = Account.Instance.Player.Entity?.Get<LightComponent>();
-            // The light radius is 350 only while item 12002 is worn in the body slot, and 250
+            // The light radius is 350 only while item 12002 is worn in the neck slot, and 250
             // otherwise.
-            if (light != null && _equip[EquipSlot.Body].Id == 12002) light.Radius = 350;
+            if (light != null && _equip[EquipSlot.Necklace].Id == 12002) light.Radius = 350;
             else if (light != null) light.Radius = 250;
         }
 

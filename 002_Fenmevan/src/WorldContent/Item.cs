@@ -13,7 +13,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MonoGame.Extended.Gui;
 using MonoGame.Extended.TextureAtlases;
-using static Fenmevan.Utils.Const;
+using Fenmevan.Utils.Const;
 
 namespace Fenmevan.WorldContent
 {
@@ -53,7 +53,7 @@ namespace Fenmevan.WorldContent
         /// Constructor for items that carry an upgrade level and runes; a null rune list becomes an
         /// empty one.
         /// </summary>
-        public Item(Game game, int worldId, short id, int amount, byte upgrade, List<RuneData> attachedRunes)
+        public Item(Game game, int worldId, short id, int amount, byte upgrade, List<RuneData> attachedRunes = null)
         {
             Game = game;
             Id = id;
@@ -381,7 +381,7 @@ namespace Fenmevan.WorldContent
                 Data.category == InventoryCategory.Necklace)
             {
                 // No equipment changes are allowed while the player is in battle.
-                if (Account.Instance.Player.Conditions.Has(ConditionIds.Battle, 0))
+                if (Account.Instance.Player.Conditions.Has(ConditionIds.Combat, 0))
                 {
                     ((FenmevanGame) Game).GameControls.HudText = DbManager.FindMessage("CannotEquipBattle");
                     return false;

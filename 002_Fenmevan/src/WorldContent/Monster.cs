@@ -85,7 +85,7 @@ namespace Fenmevan.WorldContent
             }
         }
         public AnimationState Animation { get; private set; } = AnimationState.Idle;
-        public TileTypes Tile { get; } = TileTypes.Normal;
+        public TileTypes Tile { get; } = TileTypes.Empty;
         public bool IsHidden { get { return _hidden; } }
         public bool HasCollision { get; set; } = true;
         public byte SpriteIndex { get; set; }

@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Fenmevan.Utils.Const;
-using Fenmevan.World;
 using Fenmevan.Entities.Components;
 using Microsoft.Xna.Framework;
 

@@ -110,7 +110,7 @@ namespace Fenmevan.WorldContent
         /// </summary>
         public EquipType WeaponType
         {
-            get => Inventory.GetItem(EquipSlot.RightHand).EquipType;
+            get => Inventory.GetItem(EquipSlot.Weapon).EquipType;
             set => _weaponType = value;
         }
 
@@ -245,7 +245,7 @@ namespace Fenmevan.WorldContent
         /// <summary>
         ///     Player Animation
         /// </summary>
-        public void SetEmote(EmoteType emote, bool isRight, bool serverSend)
+        public void SetEmote(EmoteType emote, bool isRight = true, bool serverSend = true)
         {
             // Only the right emote is sent to the server, and only when it changes. The left emote
             // is applied every time, even when unchanged. The value is stored before the Entity

@@ -6,7 +6,6 @@ using Fenmevan.Utils;
 using Fenmevan.Utils.Const;
 using static Fenmevan.Utils.Const.Animations;
 using Microsoft.Xna.Framework;
-using Fenmevan.Utils.Const.Items;
 using MonoGame.Extended.TextureAtlases;
 
 namespace Fenmevan.WorldContent

@@ -6,7 +6,7 @@ using MonoGame.Extended.Animations.SpriteSheets;
 using Fenmevan.Database;
 
 
-using Fenmevan.Graphics;
+using Fenmevan.Entities.Helpers;
 using Fenmevan.Network;
 using Fenmevan.Utils;
 using Fenmevan.WorldContent;

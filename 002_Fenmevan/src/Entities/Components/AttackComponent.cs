@@ -8,7 +8,7 @@ using Fenmevan.Entities.Components;
 using Fenmevan.Utils;
 using System;
 
-using static Fenmevan.Utils.Const;
+using Fenmevan.Utils.Const;
 
 namespace Fenmevan.Entities.Components
 {

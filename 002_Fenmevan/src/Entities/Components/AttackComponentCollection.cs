@@ -1,9 +1,10 @@
 using Microsoft.Xna.Framework;
 using MonoGame.Extended.Animations;
+using MonoGame.Extended.Animations.SpriteSheets;
 using Fenmevan.Entities.Helpers;
 using System.Collections.Generic;
 
-using static Fenmevan.Utils.Const;
+using Fenmevan.Utils.Const;
 
 namespace Fenmevan.Entities.Components
 {

@@ -4,10 +4,8 @@ using MonoGame.Extended.Entities.Components;
 using MonoGame.Extended.Graphics;
 using MonoGame.Extended.Input;
 using Fenmevan.Gui.Dialogs;
-using Fenmevan.Entities.Components.Controllers;
 using Fenmevan.Map;
 using Fenmevan.Gui.GuiScreens;
-using Fenmevan.Hud;
 
 namespace Fenmevan.Entities.Components
 {

@@ -27,7 +27,7 @@ namespace Fenmevan.Entities.Components
             {
                 var player = (Player)character;
 
-                if (player.Inventory.GetEquip()[EquipSlot.Neckless].Id == 12002)
+                if (player.Inventory.GetEquip()[EquipSlot.Necklace].Id == 12002)
                     _intensity = 350;
                 else
                     _intensity = 250;

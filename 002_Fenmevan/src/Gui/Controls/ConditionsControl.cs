@@ -3,8 +3,6 @@ using MonoGame.Extended;
 using MonoGame.Extended.Gui;
 using MonoGame.Extended.Gui.Controls;
 using Fenmevan.Database;
-using Fenmevan.Gui.Maps;
-using Fenmevan.Inputs;
 using Fenmevan.Network;
 using Fenmevan.Screens;
 using Fenmevan.Screens.Dialogs;

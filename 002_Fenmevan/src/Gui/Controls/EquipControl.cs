@@ -107,7 +107,7 @@ namespace Fenmevan.Gui.Controls
                         // A failed parse leaves equipSlot at its default value, and the None check
                         // below skips it.
                         Enum.TryParse<EquipSlot>(guiBtn.Name, out var equipSlot);
-                        if (equipSlot != EquipSlot.None) CharacterSend.CP_UNEQUIP_ITEM(equipSlot);
+                        if (equipSlot != EquipSlot.Null) CharacterSend.CP_UNEQUIP_ITEM(equipSlot);
                     }
             } else
             {
@@ -237,7 +237,7 @@ namespace Fenmevan.Gui.Controls
             if (!string.IsNullOrEmpty(item.Data.equipType1))
             {
                 var equipSlot = item.GetEquipSlot(item.Data.category);
-                if (equipSlot == EquipSlot.None)
+                if (equipSlot == EquipSlot.Null)
                 {
                     ButtonPanelVisibility();
                     return;

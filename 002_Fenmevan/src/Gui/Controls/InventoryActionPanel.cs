@@ -68,7 +68,7 @@ namespace Fenmevan.Gui.Controls
             {
                 Destroy.IsVisible = true;
                 Equip.IsVisible = true;
-                if (item.GetEquipSlot(item.Category) != EquipSlot.None) Equip.Text = DbManager.FindMessage("Equip");
+                if (item.GetEquipSlot(item.Category) != EquipSlot.Null) Equip.Text = DbManager.FindMessage("Equip");
                 else
                 {
                     if (item.Category == InventoryCategory.Consumable) Equip.Text = DbManager.FindMessage("Use");

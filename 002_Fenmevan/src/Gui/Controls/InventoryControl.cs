@@ -273,7 +273,7 @@ namespace Fenmevan.Gui.Controls
                 {
                     var item = (Item)btn.Tag;
                     EquipSlot equipslot = item.GetEquipSlot(item.Category);
-                    if (equipslot == EquipSlot.None)
+                    if (equipslot == EquipSlot.Null)
                         continue;
 
                     btn.IsEnabled = false;

@@ -7,7 +7,7 @@ using Fenmevan.Database;
 using Fenmevan.Screens.Dialogs;
 using Fenmevan.Utils;
 using Fenmevan.WorldContent;
-using Fenmevan.WorldContent.Inventory;
+using static Fenmevan.WorldContent.Inventory;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -364,7 +364,7 @@ namespace Fenmevan.Gui.Controls
             // Button names that do not parse as an EquipSlot leave key at its default; no image is
             // set unless that default differs from None.
             Enum.TryParse(btn.Name, out Const.EquipSlot key);
-            if (key != Const.EquipSlot.None)
+            if (key != Const.EquipSlot.Null)
                 return _player.Inventory.GetItem(key).GetImage();
             else
                 return null;

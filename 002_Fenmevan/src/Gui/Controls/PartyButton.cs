@@ -39,7 +39,7 @@ namespace Fenmevan.Gui.Controls {
                     c.TextClipping = false;
                     c.IsVisible = false;
                     c.Clicked += OnPartyClicked;
-                    c.StatType = Gui.GuiStatType.Health;
+                    c.StatType = GuiStatType.Health;
                     c.RingColor = Color.LimeGreen;
                     c.LineWidth = 3;
 

@@ -5,7 +5,6 @@ using MonoGame.Extended;
 using MonoGame.Extended.Entities.Systems;
 using MonoGame.Extended.Gui;
 using MonoGame.Extended.Gui.Controls;
-using Fenmevan.Extensions;
 using Fenmevan.WorldContent;
 
 namespace Fenmevan.Gui.Controls

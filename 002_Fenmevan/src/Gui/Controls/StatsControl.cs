@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using MonoGame.Extended.Gui;
 using MonoGame.Extended.Gui.Controls;
 using Fenmevan.Database;
-using Fenmevan.Graphics;
 using Fenmevan.Gui.Dialogs;
 using Fenmevan.Screens.Dialogs;
 using Fenmevan.WorldContent;
@@ -190,7 +189,7 @@ namespace Fenmevan.Gui.Controls
                 // Unlike the other bonuses, this shows the combined character and item attack rate
                 // as a percentage offset from 100, dividing by 25. For example, a combined rate of
                 // 2750 gives 110 - 100 = 10%.
-                if (player.Inventory.InventoryStats.AttackRate != 0) bonusAtkRate += " (" + (Math.Round((_character.Stats.AttackRate + player.Inventory.InventoryStats.AttackRate) / 25) - 100).ToString() + "%)";
+                if (player.Inventory.InventoryStats.AttackRate != 0) bonusAtkRate += " (" + (Math.Round((_character.Stats.AttackRate + player.Inventory.InventoryStats.AttackRate) / 25f) - 100).ToString() + "%)";
             }
 
             var labelHP = Skin.Default.Create<Label>("white-label", c =>
@@ -302,7 +301,7 @@ namespace Fenmevan.Gui.Controls
             // The full list is shown only for the local player, matched here by entity type and
             // name rather than by handle as above. Other characters get only the basic attributes,
             // each wrapped in its own horizontal panel.
-            if (_character.EntityType == Enums.EntityType.Player && _character.Name == Account.Instance.Player.Name)
+            if (_character.EntityType == Const.EntityType.Player && _character.Name == Account.Instance.Player.Name)
             {
                 Items.Add(new Control[]
                 {

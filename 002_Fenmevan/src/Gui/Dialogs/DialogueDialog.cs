@@ -322,7 +322,7 @@ namespace Fenmevan.Gui.Dialogs
                     // The quest action is sent to the server only while the quest is still
                     // incomplete, so it is not reported twice.
                     if(!Account.Instance.Player.Quests.CompletedQuests.Contains(questNum))
-                        CharacterSend.CP_MAP_ACTION(MapActionType.Dialogue, _dialogData.dialogId, 0, 5, Position.Zero);
+                        CharacterSend.CP_MAP_ACTION(MapActionType.Dialogue, _dialogData.dialogId, 0, 5, WorldContent.Position.Zero);
                 }
                 Hide();
             }
@@ -360,7 +360,7 @@ namespace Fenmevan.Gui.Dialogs
                     short questNum;
                     short.TryParse(quest, out questNum);
                     if (!Account.Instance.Player.Quests.CompletedQuests.Contains(questNum))
-                        CharacterSend.CP_MAP_ACTION(MapActionType.Dialogue, _dialogData.dialogId, 0, 5, Position.Zero);
+                        CharacterSend.CP_MAP_ACTION(MapActionType.Dialogue, _dialogData.dialogId, 0, 5, WorldContent.Position.Zero);
                     DialogResult = DialogResult.Option1;
                 }
             }

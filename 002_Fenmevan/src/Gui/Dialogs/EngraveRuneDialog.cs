@@ -50,11 +50,11 @@ namespace Fenmevan.Gui.Dialogs
             // Each inventory item maps to the slot it unlocks; a slot is listed only while the
             // player holds that item, and its WorldId is what the engrave request sends.
             var opened = new Dictionary<EquipSlot, Item>();
-            if (p.Inventory.HasItem(18027)) opened.Add(EquipSlot.R1, p.Inventory.GetItemById(18027));
-            if (p.Inventory.HasItem(18028)) opened.Add(EquipSlot.R2, p.Inventory.GetItemById(18028));
-            if (p.Inventory.HasItem(18029)) opened.Add(EquipSlot.Shield, p.Inventory.GetItemById(18029));
-            if (p.Inventory.HasItem(18030)) opened.Add(EquipSlot.Bow, p.Inventory.GetItemById(18030));
-            if (p.Inventory.HasItem(18031)) opened.Add(EquipSlot.Arrow, p.Inventory.GetItemById(18031));
+            if (p.Inventory.HasItem(18027)) opened.Add(EquipSlot.Ring1, p.Inventory.GetItemById(18027));
+            if (p.Inventory.HasItem(18028)) opened.Add(EquipSlot.Ring2, p.Inventory.GetItemById(18028));
+            if (p.Inventory.HasItem(18029)) opened.Add(EquipSlot.Secondary, p.Inventory.GetItemById(18029));
+            if (p.Inventory.HasItem(18030)) opened.Add(EquipSlot.Weapon, p.Inventory.GetItemById(18030));
+            if (p.Inventory.HasItem(18031)) opened.TryAdd(EquipSlot.Secondary, p.Inventory.GetItemById(18031));
             
             var runes = new Dictionary<ItemData, Item>();
             // Only item ids above 22000 and up to 24000 are treated as rune candidates.

@@ -1,9 +1,9 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using MonoGame.Extended;
 using MonoGame.Extended.Gui;
 using MonoGame.Extended.Gui.Controls;
 using MonoGame.Extended.Input.InputListeners;
-using Fenmevan.GameMechanics;
 using Fenmevan.Gui.Controls;
 using Fenmevan.Screens.Dialogs;
 using Fenmevan.WorldContent;

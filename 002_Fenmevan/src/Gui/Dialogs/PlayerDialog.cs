@@ -10,7 +10,6 @@ using Fenmevan.Database;
 using Fenmevan.Entities;
 using Fenmevan.Gui.GuiScreens;
 using Fenmevan.Network;
-using Fenmevan.Resources.Graphics;
 using Fenmevan.Screens.Dialogs;
 using Fenmevan.Utils;
 using Fenmevan.Utils.Const;

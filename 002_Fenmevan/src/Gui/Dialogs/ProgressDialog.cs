@@ -1,5 +1,4 @@
 using MonoGame.Extended.Gui.Controls;
-using Fenmevan.Resources.Graphics;
 using Fenmevan.Screens.Dialogs;
 using Fenmevan.Gui.GuiScreens;
 using System;

@@ -124,7 +124,7 @@ namespace Fenmevan.Gui.Dialogs
                     var itemName = "null";
                     // Indexes below 2000 are skins shown as an image; 2000 and above are items
                     // looked up by id, and the short cast needs them to fit in a short.
-                    if (purchase.Index < 2000)
+                    if ((int)purchase.Index < 2000)
                         itemName = purchase.Index.ToString();
                     else
                     {
@@ -134,7 +134,7 @@ namespace Fenmevan.Gui.Dialogs
                     }
 
                     TextureRegion2D skin = null;
-                    if (purchase.Index < 2000)
+                    if ((int)purchase.Index < 2000)
                     {
                         // FirstOrDefault yields null if no skin matches, and the next line
                         // dereferences it.
@@ -154,7 +154,7 @@ namespace Fenmevan.Gui.Dialogs
 
                     var labelIndex = new Label()
                     {
-                        Text = purchase.Index < 2000 ? "" : itemName,
+                        Text = (int)purchase.Index < 2000 ? "" : itemName,
                         Image = skin,
                         ImageSize = new Size2(40, 40),
                         TextColor = Color.White,

@@ -13,7 +13,6 @@ using MonoGame.Extended.Input.InputListeners;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Console = Fenmevan.DebugTools.Debugger;
 
 namespace Fenmevan.Gui.Dialogs
 {

@@ -7,7 +7,6 @@ using MonoGame.Extended.Content;
 using MonoGame.Extended.Gui.Controls;
 using MonoGame.Extended.Input.InputListeners;
 using MonoGame.Extended.TextureAtlases;
-using Fenmevan.Framework;
 using Fenmevan.Gui;
 using Fenmevan.Gui.Controls;
 using Fenmevan.Database;

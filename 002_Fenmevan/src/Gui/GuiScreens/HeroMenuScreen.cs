@@ -5,7 +5,6 @@ using MonoGame.Extended.Gui;
 using MonoGame.Extended.Gui.Controls;
 using MonoGame.Extended.Input.InputListeners;
 using Fenmevan.Database;
-using Fenmevan.Framework;
 using Fenmevan.Gui.Controls;
 using Fenmevan.Network;
 using Fenmevan.Utils;

@@ -5,7 +5,6 @@ using MonoGame.Extended.Gui.Controls;
 using MonoGame.Extended.Input.InputListeners;
 using MonoGame.Extended.TextureAtlases;
 using Fenmevan.Database;
-using Fenmevan.Framework;
 using Fenmevan.Gui.Controls;
 using Fenmevan.Gui.Dialogs;
 using Fenmevan.Network;

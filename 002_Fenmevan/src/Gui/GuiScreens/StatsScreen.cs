@@ -13,7 +13,6 @@ using Fenmevan.Utils;
 using Fenmevan.WorldContent;
 using System;
 using System.Threading;
-using Const = Fenmevan.Utils.Const;
 
 namespace Fenmevan.Gui.GuiScreens;
 

@@ -13,7 +13,6 @@ using Fenmevan.WorldContent;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Fenmevan.Gui.GuiScreens.RateYesNoDlg;
 
 namespace Fenmevan.Gui.GuiScreens
 {

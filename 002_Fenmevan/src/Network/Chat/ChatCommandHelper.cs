@@ -8,7 +8,7 @@ using Fenmevan.Utils;
 using Fenmevan.WorldContent;
 using System;
 using System.Linq;
-using static Fenmevan.Utils.Const;
+using Fenmevan.Utils.Const;
 
 namespace Fenmevan.Network.Chat
 {

@@ -14,6 +14,8 @@ namespace Fenmevan.Network.Chat
         Party = 7,
         Global = 8,
         EN = 9,
-        POR = 10
+        POR = 10,
+        Admin = 11,
+        GeneralGM = 12
     }
 }

@@ -392,18 +392,18 @@ namespace Fenmevan.Network.Helpers
             if (level == 255)
             {
                 HeroAppearance hAppear = new HeroAppearance(Game);
-                hAppear.HeroPart[(int)Const.Layers.Body] = packet.GetByte();
-                hAppear.HeroPartColor[(int)Const.Layers.Body] = packet.GetByte();
-                hAppear.HeroPart[(int)Const.Layers.Pants] = packet.GetByte();
-                hAppear.HeroPartColor[(int)Const.Layers.Pants] = packet.GetByte();
-                hAppear.HeroPart[(int)Const.Layers.Shirt] = packet.GetByte();
-                hAppear.HeroPartColor[(int)Const.Layers.Shirt] = packet.GetByte();
-                hAppear.HeroPart[(int)Const.Layers.Shoes] = packet.GetByte();
-                hAppear.HeroPartColor[(int)Const.Layers.Shoes] = packet.GetByte();
-                hAppear.HeroPart[(int)Const.Layers.Cape] = packet.GetByte();
-                hAppear.HeroPartColor[(int)Const.Layers.Cape] = packet.GetByte();
+                hAppear.HeroPart[(int)HeroPartIndex.Body] = packet.GetByte();
+                hAppear.HeroPartColor[(int)HeroPartIndex.Body] = packet.GetByte();
+                hAppear.HeroPart[(int)HeroPartIndex.Legs] = packet.GetByte();
+                hAppear.HeroPartColor[(int)HeroPartIndex.Legs] = packet.GetByte();
+                hAppear.HeroPart[(int)HeroPartIndex.Torso] = packet.GetByte();
+                hAppear.HeroPartColor[(int)HeroPartIndex.Torso] = packet.GetByte();
+                hAppear.HeroPart[(int)HeroPartIndex.Hair] = packet.GetByte();
+                hAppear.HeroPartColor[(int)HeroPartIndex.Hair] = packet.GetByte();
+                hAppear.HeroPart[(int)HeroPartIndex.Back] = packet.GetByte();
+                hAppear.HeroPartColor[(int)HeroPartIndex.Back] = packet.GetByte();
                 // Facewear sends a part with no color byte after it.
-                hAppear.HeroPart[(int)Const.Layers.Facewear] = packet.GetByte();
+                hAppear.HeroPart[(int)HeroPartIndex.Accessory] = packet.GetByte();
                 monster.Appearance = hAppear;
             }
             return monster;

@@ -1,5 +1,6 @@
 namespace Fenmevan.Screens.Dialogs
 {
+    using MonoGame.Extended;
     using MonoGame.Extended.Gui;
     using MonoGame.Extended.Gui.Controls;
     using Microsoft.Xna.Framework;

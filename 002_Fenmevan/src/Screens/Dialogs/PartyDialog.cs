@@ -9,7 +9,6 @@ using MonoGame.Extended.Gui.Controls;
 using MonoGame.Extended.TextureAtlases;
 using Fenmevan.Database;
 using Fenmevan.Network;
-using Fenmevan.Screens.Gui;
 using Fenmevan.Utils;
 using Fenmevan.WorldContent;
 

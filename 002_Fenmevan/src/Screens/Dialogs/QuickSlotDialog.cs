@@ -83,10 +83,10 @@ namespace Fenmevan.Screens.Dialogs
             // here.
             if (WorldContent.Account.Instance.Player == null)
             {
-                var panel = new StackPanel { Orientation = Orientation.Horizontal };
-                panel.Size = new Size(GameConfig.GuiWidth, GameConfig.GuiHeight);
-                panel.Items.Add(backButton);
-                Content = panel;
+                var backPanel = new StackPanel { Orientation = Orientation.Horizontal };
+                backPanel.Size = new Size(GameConfig.GuiWidth, GameConfig.GuiHeight);
+                backPanel.Items.Add(backButton);
+                Content = backPanel;
                 return;
             }
             var okLabel = Skin.Default.Create<Label>("white-label", (c) =>

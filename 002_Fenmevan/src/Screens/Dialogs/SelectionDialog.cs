@@ -3,7 +3,6 @@ using MonoGame.Extended.Gui.Controls;
 using MonoGame.Extended.Gui.Serialization;
 using MonoGame.Extended.Input.InputListeners;
 using Fenmevan.Database;
-using Fenmevan.Sprites.Entities.Players;
 using Fenmevan.Utils;
 using Fenmevan.Utils.Const;
 using System.Collections.Generic;

@@ -109,6 +109,7 @@ namespace Fenmevan.Utils.Const
         /// </summary>
         public enum AnimationIDs
         {
+            None = -1,
             Heal,//0
             Revive,//1
             Howl,//2
@@ -281,7 +282,7 @@ namespace Fenmevan.Utils.Const
             public int StartDelay { get; set; }
             public bool HoldFrame { get; set; }
             public bool IsReverse { get; set; } = false;
-            public AnimationIDs NextAnimation { get; set; }
+            public AnimationIDs NextAnimation { get; set; } = AnimationIDs.None;
             public AnimationPatternId Pattern { get; set; }
             public short Id { get; internal set; }
             public ICharacter Character { get; set; }
@@ -306,7 +307,7 @@ namespace Fenmevan.Utils.Const
             /// With a float size the loop count is 0 and the size is 20 by 20 unless it is set
             /// afterwards.
             /// </summary>
-            public AnimationData(string name, int frames, int duration, float size)
+            public AnimationData(string name, int frames, int duration, float size = 1f)
             {
                 Name = name;
                 Frames = frames;

@@ -7,7 +7,6 @@ using MonoGame.Extended.Entities.Systems;
 using MonoGame.Extended.Sprites;
 using MonoGame.Extended.TextureAtlases;
 using Fenmevan.Entities.Components;
-using Fenmevan.LightWorldContent;
 using Fenmevan.Utils;
 using Fenmevan.WorldContent;
 

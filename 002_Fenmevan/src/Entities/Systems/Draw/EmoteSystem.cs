@@ -5,7 +5,6 @@ using MonoGame.Extended.Entities;
 using MonoGame.Extended.Entities.Systems;
 using MonoGame.Extended.TextureAtlases;
 using Fenmevan.Entities.Components;
-using Fenmevan.LightWorldContent;
 using Fenmevan.Utils;
 using Fenmevan.WorldContent;
 

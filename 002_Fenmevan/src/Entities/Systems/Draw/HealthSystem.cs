@@ -4,7 +4,6 @@ using MonoGame.Extended;
 using MonoGame.Extended.Entities;
 using MonoGame.Extended.Entities.Systems;
 using Fenmevan.Entities.Components;
-using Fenmevan.LightWorldContent;
 using Fenmevan.Utils;
 using Fenmevan.WorldContent;
 

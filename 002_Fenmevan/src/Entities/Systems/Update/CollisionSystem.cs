@@ -70,7 +70,7 @@ namespace Fenmevan.Entities.Systems.Update
                 // Map conditions are replaced rather than added to, so the player carries at most
                 // the one added below for the current map type.
                 Account.Instance.Player.Conditions.RemoveAll(typeof(MapCondition));
-                if (CollisionGrid.MapType != MapType.None)
+                if (CollisionGrid.MapType != MapType.normal)
                     Account.Instance.Player.Conditions.Add(new MapCondition(CollisionGrid.MapType));
                 Account.Instance.Player.Map.MapType = CollisionGrid.MapType;
             }

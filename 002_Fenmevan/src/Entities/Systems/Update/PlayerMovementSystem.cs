@@ -8,7 +8,6 @@ using MonoGame.Extended.Sprites;
 using MonoGame.Extended.TextureAtlases;
 using Fenmevan.Entities;
 using Fenmevan.Entities.Components;
-using Fenmevan.Sound;
 using Fenmevan.Utils;
 using Fenmevan.Utils.Const;
 using Fenmevan.WorldContent;
@@ -67,7 +66,7 @@ namespace Fenmevan.Entities.Systems.Update
                 CollisionComponent collision = _collisionMapper.Get(entityId);
                 Transform2 transform = _transformMapper.Get(entityId);
 
-                if (animation.State != AnimationState.Nothing)
+                if (animation.State != AnimationState.None)
                     animation.Play(animation.GetAnimationState(), gameTime, transform);
 
                 player.KeyPress = ProcessKeys(gameTime, transform, player, animation);
@@ -100,7 +99,7 @@ namespace Fenmevan.Entities.Systems.Update
                     MovePlayer(gameTime, entityId);
                 }
 
-                if (player.Character.Mount != Mount.None)
+                if (player.Character.Mount != MountIds.None)
                 {
                     if (player.IsJumping)
                     {
@@ -155,7 +154,7 @@ namespace Fenmevan.Entities.Systems.Update
 
                 // If several direction keys are held, the last matching key in the pressed-key
                 // list wins.
-                foreach (Keys k in Input.InputManager.Instance.CurrentPressedKeys)
+                foreach (Keys k in InputManager.Instance.CurrentPressedKeys)
                 {
                     if (k == _keys[0] || k == Keys.Up)
                         keyPress = Direction.North;
@@ -167,9 +166,9 @@ namespace Fenmevan.Entities.Systems.Update
                         keyPress = Direction.East;
                 }
 
-                if (Input.InputManager.Instance.GamePad != null)
+                if (InputManager.Instance.GamePad != null)
                 {
-                    var moveVector = Input.InputManager.Instance.GamePad.LeftDPad;
+                    var moveVector = InputManager.Instance.GamePad.LeftDPad;
 
                     // A non-zero D-pad reading overrides the keyboard result and returns at once.
                     if (moveVector != Vector2.Zero)
@@ -190,11 +189,11 @@ namespace Fenmevan.Entities.Systems.Update
 
         private bool CheckJump(PlayerComponent player, AnimationComponent animation)
         {
-            if (player.Character.Mount != Mount.None)
+            if (player.Character.Mount != MountIds.None)
             {
                 // A jump starts only if up (the first layout key or the Up arrow) is held while a
                 // walk is already in progress.
-                if (Input.InputManager.Instance.CurrentPressedKeys.Any(f => f == _keys[0] || f == Keys.Up))
+                if (InputManager.Instance.CurrentPressedKeys.Any(f => f == _keys[0] || f == Keys.Up))
                 {
                     if (player.IsMoving && !player.IsJumping)
                     {
@@ -447,7 +446,7 @@ namespace Fenmevan.Entities.Systems.Update
 
             player.Character.AbsolutePosition = transform.Position;
 
-            float distance = (float)Vector2Extensions.DistanceTo(transform.Position, player.Position);
+            float distance = (float)Extensions.DistanceTo(transform.Position, player.Position);
             bool done = false;
 
             // The slide ends once the distance to the target starts growing again, meaning the

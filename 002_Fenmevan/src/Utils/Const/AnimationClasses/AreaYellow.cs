@@ -2,8 +2,7 @@ using MonoGame.Extended;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;
 using Fenmevan.WorldContent;
-using static Fenmevan.Utils.Text.SchriftService;
-using Animations;
+using static Fenmevan.Utils.Const.Animations;
 
 namespace Fenmevan.Utils.Const.AnimationClasses
 {

@@ -2,8 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using MonoGame.Extended;
-using static Fenmevan.Utils.Text.SchriftService;
-using Animations;
+using static Fenmevan.Utils.Const.Animations;
 using Fenmevan.WorldContent;
 
 namespace Fenmevan.Utils.Const.AnimationClasses

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using MonoGame.Extended;
-using static Fenmevan.Utils.Text.SchriftService;
-using Animations;
+using static Fenmevan.Utils.Const.Animations;
 using Fenmevan.WorldContent;
 
 namespace Fenmevan.Utils.Const.AnimationClasses
@@ -42,6 +41,10 @@ namespace Fenmevan.Utils.Const.AnimationClasses
             anim2.Pattern = Id;
             lo.Add(anim2);
             return lo.ToArray();
+        }
+        public AnimationData[] CreateWarning(Position startPos, Position endPos)
+        {
+            return new AnimationData[0];
         }
         public AnimationData[] GetAnimation2(Position startPos, AnimationData animationData)
         {

@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using Fenmevan.Networking;
 using Fenmevan.WorldContent;
 using System;
 using System.Collections.Generic;

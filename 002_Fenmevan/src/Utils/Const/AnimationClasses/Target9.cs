@@ -1,7 +1,5 @@
 using Microsoft.Xna.Framework;
 using Fenmevan.Entities.Components;
-using Fenmevan.Entities.Components.EnemyComponents;
-using Fenmevan.StateMachine.Screens;
 using Fenmevan.WorldContent;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,103 @@
+// Stand-in for Android starting the launcher: it creates Activity1 and does what Android would, no
+// more. It delivers OnCreate, then OnStart and OnResume when the game's window comes to the front and
+// OnPause when it leaves; Escape as the Back key and Sleep as the Power key; mouse presses as touches;
+// typed text, Backspace and Enter (the action key) as the soft keyboard would, into the focused text
+// box while the keyboard is up. It also closes two gaps DesktopGL leaves: the game's view is not in
+// its services, and Game.Run() blocks, so OnCreate returns only when the game ends.
+using System.Collections.Generic;
+using System.Reflection;
+using Android.Content;
+using Android.Views;
+using Android.Views.InputMethods;
+using Android.Widget;
+using Fenmevan.Droid;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Input.Touch;
+
+namespace Fenmevan.AndroidHost
+{
+    public class HostActivity : Activity1
+    {
+        private static readonly Dictionary<Keys, Keycode> KeyCodes = new Dictionary<Keys, Keycode>
+        {
+            { Keys.Escape, Keycode.Back },
+            { Keys.Sleep, Keycode.Power }
+        };
+
+        private bool _started;
+
+        public static void Main()
+        {
+            new HostActivity().OnCreate(null);
+        }
+
+        public Game Game { get; private set; }
+
+        private InputMethodManager SoftKeyboard => (InputMethodManager)Application.GetSystemService(Context.InputMethodService);
+
+        /// <summary>
+        /// On Android the game's constructor puts its view in the game's services, where Activity1 looks
+        /// for it just before this call; here the host puts one there and hands it to Activity1.
+        /// </summary>
+        public override void SetContentView(View view)
+        {
+            Game = (Game)typeof(Activity1).GetField("_game", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(this);
+            view = new View(this);
+            Game.Services.AddService(typeof(View), view);
+            typeof(Activity1).GetField("_view", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this, view);
+
+            TouchPanel.EnableMouseTouchPoint = true;
+            // Run() does not return, so the rest comes from the window.
+            Game.Activated += (s, e) =>
+            {
+                if (!_started)
+                    OnStart();
+                _started = true;
+                OnResume();
+            };
+            Game.Deactivated += (s, e) => OnPause();
+            Game.Window.TextInput += (s, e) => Type(e.Character.ToString());
+            Game.Window.KeyDown += (s, e) => Key(KeyEventActions.Down, e.Key);
+            Game.Window.KeyUp += (s, e) => Key(KeyEventActions.Up, e.Key);
+            base.SetContentView(view);
+        }
+
+        /// <summary>
+        /// The soft keyboard: typed characters go into the focused text box at its cursor, '\b' deletes
+        /// the one before it and '\r' is the action key.
+        /// </summary>
+        public void Type(string text)
+        {
+            foreach (var c in text)
+            {
+                if (!SoftKeyboard.IsShown || !(CurrentFocus is EditText edit))
+                    return;
+                if (c == '\r')
+                    edit.OnEditorAction(edit.ImeOptions);
+                else if (c == '\b' && edit.SelectionStart > 0)
+                    edit.Replace(edit.SelectionStart - 1, edit.SelectionStart, "");
+                else if (!char.IsControl(c))
+                    edit.Replace(edit.SelectionStart, edit.SelectionStart, c.ToString());
+            }
+        }
+
+        /// <summary>
+        /// While the soft keyboard is up, the focused view sees Back before the keyboard, which then
+        /// closes; other keys go to the activity.
+        /// </summary>
+        private void Key(KeyEventActions action, Keys key)
+        {
+            if (!KeyCodes.TryGetValue(key, out var code))
+                return;
+            var e = new KeyEvent(action, code);
+            if (code == Keycode.Back && SoftKeyboard.IsShown && CurrentFocus != null)
+            {
+                if (!CurrentFocus.OnKeyPreIme(code, e) && action == KeyEventActions.Up)
+                    SoftKeyboard.HideSoftInputFromWindow(CurrentFocus.WindowToken, HideSoftInputFlags.None);
+                return;
+            }
+            DispatchKeyEvent(e);
+        }
+    }
+}
