@@ -2,8 +2,9 @@
 // more. It delivers OnCreate, then OnStart and OnResume when the game's window comes to the front and
 // OnPause when it leaves; Escape as the Back key and Sleep as the Power key; mouse presses as touches;
 // typed text, Backspace and Enter (the action key) as the soft keyboard would, into the focused text
-// box while the keyboard is up. It also closes two gaps DesktopGL leaves: the game's view is not in
-// its services, and Game.Run() blocks, so OnCreate returns only when the game ends.
+// box while the keyboard is up. It also closes the gaps DesktopGL leaves: the game's view is not in
+// its services, Game.Run() blocks, so OnCreate returns only when the game ends, and with no window
+// manager the full-screen window is not put at the screen's corner.
 using System.Collections.Generic;
 using System.Reflection;
 using Android.Content;
@@ -51,6 +52,9 @@ namespace Fenmevan.AndroidHost
             // Run() does not return, so the rest comes from the window.
             Game.Activated += (s, e) =>
             {
+                // Android's window fills the screen; a full-screen window is put there by a window
+                // manager, which a bare X server does not have.
+                Game.Window.Position = Point.Zero;
                 if (!_started)
                     OnStart();
                 _started = true;

@@ -108,11 +108,12 @@ namespace Fenmevan.Gui.GuiScreens
         }
 
         /// <summary>
-        /// The light map matches the back buffer, which follows the virtual resolution.
+        /// The light map matches the back buffer, which follows the virtual resolution. Like the
+        /// back buffer, the old one is dropped, not disposed: it may be created off the game
+        /// thread and still be waiting to be built there.
         /// </summary>
         public void ResetViewPort()
         {
-            _lightMap?.Dispose();
             _lightMap = new RenderTarget2D(_game.GraphicsDevice, GameConfig.VirtualWidth, GameConfig.VirtualHeight);
         }
 
