@@ -1,12 +1,15 @@
 // Stand-in for Android starting the launcher: it creates Activity1 and does what Android would, no
 // more. It delivers OnCreate, then OnStart and OnResume when the game's window comes to the front and
-// OnPause when it leaves; Escape as the Back key and Sleep as the Power key; mouse presses as touches;
-// typed text, Backspace and Enter (the action key) as the soft keyboard would, into the focused text
-// box while the keyboard is up. It also closes the gaps DesktopGL leaves: the game's view is not in
-// its services, Game.Run() blocks, so OnCreate returns only when the game ends, and with no window
-// manager the full-screen window is not put at the screen's corner.
+// OnPause when it leaves; Escape as the Back key and Sleep as the Power key; the mouse's left button
+// as touches; typed text, Backspace and Enter (the action key) as the soft keyboard would, into the
+// focused text box while the keyboard is up. It also closes the gaps DesktopGL leaves: the game's
+// view is not in its services, no touches reach the touch panel, Game.Run() blocks, so OnCreate
+// returns only when the game ends, and with no window manager the full-screen window is not put at
+// the screen's corner.
+using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using Android.Content;
 using Android.Views;
 using Android.Views.InputMethods;
@@ -48,7 +51,7 @@ namespace Fenmevan.AndroidHost
             Game.Services.AddService(typeof(View), view);
             typeof(Activity1).GetField("_view", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this, view);
 
-            TouchPanel.EnableMouseTouchPoint = true;
+            new Thread(FeedTouches) { IsBackground = true }.Start();
             // Run() does not return, so the rest comes from the window.
             Game.Activated += (s, e) =>
             {
@@ -65,6 +68,32 @@ namespace Fenmevan.AndroidHost
             Game.Window.KeyDown += (s, e) => Key(KeyEventActions.Down, e.Key);
             Game.Window.KeyUp += (s, e) => Key(KeyEventActions.Up, e.Key);
             base.SetContentView(view);
+        }
+
+        /// <summary>
+        /// The mouse is the touch screen: DesktopGL hands no touches to the touch panel, so once a frame
+        /// the left button's presses, drags and releases go there as MonoGame-Android's view hands on a
+        /// finger's.
+        /// </summary>
+        private void FeedTouches()
+        {
+            var game = typeof(Game).Assembly;
+            var onGameThread = game.GetType("Microsoft.Xna.Framework.Threading").GetMethod("OnUIThread", BindingFlags.Static | BindingFlags.NonPublic, new[] { typeof(Action) });
+            var addEvent = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.Static | BindingFlags.NonPublic, new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) });
+            var touching = false;
+            Action touch = () =>
+            {
+                var mouse = Mouse.GetState();
+                var down = mouse.LeftButton == ButtonState.Pressed && Game.IsActive;
+                if (down || touching)
+                    addEvent.Invoke(null, new object[] { 1, !down ? TouchLocationState.Released : touching ? TouchLocationState.Moved : TouchLocationState.Pressed, mouse.Position.ToVector2() });
+                touching = down;
+            };
+            while (true)
+            {
+                Thread.Sleep(16);
+                onGameThread.Invoke(null, new object[] { touch });
+            }
         }
 
         /// <summary>

@@ -1,10 +1,12 @@
-using Fenmevan.AndroidHost;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input.Touch;
 using MonoGame.Extended.Gui;
 using MonoGame.Extended.Gui.Controls;
+using Fenmevan.AndroidHost;
 using Plugin.CurrentActivity;
+using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
+using System.Runtime.ExceptionServices;
 using Xunit;
 
 // The game and the socket tests share the clients, the account and GameConfig, so nothing overlaps.
@@ -15,8 +17,10 @@ namespace Fenmevan.Tests
     /// <summary>
     /// One game per test process, started as the program starts: the Android host creates Activity1,
     /// which runs Game1 until the fixture ends. A test class joins it with [Collection(GameFixture.Name)]
-    /// and takes the fixture in its constructor; it finds controls by name on the screens of Gui, taps
-    /// them with Tap and types with Activity.Type, as a player would.
+    /// and takes the fixture in its constructor. It finds controls by name on the screens of Gui, taps
+    /// them with Tap and types with Activity.Type (the soft keyboard) on the game thread, as a player
+    /// would; packet handlers change the GUI from the network thread, so a test may act from its own.
+    /// Each test leaves the game on the sign-in form, as it found it.
     /// </summary>
     public class GameFixture : IDisposable
     {
@@ -48,47 +52,58 @@ namespace Fenmevan.Tests
         /// <summary>
         /// The GUI, once the screen manager has it (ContentLoaded).
         /// </summary>
-        public GuiSystem Gui => ((FenmevanGame)Activity.Game)?.ScreenManager?.GuiSystem;
+        public GuiSystem Gui => Game?.ScreenManager?.GuiSystem;
 
         public Screen Screen(string name) => Gui?.Screens.GetScreen(name);
 
         /// <summary>
-        /// A finger goes down and up on the middle of the control: the touch reaches the game through
-        /// SDL's event queue, as a touch screen's would.
+        /// A finger goes down on the middle of the control and comes up a frame later. It reaches the
+        /// touch panel as MonoGame-Android's activity hands a touch on, and the GUI reads it from there;
+        /// when this returns, the GUI has handled the tap.
         /// </summary>
         public void Tap(Control control)
         {
-            var centre = control.BoundingRectangle.Center;
-            var x = centre.X / (float)GameConfig.GuiWidth;
-            var y = centre.Y / (float)GameConfig.GuiHeight;
-            Touch(0x700, x, y);
-            Thread.Sleep(100);
-            Touch(0x701, x, y);
-            Thread.Sleep(100);
+            // A whole frame first, so what the caller changed is laid out.
+            OnGameThread(() => { });
+            OnGameThread(() => Touch(control, TouchLocationState.Pressed));
+            OnGameThread(() => Touch(control, TouchLocationState.Released));
+            OnGameThread(() => { });
         }
 
-        delegate int PushEvent(byte[] e);
-
-        static PushEvent _push;
+        void Touch(Control control, TouchLocationState state)
+        {
+            var window = Game.Window.ClientBounds;
+            var centre = control.BoundingRectangle.Center.ToVector2() * new Vector2(window.Width / (float)GameConfig.GuiWidth, window.Height / (float)GameConfig.GuiHeight);
+            typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.Static | BindingFlags.NonPublic, new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) })
+                .Invoke(null, new object[] { 1, state, centre });
+        }
 
         /// <summary>
-        /// Pushes an SDL_TouchFingerEvent (type, timestamp, touch id, finger id, x, y, dx, dy,
-        /// pressure) into the SDL that MonoGame loaded.
+        /// Runs the action between two frames of the game, as MonoGame runs work that other threads
+        /// hand to its game thread, and waits for it.
         /// </summary>
-        static void Touch(int type, float x, float y)
+        public void OnGameThread(Action action)
         {
-            if (_push == null)
+            Exception error = null;
+            var done = new ManualResetEventSlim();
+            Action run = () =>
             {
-                var sdl = File.ReadLines("/proc/self/maps").Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries).Last()).First(p => p.Contains("libSDL2"));
-                _push = Marshal.GetDelegateForFunctionPointer<PushEvent>(NativeLibrary.GetExport(NativeLibrary.Load(sdl), "SDL_PushEvent"));
-            }
-            var e = new byte[56];
-            BitConverter.GetBytes(type).CopyTo(e, 0);
-            BitConverter.GetBytes(1L).CopyTo(e, 8);
-            BitConverter.GetBytes(x).CopyTo(e, 24);
-            BitConverter.GetBytes(y).CopyTo(e, 28);
-            BitConverter.GetBytes(1f).CopyTo(e, 40);
-            _push(e);
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+                done.Set();
+            };
+            typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("OnUIThread", BindingFlags.Static | BindingFlags.NonPublic, new[] { typeof(Action) })
+                .Invoke(null, new object[] { run });
+            if (!done.Wait(TimeSpan.FromSeconds(10)))
+                throw new TimeoutException("The game ran no frame in 10 s");
+            if (error != null)
+                ExceptionDispatchInfo.Throw(error);
         }
 
         /// <summary>

@@ -44,9 +44,12 @@ namespace MonoGame.Extended.Gui
             _touchListener.TouchStarted += (s, e) =>
             {
                 _usesTouch = true;
-                if (_pointerPosition.HasValue) return;
+                if (_touchId != -1) return;
                 _touchId = e.RawTouchLocation.Id;
-                OnPointerDown(e.Position);
+                // A press the mouse began in the same frame (the mouse acting as the touch screen) is
+                // taken over by the touch, not pressed twice.
+                if (!_pointerPosition.HasValue)
+                    OnPointerDown(e.Position);
             };
             _touchListener.TouchMoved += (s, e) => { if (e.RawTouchLocation.Id == _touchId) OnPointerMoved(e.Position); };
             _touchListener.TouchEnded += (s, e) =>

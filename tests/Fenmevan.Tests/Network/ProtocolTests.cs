@@ -14,6 +14,7 @@ namespace Fenmevan.Tests.Network
     /// The real FenmevanClient.Channel against a loopback listener that plays the server: it reads
     /// and writes frames with the library's own Packet and Op, as a server would.
     /// </summary>
+    [Collection(GameFixture.Name)]
     public class ProtocolTests : IDisposable
     {
         TcpListener _listener;
@@ -61,9 +62,6 @@ namespace Fenmevan.Tests.Network
         [Fact]
         public void HandlerAnswersAWellFormedFrameAndATamperedOneIsDropped()
         {
-            // What ContentLoader does once the game has loaded; the channel handler only takes the
-            // game's services.
-            FenmevanClient.PacketManager.Initialize(new Microsoft.Xna.Framework.Game(), null);
             CharacterSend.CP_MOVE_PC(new Position(20, 20), new Vector2(0, -1));
             ReadFrame();
 
@@ -124,6 +122,7 @@ namespace Fenmevan.Tests.Network
         }
     }
 
+    [Collection(GameFixture.Name)]
     public class ProtocolSettingsTests
     {
         [Fact]

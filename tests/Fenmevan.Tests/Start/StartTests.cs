@@ -26,9 +26,9 @@ namespace Fenmevan.Tests.Start
         [Fact]
         public void ContentLoaderLoadsWhatTheGameNeedsAndASecondStartReadsTheCopiedData()
         {
-            // The sign-in form is built last in ContentLoader's try, after every load step; the
-            // screen manager takes the GUI on ContentLoaded.
-            Assert.NotNull(_game.Screen("SignInScreen").FindControl<TextBox>("Email"));
+            // The fixture waited for the sign-in form, which ContentLoader builds after every other
+            // step of its try; the screen manager took the GUI on ContentLoaded.
+            Assert.NotNull(_game.Gui);
             Assert.All(new[] { "smallFont", "defaultFont", "boldFont" }, f => Assert.NotNull(GameConfig.Fonts[f]));
             Assert.NotNull(GameConfig.Atlas.GetRegion("revive"));
             Assert.All(new[] { "white-label", "black-label", "square-button", "button-highlight", "circle-button-main",
@@ -56,7 +56,7 @@ namespace Fenmevan.Tests.Start
         [Fact]
         public void HostStartsTheLauncherAndTheSoftKeyboardTypesIntoTheSignInForm()
         {
-            // The splash is the launcher's drawable.
+            // The splash is the launcher's drawable (the width in its PNG header).
             var splash = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Resources", "drawable", "splash_screen.png"));
             Assert.Equal(splash[19] | splash[18] << 8, _game.Game.GetSplashScreen().Width);
 
@@ -64,9 +64,13 @@ namespace Fenmevan.Tests.Start
             var keyboard = (InputMethodManager)_game.Activity.Application.GetSystemService(Context.InputMethodService);
             _game.Tap(email);
             GameFixture.WaitFor(() => _game.Activity.CurrentFocus is Fenmevan.Droid.CustomEditText && keyboard.IsShown);
-            _game.Activity.Type("player@fenmevan.test\r");
+            _game.OnGameThread(() => _game.Activity.Type("player@fenmevan.test"));
+            GameFixture.WaitFor(() => email.Text == "player@fenmevan.test");
 
-            GameFixture.WaitFor(() => email.Text == "player@fenmevan.test" && !keyboard.IsShown);
+            // The action key (Done) closes the keyboard; the form drops the line ending it sends.
+            _game.OnGameThread(() => _game.Activity.Type("\r"));
+            GameFixture.WaitFor(() => !keyboard.IsShown);
+            Assert.Equal("player@fenmevan.test", email.Text);
         }
     }
 }

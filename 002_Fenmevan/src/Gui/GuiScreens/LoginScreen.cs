@@ -414,14 +414,14 @@ namespace Fenmevan.Gui.GuiScreens
                 string email = dlg.Email;
                 string password = dlg.Password;
                 _creatingNewAccount = true;
+                // The new credentials replace _account with SaveCredentials off, so they are not
+                // marked for saving. ConnectToServer connects only with credentials in _account.
+                _account = new UserSettings { Email = email, Password = password, SaveCredentials = false };
                 await ConnectToServer();
 
                 // Sent only after ConnectToServer returns. Account-creation requests carry a
                 // "new//" prefix on the email.
                 Send.CP_CREATEACCOUNT("new//" + email, password);
-                // The new credentials replace _account with SaveCredentials off, so they are not
-                // marked for saving.
-                _account = new UserSettings { Email = email, Password = password, SaveCredentials = false };
                 _creatingNewAccount = false;
             }
             Show();
