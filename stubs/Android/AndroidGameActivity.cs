@@ -1,16 +1,51 @@
 // Stand-in for MonoGame-Android's part of the activity: AndroidGameActivity, the activity a game runs
-// in, and Game.Activity, through which the game reaches it. DesktopGL stands in for the rest.
+// in, and Game.Activity, through which the game reaches it. DesktopGL stands in for the rest; the
+// Back key, which MonoGame-Android hands to the game as the game pad's Back button, is pressed on a
+// virtual game pad of DesktopGL's SDL.
+using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using Android.App;
 using Android.OS;
+using Android.Views;
 
 namespace Microsoft.Xna.Framework
 {
     public class AndroidGameActivity : Activity
     {
+        private delegate int AttachVirtual(int type, int axes, int buttons, int hats);
+        private delegate IntPtr OpenJoystick(int index);
+        private delegate int SetVirtualButton(IntPtr joystick, int button, byte value);
+
+        private const int GameControllerType = 1, ButtonCount = 15, BackButton = 4;
+        private IntPtr _gamePad;
+        private SetVirtualButton _setButton;
+
         protected override void OnCreate(Bundle savedInstanceState)
         {
             Game.Activity = this;
             base.OnCreate(savedInstanceState);
+        }
+
+        /// <summary>
+        /// A Back key the activity leaves unhandled holds the game pad's Back button down until it is
+        /// released.
+        /// </summary>
+        public override bool DispatchKeyEvent(KeyEvent e)
+        {
+            if (base.DispatchKeyEvent(e))
+                return true;
+            if (e.KeyCode != Keycode.Back)
+                return false;
+            if (_setButton == null)
+            {
+                var sdl = (IntPtr)typeof(Game).Assembly.GetType("Sdl").GetField("NativeLibrary", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+                T Function<T>(string name) => Marshal.GetDelegateForFunctionPointer<T>(NativeLibrary.GetExport(sdl, name));
+                _gamePad = Function<OpenJoystick>("SDL_JoystickOpen")(Function<AttachVirtual>("SDL_JoystickAttachVirtual")(GameControllerType, 6, ButtonCount, 0));
+                _setButton = Function<SetVirtualButton>("SDL_JoystickSetVirtualButton");
+            }
+            _setButton(_gamePad, BackButton, (byte)(e.Action == KeyEventActions.Down ? 1 : 0));
+            return true;
         }
     }
 

@@ -44,6 +44,7 @@ namespace Fenmevan.Server
             public Account Account;
             public Hero Hero;
             public string Name;
+            public byte Authority;
         }
 
         readonly object _lock = new object();
@@ -444,7 +445,7 @@ namespace Fenmevan.Server
             {
                 case Op.CP_CHAT_CONNECT:
                     packet.GetLong();
-                    packet.GetByte();
+                    session.Authority = packet.GetByte();
                     session.Name = packet.GetString(12);
                     Send(session, Op.SP_CHAT_CONNECT_OK);
                     break;
@@ -475,7 +476,8 @@ namespace Fenmevan.Server
                             foreach (var member in members)
                             {
                                 r.PutString(member.Name, 12);
-                                r.PutByte(true);
+                                // The member's authority: the client lists 0 as DEV and 1 as GM.
+                                r.PutByte(member.Authority);
                             }
                         });
                         break;

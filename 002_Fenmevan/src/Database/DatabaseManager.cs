@@ -501,8 +501,9 @@ namespace Fenmevan.Database
         internal static string GetRules()
         {
             var file = FenmevanFiles[DatabaseFileTypes.Rules].LocalFile;
+            // The local copy starts with the version line too, and it is skipped the same way.
             if (File.Exists(file))
-                return File.ReadAllText(file);
+                return string.Join("\n", File.ReadLines(file).Skip(1));
 
             var assembly = Assembly.GetExecutingAssembly();
             var stream = assembly.GetManifestResourceStream(file);

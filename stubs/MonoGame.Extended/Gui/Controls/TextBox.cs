@@ -109,11 +109,13 @@ namespace MonoGame.Extended.Gui.Controls
         }
 
         /// <summary>
-        /// A tap puts the caret at the end of the text.
+        /// A tap puts the caret at the end of the text, before the tap's handlers (the soft
+        /// keyboard takes the caret from the box) run.
         /// </summary>
-        internal override void OnClick(IGuiContext context)
+        public override bool OnPointerDown(IGuiContext context, PointerEventArgs args)
         {
             _selectionStart = _text.Length;
+            return base.OnPointerDown(context, args);
         }
 
         internal override void OnKeyPressed(IGuiContext context, KeyboardEventArgs args)
