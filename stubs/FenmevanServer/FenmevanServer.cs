@@ -2,6 +2,8 @@
 // (login on 1334, channel on 1335, chat on 1336), keeps accounts, heroes, positions and chat rooms in memory,
 // and answers each request of the client's main flow with the packet the client's handler reads, framed with
 // the library's own Packet and Op. Start it with: dotnet run --project stubs/FenmevanServer
+// This file holds the connections, the main flow and the state every area shares; each other file of the
+// class answers one area of the game's requests.
 using Fenmevan.Network;
 using Fenmevan.Network.Crypto;
 using System;
@@ -11,20 +13,21 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading;
 
 namespace Fenmevan.Server
 {
-    public class FenmevanServer
+    public partial class FenmevanServer
     {
-        class Account
+        partial class Account
         {
             public long Id;
             public string Email, Password;
             public List<Hero> Heroes = new List<Hero>();
         }
 
-        class Hero
+        partial class Hero
         {
             public long Id, LastPlayed;
             public string Name;
@@ -38,7 +41,7 @@ namespace Fenmevan.Server
         /// One client connection: the account signed in on it (login), the hero playing (channel) or the hero
         /// name chatting (chat).
         /// </summary>
-        class Session
+        partial class Session
         {
             public NetworkStream Stream;
             public Account Account;
@@ -50,6 +53,8 @@ namespace Fenmevan.Server
         readonly object _lock = new object();
         readonly Dictionary<string, Account> _accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<int, List<Session>> _rooms = new Dictionary<int, List<Session>>();
+        // Every open connection, whatever it serves.
+        readonly List<Session> _sessions = new List<Session>();
         readonly int _loginPort;
         long _nextId = 1;
         int _nextHandle = 1000;
@@ -87,6 +92,8 @@ namespace Fenmevan.Server
         void Serve(TcpClient client, Action<Session, Packet> handle)
         {
             var session = new Session { Stream = client.GetStream() };
+            lock (_lock)
+                _sessions.Add(session);
             try
             {
                 while (true)
@@ -105,8 +112,11 @@ namespace Fenmevan.Server
             finally
             {
                 lock (_lock)
+                {
+                    _sessions.Remove(session);
                     foreach (var room in _rooms.Values)
                         room.Remove(session);
+                }
                 client.Close();
             }
         }
@@ -174,6 +184,16 @@ namespace Fenmevan.Server
                 {
                 }
             }
+        }
+
+        /// <summary>
+        /// The rows of one of the game's data files (002_Fenmevan/Data/name-en.txt, copied beside the program):
+        /// the JSON array after the version line.
+        /// </summary>
+        static JsonArray Table(string name)
+        {
+            var text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", name + "-en.txt"));
+            return JsonNode.Parse(text.Substring(text.IndexOf('\n') + 1)).AsArray();
         }
 
         void OnLogin(Session session, Packet packet)
