@@ -126,7 +126,7 @@ namespace Fenmevan.Server
         /// body and the checksum (a ping is the bare opcode). The checksum is not checked. The two handshakes are
         /// decrypted between opcode and checksum.
         /// </summary>
-        static byte[] Read(NetworkStream stream)
+        internal static byte[] Read(NetworkStream stream)
         {
             var header = new byte[4];
             stream.ReadExactly(header, 0, 2);

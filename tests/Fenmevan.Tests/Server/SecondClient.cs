@@ -159,23 +159,10 @@ namespace Fenmevan.Tests.Server
             {
                 try
                 {
-                    var header = new byte[4];
                     while (true)
                     {
-                        _stream.ReadExactly(header, 0, 2);
-                        short op = BitConverter.ToInt16(header, 0);
-                        int size = Op.GetSize(op), read = 2;
-                        if (size == Op.MAX_VARIETY)
-                        {
-                            _stream.ReadExactly(header, 2, 2);
-                            size = BitConverter.ToInt16(header, 2);
-                            read = 4;
-                        }
-                        if (size < read)
-                            throw new InvalidDataException("Unknown opcode " + op);
-                        var frame = new byte[size];
-                        Buffer.BlockCopy(header, 0, frame, 0, read);
-                        _stream.ReadExactly(frame, read, size - read);
+                        // Frames are read as the stand-in reads the game's.
+                        var frame = Fenmevan.Server.FenmevanServer.Read(_stream);
                         lock (_received)
                             _received.Add(new Packet(frame));
                     }
