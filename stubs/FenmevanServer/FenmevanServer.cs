@@ -30,6 +30,8 @@ namespace Fenmevan.Server
         partial class Hero
         {
             public long Id, LastPlayed;
+            // The hero's handle in the world, new at each enter-world.
+            public int Handle;
             public string Name;
             public byte Gender, X = 10, Y = 10, Dir = 1;
             public short MapId = 13;
@@ -378,7 +380,7 @@ namespace Fenmevan.Server
                         {
                             // Time of day in hours, from this machine's clock.
                             r.PutFloat((float)DateTime.Now.TimeOfDay.TotalHours);
-                            r.PutInt(_nextHandle++);
+                            r.PutInt(hero.Handle = _nextHandle++);
                             r.PutInt(hero.MapId);
                             r.PutByte(hero.X);
                             r.PutByte(hero.Y);
