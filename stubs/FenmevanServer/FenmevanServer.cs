@@ -64,6 +64,7 @@ namespace Fenmevan.Server
         public FenmevanServer(int loginPort)
         {
             _loginPort = loginPort;
+            SpawnAll();
         }
 
         /// <summary>
@@ -115,6 +116,7 @@ namespace Fenmevan.Server
             {
                 lock (_lock)
                 {
+                    Leave(session);
                     _sessions.Remove(session);
                     foreach (var room in _rooms.Values)
                         room.Remove(session);
@@ -428,6 +430,7 @@ namespace Fenmevan.Server
                     }
                 case Op.CP_GAME_READY:
                     Send(session, Op.SP_GAME_READY);
+                    Join(session);
                     break;
                 case Op.CP_MOVE_PC:
                     {
@@ -436,17 +439,26 @@ namespace Fenmevan.Server
                         session.Hero.X = (byte)(x + (dir == 2 ? 1 : dir == 4 ? -1 : 0));
                         session.Hero.Y = (byte)(y + (dir == 1 ? 1 : dir == 3 ? -1 : 0));
                         session.Hero.Dir = dir;
+                        Stepped(session);
                         break;
                     }
                 case Op.CP_ROTATE:
                     {
                         byte dir = packet.GetByte();
                         if (dir != 0)
+                        {
                             session.Hero.Dir = dir;
+                            Turned(session);
+                        }
                         break;
                     }
                 case Op.CP_PING:
                     Write(session, BitConverter.GetBytes((short)Op.SP_PING));
+                    break;
+                default:
+                    OnWorld(session, packet);
+                    OnCombat(session, packet);
+                    OnLoot(session, packet);
                     break;
             }
         }

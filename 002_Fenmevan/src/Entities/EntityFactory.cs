@@ -33,7 +33,10 @@ namespace Fenmevan.Entities
             // world and the game controls.
             lock (_lock)
             {
-                // Characters spawned here start out protected from destruction.
+                // Characters spawned here start out protected from destruction. A character made
+                // again (the hero, at each map load) clears the flag its old entity was destroyed
+                // by, so that entity goes now.
+                character.Entity?.Destroy();
                 character.CanDestroy = false;
                 Entity entity = _world.CreateEntity(character);
                 try

@@ -364,7 +364,8 @@ namespace Fenmevan.WorldContent
             var item = player.Inventory.GetItem(EquipSlot.Weapon);
             bool equipValid = false;
 
-            if (Data.equip == null)
+            // An empty list asks for no equipment, as AbilityData.equip says.
+            if (Data.equip == null || Data.equip.Length == 0)
                 equipValid = true;
             else if (Data.equip.Contains((int)player.WeaponType))
                 equipValid = true;

@@ -89,6 +89,21 @@ namespace Fenmevan.Tests.Server
             Chat.Expect(Op.SP_CHAT_CONNECT_OK);
         }
 
+        /// <summary>
+        /// Reads a warp scroll to the map, as the scroll's requests go, and waits for the zone change to end.
+        /// </summary>
+        public void Warp(int mapId)
+        {
+            Channel.Send(Op.CP_PRIVATE_WARP, p =>
+            {
+                p.PutInt(mapId);
+                p.PutShort(0);
+            });
+            Channel.Expect(Op.SP_MOVE_ZONE);
+            Channel.Send(Op.CP_WARP_OK);
+            Channel.Expect(Op.SP_MOVE_ZONE_OK);
+        }
+
         public void Dispose()
         {
             Channel?.Dispose();

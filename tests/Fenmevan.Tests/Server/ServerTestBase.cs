@@ -2,6 +2,7 @@ using Android.Content;
 using Android.Views.InputMethods;
 using Fenmevan.Database;
 using Fenmevan.Droid;
+using Fenmevan.Entities;
 using Fenmevan.Gui.Controls;
 using Fenmevan.Gui.GuiScreens;
 using Fenmevan.Map;
@@ -106,6 +107,60 @@ namespace Fenmevan.Tests.Server
         protected void WaitForWorld()
         {
             GameFixture.WaitFor(() => GameConfig.IsInitialized && Account.Instance.Player?.Entity != null && _game.Screen("ChatScreen") is ChatScreen { ActiveRoom: not 0 });
+        }
+
+        /// <summary>
+        /// A finger held on the touch pad's side toward the direction (a unit vector, screen-wise) until the
+        /// condition holds, then lifted; returns when the hero stands still.
+        /// </summary>
+        protected void Walk(Vector2 direction, Func<bool> until)
+        {
+            var pad = GameFixture.WaitFor(() => ((VirtualGamePad)InputManager.Instance.GamePad).ScreenRect is var r && !r.IsEmpty ? (Rectangle?)r : null).Value;
+            var at = pad.Center.ToVector2() + direction * (pad.Width / 4);
+            _game.OnGameThread(() => Touch(at, TouchLocationState.Pressed));
+            GameFixture.WaitFor(until);
+            _game.OnGameThread(() => Touch(at, TouchLocationState.Released));
+            GameFixture.WaitFor(() => !Account.Instance.Player.IsMoving);
+        }
+
+        /// <summary>
+        /// From the town's start, north through its exit to the Field, among its monsters.
+        /// </summary>
+        protected void WalkToField()
+        {
+            Walk(new Vector2(0, -1), () => Account.Instance.Player.MapId == 14);
+            GameFixture.WaitFor(() => GameConfig.IsInitialized && Monsters("Slime").Any());
+        }
+
+        /// <summary>
+        /// The living monsters of that name the game shows.
+        /// </summary>
+        protected IEnumerable<Monster> Monsters(string name)
+        {
+            var renderer = _game.Game.Services.GetService<EntityRenderer>();
+            return renderer.World.EntityManager.Entities.Select(e => e.Tag).OfType<Monster>().Where(m => m.Name == name && m.IsAlive && !m.CanDestroy).ToList();
+        }
+
+        /// <summary>
+        /// A finger on the middle of the map tile whose corner is at that world position (a character's or a
+        /// map object's), as the main screen shows the world now: the camera's place and zoom, the back
+        /// buffer's place in the window.
+        /// </summary>
+        protected void TapTile(Vector2 corner)
+        {
+            Vector2 at = default;
+            _game.OnGameThread(() =>
+            {
+                var camera = _game.Game.Services.GetService<Camera>();
+                var target = ((MainScreen)_game.Screen(ScreenIndex.MainScreen.ToString())).MainTarget.DestinationRectangle;
+                var world = corner + new Vector2(GameConfig.PixelSize / 2);
+                var gui = (world - new Vector2((int)camera.Position.X, (int)camera.Position.Y) + target.Location.ToVector2() / (GameConfig.ScreenScale * GameConfig.VirtualScale)) * camera.ViewportScale;
+                var window = _game.Game.Window.ClientBounds;
+                at = gui * new Vector2(window.Width / (float)GameConfig.GuiWidth, window.Height / (float)GameConfig.GuiHeight);
+            });
+            _game.OnGameThread(() => Touch(at, TouchLocationState.Pressed));
+            _game.OnGameThread(() => Touch(at, TouchLocationState.Released));
+            _game.OnGameThread(() => { });
         }
 
         protected void Swipe(Vector2 from, Vector2 to)
