@@ -150,10 +150,10 @@ namespace Fenmevan.Gui.GuiScreens
                 ? GameConfig.GuiHeight
                 : GameConfig.GuiHeight - imgTitle.Height - heroPanel.Height;
             // The spacer label takes this height so the seven 46-pixel entries (322 in total) sit
-            // near the bottom. With GuiHeight 720 in landscape, the spacer is 420.
+            // near the bottom. With GuiHeight 720 in landscape, the spacer is 398.
             int up = GameConfig.Orientation == WindowOrientation.Landscape
-                ? GameConfig.GuiHeight - 300
-                : GameConfig.GuiHeight - imgTitle.Height- heroPanel.Height - 300;
+                ? GameConfig.GuiHeight - 322
+                : GameConfig.GuiHeight - imgTitle.Height- heroPanel.Height - 322;
             StackPanel mainPanel = new StackPanel()
             {
                 Orientation = Orientation.Vertical,
@@ -165,6 +165,7 @@ namespace Fenmevan.Gui.GuiScreens
                         play,
                         swapHero,
                         accountSetings,
+                        exit,
                         credits,
                         rules,
                         discord
