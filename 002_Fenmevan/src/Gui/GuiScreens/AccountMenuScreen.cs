@@ -19,8 +19,8 @@ using System.Collections.Generic;
 namespace Fenmevan.Gui.GuiScreens
 {
     /// <summary>
-    /// Account menu: buttons open friends, achievements, store, guild, leaderboard and bestiary
-    /// views or log out; Back and Escape both go through Close.
+    /// Account menu: buttons open friends, achievements, store, guild, leaderboard, bestiary,
+    /// account and support views, switch hero or log out; Back and Escape both go through Close.
     /// </summary>
     public class AccountMenuScreen : Screen, IScreen
     {
@@ -98,6 +98,30 @@ namespace Fenmevan.Gui.GuiScreens
                 c.Size = new Size(236, 48);
                 c.Margin = new Thickness(0, 2);
                 c.Clicked += ChangeMenu;
+            }));
+            stackPanel.Items.Add(Skin.Default.Create<Button>("square-button", c =>
+            {
+                c.Text = DbManager.FindMessage("Account");
+                c.Tag = "Account";
+                c.Size = new Size(236, 48);
+                c.Margin = new Thickness(0, 2);
+                c.Clicked += AccountClicked;
+            }));
+            stackPanel.Items.Add(Skin.Default.Create<Button>("square-button", c =>
+            {
+                c.Text = DbManager.FindMessage("Support2");
+                c.Tag = "Support";
+                c.Size = new Size(236, 48);
+                c.Margin = new Thickness(0, 2);
+                c.Clicked += SupportClicked;
+            }));
+            stackPanel.Items.Add(Skin.Default.Create<Button>("square-button", c =>
+            {
+                c.Text = DbManager.FindMessage("SwapHero");
+                c.Tag = "SwapHero";
+                c.Size = new Size(236, 48);
+                c.Margin = new Thickness(0, 2);
+                c.Clicked += SwitchPlayer;
             }));
             stackPanel.Items.Add(Skin.Default.Create<Button>("square-button", c =>
             {

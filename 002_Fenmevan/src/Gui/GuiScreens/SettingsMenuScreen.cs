@@ -78,12 +78,20 @@ namespace Fenmevan.Gui.GuiScreens
                 c.SubTextColor = Color.Goldenrod;
                 c.Clicked += ControlsClicked;
             });
+            var btnSupport = Skin.Default.Create<Button>("square-button", c =>
+            {
+                c.Text = DbManager.FindMessage("Support2");
+                c.Size = new Size(236, 48);
+                c.Margin = new Thickness(0, 2);
+                c.Clicked += SupportClicked;
+            });
             var panel2 = new StackPanel { Orientation = Orientation.Vertical };
             panel2.Items.Add(btnScaling);
             // On non-PC platforms a null entry is added in place of the controls button, so the
             // PvP button stays third in the list.
             panel2.Items.Add(GameConfig.IsPC ? btnControls : null);
             panel2.Items.Add(btnPvp);
+            panel2.Items.Add(btnSupport);
             scrollPanel.Items.Add(panel2);
             var btnBack = Skin.Default.Create<Button>("square-button", c =>
             {
