@@ -138,10 +138,15 @@ namespace Fenmevan.Network
             Network.FenmevanClient.Login.SendPacket(packet);
         }
 
+        /// <summary>
+        /// Like CP_UPDATE_PASSWORD and CP_UPDATE_EMAIL, this goes out on the login connection from
+        /// the home screen and on the channel in game, where SP_SERVER_ENTRY has closed the login;
+        /// each connection's SP_MESSAGE handler answers the screen that asked.
+        /// </summary>
         internal static void CP_VERIFICATION_EMAIL()
         {
             Packet packet = new Packet(Op.CP_VERIFICATION_EMAIL);
-            Network.FenmevanClient.Login.SendPacket(packet);
+            (Network.FenmevanClient.Login.IsConnected ? Network.FenmevanClient.Login : Network.FenmevanClient.Channel).SendPacket(packet);
         }
 
         public static void CP_GET_CHARACTER_LIST()
@@ -339,14 +344,14 @@ namespace Fenmevan.Network
         {
             Packet packet = new Packet(Op.CP_UPDATE_PASSWORD);
             packet.PutString(password, 64);
-            Network.FenmevanClient.Login.SendPacket(packet);
+            (Network.FenmevanClient.Login.IsConnected ? Network.FenmevanClient.Login : Network.FenmevanClient.Channel).SendPacket(packet);
         }
 
         internal static void CP_UPDATE_EMAIL(string email)
         {
             Packet packet = new Packet(Op.CP_UPDATE_EMAIL);
             packet.PutString(email, 64);
-            Network.FenmevanClient.Login.SendPacket(packet);
+            (Network.FenmevanClient.Login.IsConnected ? Network.FenmevanClient.Login : Network.FenmevanClient.Channel).SendPacket(packet);
         }
 
         internal static void CP_CLOSE(Network.FenmevanClient client)
