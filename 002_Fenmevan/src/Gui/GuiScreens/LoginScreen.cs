@@ -297,7 +297,8 @@ namespace Fenmevan.Gui.GuiScreens
             _creatingNewAccount = true;
             var txtBox = FindControl<TextBox>("Email");
             var email = txtBox.Text;
-            await ConnectToServer();
+            // Opened here, not through ConnectToServer, which connects only with a password too.
+            await Task.Run(() => FenmevanClient.Login.Connect(GameConfig.IPAddress, GameConfig.LoginPort));
 
             // The email is read before the connection is made. An empty field still connects and
             // only then shows the "enter a valid email" dialog.
