@@ -100,6 +100,7 @@ namespace Fenmevan.Network
                 _client.ExclusiveAddressUse = true;
                 _tokenSource = new CancellationTokenSource();
                 _sw = new Stopwatch();
+                _connectDone.Reset();
 
                 var asyncResult = _client.BeginConnect(ipAddress, port, ConnectCallback, null);
                 // Waits at most 5 s for the connection. If it is still not connected after that,
@@ -122,14 +123,14 @@ namespace Fenmevan.Network
 
         /// <summary>
         /// Runs when the connect attempt completes. On success it opens the stream, reports the
-        /// connection, and starts one long-running receive loop and one long-running send loop.
+        /// connection, and starts one long-running receive loop and one long-running send loop;
+        /// only then does Connect return.
         /// </summary>
         private void ConnectCallback(IAsyncResult ar)
         {
             try {
                 if (_client != null && _client.Client != null && _client.Connected) 
                 {
-                    _connectDone.Set();
                     _stream = _client.GetStream();
                     PacketManager.ConnectionStateChanged(this, true);
                     _canProcess = true;
@@ -142,6 +143,7 @@ namespace Fenmevan.Network
             catch (Exception ex) {
                 PacketManager.Exception(this, ex, false);
             }
+            _connectDone.Set();
         }
 
         /// <summary>

@@ -72,16 +72,7 @@ namespace Fenmevan.Tests.Server
                 Press("OK");
             }
             Press("Create");
-            // Now and then the sign-in runs twice (the connection's opening is reported after the
-            // request cleared _creatingNewAccount) and a second hero list replaces the first.
-            Screen list = null;
-            GameFixture.WaitFor(() =>
-            {
-                var before = list;
-                Thread.Sleep(300);
-                list = _game.Gui.ActiveScreen;
-                return list == before && list.Name == ScreenIndex.CharacterSelectionScreen.ToString();
-            });
+            GameFixture.WaitFor(() => _game.Gui.ActiveScreen?.Name == ScreenIndex.CharacterSelectionScreen.ToString());
         }
 
         /// <summary>
