@@ -44,8 +44,7 @@ namespace Fenmevan.Map
             inObj = GetMapDialogues(adj);
             if (!inObj)
                 inObj = GetMapSwitches(adj);
-            // The result is always false, whether or not an object was triggered.
-            return false;
+            return inObj;
         }
 
         private bool GetMapSwitches(Vector2 tilePosition)
