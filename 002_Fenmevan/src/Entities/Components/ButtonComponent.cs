@@ -66,9 +66,9 @@ namespace Fenmevan.Entities.Components
 
         public void Update(Microsoft.Xna.Framework.GameTime gameTime)
         {
-            // A dead character gets a Revive button. A living one in a pvp or pvpArena map gets a
+            // A dead target gets a Revive button. A living character in a pvp or pvpArena map gets a
             // PvP button unless condition 8014 is present.
-            if (!Character.IsAlive)
+            if (!Target.IsAlive)
             {
                 ButtonType = ButtonType.Revive;
                 UpdateRevive(gameTime);

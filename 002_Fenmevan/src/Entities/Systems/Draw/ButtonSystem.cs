@@ -12,7 +12,8 @@ using Fenmevan.WorldContent;
 namespace Fenmevan.Entities.Systems.Draw
 {
     /// <summary>
-    /// Draws revive buttons with a seconds countdown above player characters.
+    /// Draws the revive button with a seconds countdown, or the PvP button, above the targeted
+    /// player.
     /// </summary>
     public class ButtonSystem : EntityDrawSystem
     {
@@ -58,6 +59,7 @@ namespace Fenmevan.Entities.Systems.Draw
                 
                 button.Update(gameTime);
                 if(button.ButtonType == ButtonType.Revive)  DrawReviveButton(gameTime, button, animation);
+                else if (button.ButtonType == ButtonType.PvP) DrawPvPButton(gameTime, button, animation);
             }
         }
 
