@@ -28,7 +28,8 @@ namespace Fenmevan.Network
         [Size(2)] public const short CP_PING = 1;
         [Size(2)] public const short SP_PING = 2;
 
-        // Client to login server (CP_NAMELOCK also goes to the channel server, CP_CLOSE to any).
+        // Client to login server (CP_NAMELOCK also goes to the channel server, and so do
+        // CP_UPDATE_PASSWORD, CP_UPDATE_EMAIL and CP_VERIFICATION_EMAIL made in game; CP_CLOSE to any).
         [Size(22)] public const short CP_VERSION = 10;
         [Size(5)] public const short CP_GET_LANGUAGE = 11;
         [Size(22)] public const short CP_CHECK_UPDATED_FILES = 12;
