@@ -272,6 +272,7 @@ namespace Fenmevan.Server
                             break;
                         }
                         hero.Id = _nextId++;
+                        GiveKit(hero);
                         session.Account.Heroes.Add(hero);
                         Send(session, Op.SP_NEW_HERO, r => PutHero(r, hero, session.Account.Heroes.Count));
                         break;
@@ -344,8 +345,8 @@ namespace Fenmevan.Server
         }
 
         /// <summary>
-        /// The 68-byte hero record of the character list and SP_NEW_HERO: level 1, no team, quest line 0, the
-        /// appearance the hero was created with, no mount.
+        /// The 68-byte hero record of the character list and SP_NEW_HERO: no team, the hero's level, quest
+        /// line and looks.
         /// </summary>
         static void PutHero(Packet r, Hero hero, int index)
         {
@@ -354,9 +355,18 @@ namespace Fenmevan.Server
             r.PutLong(hero.Id);
             r.PutByte((byte)index);
             r.PutLong(hero.LastPlayed);
-            r.PutShort(1);
-            r.PutByte(0);
+            r.PutShort(hero.Level);
+            r.PutByte(hero.QuestLine);
             r.PutByte(hero.Gender);
+            PutLooks(r, hero);
+        }
+
+        /// <summary>
+        /// The hero's looks as HeroAppearance.SetFromPacket reads them: five parts with their colour, a
+        /// sixth part, no mount.
+        /// </summary>
+        static void PutLooks(Packet r, Hero hero)
+        {
             for (int i = 0; i < 5; i++)
             {
                 r.PutShort(hero.Parts[i]);
@@ -375,7 +385,8 @@ namespace Fenmevan.Server
                         long accountId = packet.GetLong();
                         packet.GetString(64);
                         long heroId = packet.GetLong();
-                        var hero = session.Hero = _accounts.Values.Where(a => a.Id == accountId).SelectMany(a => a.Heroes).First(h => h.Id == heroId);
+                        var account = _accounts.Values.First(a => a.Id == accountId);
+                        var hero = session.Hero = account.Heroes.First(h => h.Id == heroId);
                         Send(session, Op.SP_CHANNEL_CONNECT_OK, r =>
                         {
                             // Time of day in hours, from this machine's clock.
@@ -385,44 +396,28 @@ namespace Fenmevan.Server
                             r.PutByte(hero.X);
                             r.PutByte(hero.Y);
                             r.PutByte(0);
-                            // Stats of a new hero: experience, HP and MP (max, current), six attributes, no points.
-                            foreach (int value in new[] { 100, 0, 100, 100, 50, 50 })
-                                r.PutInt(value);
-                            foreach (int value in new[] { 5, 5, 5, 5, 5, 5, 0, 0, 0 })
-                                r.PutShort(value);
-                            r.PutByte(0);
-                            r.PutFloat(1f);
-                            // Inventory: weight limit 50, no items, nothing equipped.
-                            r.PutShort(50);
+                            // The hero's stats, inventory and spells as it left them.
+                            PutStats(r, hero);
+                            PutInventory(r, hero);
+                            PutSpells(r, hero);
+                            // No friends.
+                            r.PutShort(0);
+                            // No current or completed quests.
                             r.PutShort(0);
                             r.PutShort(0);
-                            // No spells, friends, current or completed quests.
-                            r.PutByte(0);
-                            r.PutShort(0);
-                            r.PutShort(0);
-                            r.PutShort(0);
-                            // Settings: PvP mode and scaling 0, then 8 empty, visible quick slots.
-                            r.PutByte(0);
-                            r.PutByte(0);
-                            r.PutByte(8);
-                            for (int i = 0; i < 8; i++)
-                            {
-                                r.PutByte(0);
-                                r.PutInt(0);
-                                r.PutByte(true);
-                            }
+                            PutSettings(r, hero);
                             // Session: no PK points or PvP state, no reset times.
                             r.PutShort(0);
                             r.PutByte(0);
                             r.PutInt(0);
                             r.PutLong(0);
                             r.PutLong(0);
-                            // No refunds or purchases; account: no nummus, no achievements.
+                            // No refunds or purchases; the account's Nummus and achievements.
                             r.PutByte(0);
                             r.PutShort(0);
-                            r.PutShort(0);
-                            r.PutInt(0);
-                            r.PutInt(0);
+                            r.PutShort(account.Nummus);
+                            r.PutInt((int)account.Achieved);
+                            r.PutInt((int)(account.Achieved >> 32));
                         });
                         break;
                     }
@@ -447,6 +442,11 @@ namespace Fenmevan.Server
                     }
                 case Op.CP_PING:
                     Write(session, BitConverter.GetBytes((short)Op.SP_PING));
+                    break;
+                default:
+                    OnHero(session, packet);
+                    OnItems(session, packet);
+                    OnLists(session, packet);
                     break;
             }
         }
