@@ -108,6 +108,48 @@ namespace Fenmevan.Tests.Server
             GameFixture.WaitFor(() => GameConfig.IsInitialized && Account.Instance.Player?.Entity != null && _game.Screen("ChatScreen") is ChatScreen { ActiveRoom: not 0 });
         }
 
+        /// <summary>
+        /// The HUD's hero button (top left, the hero's face) opens the hero menu; then the entry
+        /// with this message key.
+        /// </summary>
+        protected void HeroMenu(string key)
+        {
+            _game.Tap(Shown(c => c is Button && c.Position == new Point(10, 10)));
+            Press(key);
+        }
+
+        /// <summary>
+        /// The HUD's menu button opens the account menu, whose buttons stand in a row that slides
+        /// sideways; it is slid until the entry with this message key shows, for the caller to tap.
+        /// </summary>
+        protected Control AccountMenu(string key)
+        {
+            _game.Tap(Shown(c => c is Button b && b.Image == GameConfig.Atlas.GetRegion("menu")));
+            var menu = Shown(c => c.Name == "ScrollPanel").BoundingRectangle;
+            var entry = Find(DbManager.FindMessage(key));
+            for (int i = 0; i < 8 && !menu.Contains(entry.BoundingRectangle.Center); i++)
+            {
+                // Slid by the entry's distance from the middle, at most a panel's width at a time.
+                var step = Math.Min(entry.BoundingRectangle.Center.X - menu.Center.X, menu.Width - 10);
+                Swipe(new Vector2(menu.Right - 5, menu.Center.Y), new Vector2(menu.Right - 5 - step, menu.Center.Y));
+            }
+            return entry;
+        }
+
+        /// <summary>
+        /// Logout from the account menu, then sign-in with the form as it was left and Play with the
+        /// hero: a new enter-world.
+        /// </summary>
+        protected void LogOutAndIn()
+        {
+            _game.Tap(AccountMenu("Logout"));
+            Press("OK");
+            Press("Login");
+            Find(_hero);
+            Press("Play");
+            WaitForWorld();
+        }
+
         protected void Swipe(Vector2 from, Vector2 to)
         {
             _game.OnGameThread(() => Touch(from, TouchLocationState.Pressed));

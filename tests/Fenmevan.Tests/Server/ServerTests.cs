@@ -92,18 +92,7 @@ namespace Fenmevan.Tests.Server
             Assert.Equal(start.Y, end.Y);
             Assert.True(end.X > start.X);
 
-            // The menu's buttons stand in a row that slides sideways; Logout is the last.
-            _game.Tap(Shown(c => c is Button b && b.Image == GameConfig.Atlas.GetRegion("menu")));
-            var menu = Shown(c => c.Name == "ScrollPanel").BoundingRectangle;
-            var logout = Find(DbManager.FindMessage("Logout"));
-            for (int i = 0; i < 8 && !menu.Contains(logout.BoundingRectangle.Center); i++)
-                Swipe(new Vector2(menu.Right - 5, menu.Center.Y), new Vector2(0, menu.Center.Y));
-            _game.Tap(logout);
-            Press("OK");
-            Press("Login");
-            Find(_hero);
-            Press("Play");
-            WaitForWorld();
+            LogOutAndIn();
             Assert.Equal(end, Account.Instance.Player.Position);
         }
 

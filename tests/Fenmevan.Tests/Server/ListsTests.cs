@@ -1,0 +1,50 @@
+using Fenmevan.Database;
+using Microsoft.Xna.Framework.Input.Touch;
+using MonoGame.Extended.Gui;
+using MonoGame.Extended.Gui.Controls;
+using Xunit;
+
+namespace Fenmevan.Tests.Server
+{
+    /// <summary>
+    /// The account menu's lists against the stand-in: Achievements, Leaderboard and Bestiary leave
+    /// their wait with the hero's own figures.
+    /// </summary>
+    public class ListsTests : ServerTestBase
+    {
+        public ListsTests(GameFixture game) : base(game)
+        {
+        }
+
+        [Fact]
+        public void AccountMenuListsShowTheHerosOwnFigures()
+        {
+            CreateAccount();
+            CreateHero();
+
+            // Each achievement of the data, with the account's flags from the enter-world.
+            _game.Tap(AccountMenu("Achievements"));
+            foreach (var achievement in DbManager.Achievements)
+                Shown(c => c is Button2 b && b.Text == achievement.name && b.SubText == "Incomplete");
+            Press("Back");
+            Press("Back");
+
+            // The rows become one picture at the first update after they arrive, so the GUI holds
+            // its updates from the tap until they are read.
+            var entry = AccountMenu("LB").BoundingRectangle.Center.ToVector2();
+            _game.OnGameThread(() => Touch(entry, TouchLocationState.Pressed));
+            _game.OnGameThread(() => Touch(entry, TouchLocationState.Released));
+            _game.OnGameThread(_game.Gui.Suspend);
+            var row = Shown(c => c is Label l && l.Text == _hero).Parent;
+            _game.OnGameThread(_game.Gui.Resume);
+            // Rank, name, level and experience.
+            Assert.Equal(new[] { _hero, "1", "0" }, ((StackPanel)row).Items.Skip(1).Select(c => ((Label)c).Text));
+            Press("Back");
+            Press("Back");
+
+            // No kills yet: the table has its headings only.
+            _game.Tap(AccountMenu("Bestiary"));
+            Find(DbManager.FindMessage("KILLS"));
+        }
+    }
+}
