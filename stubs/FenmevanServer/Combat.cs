@@ -105,6 +105,16 @@ namespace Fenmevan.Server
         readonly List<Monster> _monsters = new List<Monster>();
 
         /// <summary>
+        /// The Bestiary's name and level of a kind: the list's.
+        /// </summary>
+        partial void DescribeMonster(int kind, ref string name, ref short level)
+        {
+            var monster = Kinds.FirstOrDefault(k => k.Kind == kind);
+            if (monster != null)
+                (name, level) = (monster.Name, monster.Level);
+        }
+
+        /// <summary>
         /// Puts a monster of that kind on the tile, with a new handle and full HP, and shows it to the heroes
         /// on that map.
         /// </summary>
