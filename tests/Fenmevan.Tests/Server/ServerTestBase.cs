@@ -118,7 +118,7 @@ namespace Fenmevan.Tests.Server
             _game.Tap(Shown(c => c is Button b && b.Image == GameConfig.Atlas.GetRegion("menu")));
             var menu = Shown(c => c.Name == "ScrollPanel").BoundingRectangle;
             var entry = Find(DbManager.FindMessage(key));
-            for (int i = 0; i < 8 && !menu.Contains(entry.BoundingRectangle.Center); i++)
+            for (int i = 0; i < 16 && !menu.Contains(entry.BoundingRectangle.Center); i++)
             {
                 // Slid by the entry's distance from the middle, at most a panel's width at a time.
                 var step = Math.Min(entry.BoundingRectangle.Center.X - menu.Center.X, menu.Width - 10);
