@@ -19,8 +19,9 @@ namespace MonoGame.Extended.Content.Pipeline.BitmapFonts
     }
 
     /// <summary>
-    /// Renders the glyphs with MonoGame's own font processing, kept as plain colour without
-    /// premultiplied alpha because the GUI draws with non-premultiplied blending.
+    /// Renders the glyphs with MonoGame's own font processing, with premultiplied alpha: clear
+    /// around the glyphs both under SpriteBatch's default blending (the splash's loading text)
+    /// and under the GUI's non-premultiplied blending.
     /// </summary>
     [ContentProcessor(DisplayName = "Bitmap Font Processor")]
     public class BitmapFontProcessor : ContentProcessor<FontDescription, BitmapFontContent>
@@ -29,7 +30,7 @@ namespace MonoGame.Extended.Content.Pipeline.BitmapFonts
         {
             var processor = new FontDescriptionProcessor
             {
-                PremultiplyAlpha = false,
+                PremultiplyAlpha = true,
                 TextureFormat = TextureProcessorOutputFormat.Color
             };
             return new BitmapFontContent(processor.Process(input, context));
