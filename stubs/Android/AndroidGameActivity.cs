@@ -16,10 +16,12 @@ namespace Microsoft.Xna.Framework
         private delegate int AttachVirtual(int type, int axes, int buttons, int hats);
         private delegate IntPtr OpenJoystick(int index);
         private delegate int SetVirtualButton(IntPtr joystick, int button, byte value);
+        private delegate void UpdateJoysticks();
 
         private const int GameControllerType = 1, ButtonCount = 15, BackButton = 4;
         private IntPtr _gamePad;
         private SetVirtualButton _setButton;
+        private UpdateJoysticks _update;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -28,8 +30,32 @@ namespace Microsoft.Xna.Framework
         }
 
         /// <summary>
+        /// MonoGame-Android's game pad is there from the start: the virtual one is attached when the
+        /// activity starts, so DesktopGL has opened it by the first Back key.
+        /// </summary>
+        protected override void OnStart()
+        {
+            base.OnStart();
+            AttachGamePad();
+        }
+
+        private void AttachGamePad()
+        {
+            if (_setButton != null)
+                return;
+            var sdl = (IntPtr)typeof(Game).Assembly.GetType("Sdl").GetField("NativeLibrary", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+            T Function<T>(string name) => Marshal.GetDelegateForFunctionPointer<T>(NativeLibrary.GetExport(sdl, name));
+            _gamePad = Function<OpenJoystick>("SDL_JoystickOpen")(Function<AttachVirtual>("SDL_JoystickAttachVirtual")(GameControllerType, 6, ButtonCount, 0));
+            _setButton = Function<SetVirtualButton>("SDL_JoystickSetVirtualButton");
+            _update = Function<UpdateJoysticks>("SDL_JoystickUpdate");
+        }
+
+        /// <summary>
         /// A Back key the activity leaves unhandled holds the game pad's Back button down until it is
-        /// released.
+        /// released. SDL takes a virtual pad's buttons in when it pumps events, once at the start of
+        /// a frame, so a press is taken in at once: a release in the same frame then reaches the pad
+        /// at the next frame's start, after this frame has read the press, as MonoGame-Android keeps
+        /// a Back press until the game has read it.
         /// </summary>
         public override bool DispatchKeyEvent(KeyEvent e)
         {
@@ -37,14 +63,10 @@ namespace Microsoft.Xna.Framework
                 return true;
             if (e.KeyCode != Keycode.Back)
                 return false;
-            if (_setButton == null)
-            {
-                var sdl = (IntPtr)typeof(Game).Assembly.GetType("Sdl").GetField("NativeLibrary", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
-                T Function<T>(string name) => Marshal.GetDelegateForFunctionPointer<T>(NativeLibrary.GetExport(sdl, name));
-                _gamePad = Function<OpenJoystick>("SDL_JoystickOpen")(Function<AttachVirtual>("SDL_JoystickAttachVirtual")(GameControllerType, 6, ButtonCount, 0));
-                _setButton = Function<SetVirtualButton>("SDL_JoystickSetVirtualButton");
-            }
+            AttachGamePad();
             _setButton(_gamePad, BackButton, (byte)(e.Action == KeyEventActions.Down ? 1 : 0));
+            if (e.Action == KeyEventActions.Down)
+                _update();
             return true;
         }
     }
