@@ -4,10 +4,12 @@
 // as touches; typed text, Backspace and Enter (the action key) as the soft keyboard would, into the
 // focused text box while the keyboard is up. It also closes the gaps DesktopGL leaves: the game's
 // view is not in its services, no touches reach the touch panel, Game.Run() blocks, so OnCreate
-// returns only when the game ends, and with no window manager the full-screen window is not put at
-// the screen's corner.
+// returns only when the game ends, with no window manager the full-screen window is not put at
+// the screen's corner, and the X screen does not turn as a phone's does (the window's size is turned
+// in its place).
 using System;
 using System.Collections.Generic;
+using System.Linq.Expressions;
 using System.Reflection;
 using System.Threading;
 using Android.Content;
@@ -16,6 +18,7 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using Fenmevan.Droid;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 
@@ -52,6 +55,7 @@ namespace Fenmevan.AndroidHost
             typeof(Activity1).GetField("_view", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this, view);
 
             new Thread(FeedTouches) { IsBackground = true }.Start();
+            TurnWithTheWindow();
             // Run() does not return, so the rest comes from the window.
             Game.Activated += (s, e) =>
             {
@@ -71,22 +75,53 @@ namespace Fenmevan.AndroidHost
         }
 
         /// <summary>
+        /// A phone turned over turns its screen and the game's window, which fills it, and the game
+        /// reads the new size from GraphicsDevice.DisplayMode, which on MonoGame-Android is the
+        /// window's size. The X screen does not turn, DesktopGL's display mode stays the X screen's and
+        /// SDL holds a full-screen window at that size, so here the window is a plain one that first
+        /// fills the X screen (with no window manager it looks the same), it is turned by changing its
+        /// size, and the display mode is its size.
+        /// </summary>
+        private void TurnWithTheWindow()
+        {
+            var graphics = (GraphicsDeviceManager)Game.Services.GetService<IGraphicsDeviceManager>();
+            var screen = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
+            graphics.PreparingDeviceSettings += (s, e) => e.GraphicsDeviceInformation.PresentationParameters.IsFullScreen = false;
+            graphics.PreferredBackBufferWidth = screen.Width;
+            graphics.PreferredBackBufferHeight = screen.Height;
+            graphics.ApplyChanges();
+
+            var sdl = typeof(Game).Assembly;
+            var displayMode = sdl.GetType("Sdl+Display").GetField("SDL_GetCurrentDisplayMode", BindingFlags.Static | BindingFlags.NonPublic);
+            var windowSize = (Delegate)sdl.GetType("Sdl+Window").GetField("GetSize", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+            var parameters = displayMode.FieldType.GetMethod("Invoke").GetParameters();
+            var mode = Expression.Parameter(parameters[1].ParameterType);
+            displayMode.SetValue(null, Expression.Lambda(displayMode.FieldType, Expression.Block(
+                Expression.Invoke(Expression.Constant(windowSize), Expression.Constant(Game.Window.Handle), Expression.Field(mode, "Width"), Expression.Field(mode, "Height")),
+                Expression.Constant(0)), Expression.Parameter(parameters[0].ParameterType), mode).Compile());
+        }
+
+        /// <summary>
         /// The mouse is the touch screen: DesktopGL hands no touches to the touch panel, so once a frame
         /// the left button's presses, drags and releases go there as MonoGame-Android's view hands on a
-        /// finger's.
+        /// finger's. The place is SDL's mouse state of the window, which follows every motion the
+        /// window gets: Mouse.GetState() takes SDL's global state, which SDL renews only on the input
+        /// device's raw events, so a pointer warped along (as xdotool moves it) stays at the press point.
         /// </summary>
         private void FeedTouches()
         {
             var game = typeof(Game).Assembly;
             var onGameThread = game.GetType("Microsoft.Xna.Framework.Threading").GetMethod("OnUIThread", BindingFlags.Static | BindingFlags.NonPublic, new[] { typeof(Action) });
             var addEvent = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.Static | BindingFlags.NonPublic, new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) });
+            var windowMouse = (Delegate)game.GetType("Sdl+Mouse").GetField("GetState", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
             var touching = false;
             Action touch = () =>
             {
-                var mouse = Mouse.GetState();
-                var down = mouse.LeftButton == ButtonState.Pressed && Game.IsActive;
+                var down = Mouse.GetState().LeftButton == ButtonState.Pressed && Game.IsActive;
+                var place = new object[] { 0, 0 };
+                windowMouse.DynamicInvoke(place);
                 if (down || touching)
-                    addEvent.Invoke(null, new object[] { 1, !down ? TouchLocationState.Released : touching ? TouchLocationState.Moved : TouchLocationState.Pressed, mouse.Position.ToVector2() });
+                    addEvent.Invoke(null, new object[] { 1, !down ? TouchLocationState.Released : touching ? TouchLocationState.Moved : TouchLocationState.Pressed, new Vector2((int)place[0], (int)place[1]) });
                 touching = down;
             };
             while (true)
