@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using Fenmevan.Database;
 using Fenmevan.Tests.Server;
 using Microsoft.Xna.Framework;
 using MonoGame.Extended.Gui.Controls;
@@ -53,6 +52,7 @@ namespace Fenmevan.Tests.Start
             var row = (SliderPanel)Shown(c => c.Name == "ScrollPanel");
             var from = new Vector2(row.BoundingRectangle.Right - 5, row.BoundingRectangle.Center.Y);
 
+            // The row of buttons follows the pointer 160 to the left while the button is held.
             Pointer(from, true);
             for (int i = 1; i <= 4; i++)
                 Pointer(from - new Vector2(40 * i, 0));
@@ -66,6 +66,7 @@ namespace Fenmevan.Tests.Start
             Press("NewAccount");
             Box("Email1");
             var escape = XKeysymToKeycode(Display, EscapeSymbol);
+            // Down and up both come between two frames, so the game takes them in one poll of events.
             _game.OnGameThread(() =>
             {
                 XTestFakeKeyEvent(Display, escape, true, 0);
