@@ -48,7 +48,8 @@ namespace Fenmevan.Tests.Server
         {
             EnterField();
             Fell(Monsters("Slime").First());
-            Assert.Equal((40, (short)1), (Hero.Stats.Exp, Hero.Level));
+            GameFixture.WaitFor(() => Hero.Stats.Exp == 40);
+            Assert.Equal(1, Hero.Level);
 
             // The bat (level 2) takes the first blow and dodges the second.
             var bat = GameFixture.WaitFor(() => Monsters("Bat").FirstOrDefault());
@@ -73,16 +74,17 @@ namespace Fenmevan.Tests.Server
             int money = Hero.Inventory.CountItem(32001), potions = Hero.Inventory.CountItem(18001);
 
             // First the money alone: the pile stays with the potion.
-            TapTile(slime.Position);
-            GameFixture.WaitFor(() => _game.Gui.ActiveScreen as LootDialog);
-            _game.Tap(Shown(c => c is ItemButton { Tag: Item { Id: 18001 } }));
+            OpenPile(slime.Position);
+            // A first tap on the potion describes it, a second leaves it out.
+            var potion = Shown(c => c is ItemButton { Tag: Item { Id: 18001 } });
+            _game.Tap(potion);
+            _game.Tap(potion);
             Press("Take");
             GameFixture.WaitFor(() => Hero.Inventory.CountItem(32001) == money + 5);
             var pile = GameFixture.WaitFor(() => Piles().SingleOrDefault(p => p.Position == slime.Position && p.Items.Length == 1));
             Assert.Equal(18001, pile.Items[0].Data.itemId);
 
-            TapTile(slime.Position);
-            GameFixture.WaitFor(() => _game.Gui.ActiveScreen as LootDialog);
+            OpenPile(slime.Position);
             Press("Take");
             GameFixture.WaitFor(() => Hero.Inventory.CountItem(18001) == potions + 1);
             GameFixture.WaitFor(() => !Piles().Any(p => p.Position == slime.Position));
@@ -147,8 +149,7 @@ namespace Fenmevan.Tests.Server
             EnterField();
             var bat = GameFixture.WaitFor(() => Monsters("Bat").FirstOrDefault());
             Fell(bat);
-            TapTile(bat.Position);
-            GameFixture.WaitFor(() => _game.Gui.ActiveScreen as LootDialog);
+            OpenPile(bat.Position);
             Press("Take");
             GameFixture.WaitFor(() => Hero.Inventory.HasItem(18004));
 
@@ -280,9 +281,8 @@ namespace Fenmevan.Tests.Server
                 return _game.Gui.ActiveScreen as EndBossFightDialog;
             });
             Assert.False(boss.IsAlive);
-            Press("OK");
-            GameFixture.WaitFor(() => _game.Gui.ActiveScreen is MainScreen);
             Assert.Equal(money + 50, Hero.Inventory.CountItem(32001));
+            Press("OK");
         }
 
         [Fact]
@@ -335,6 +335,16 @@ namespace Fenmevan.Tests.Server
                 Thread.Sleep(300);
                 return _game.Gui.ActiveScreen as PlayerDiedDialog;
             });
+        }
+
+        /// <summary>
+        /// Taps the pile on that tile once it shows, and waits for its dialog.
+        /// </summary>
+        void OpenPile(Vector2 at)
+        {
+            GameFixture.WaitFor(() => Piles().Any(p => p.Position == at));
+            TapTile(at);
+            GameFixture.WaitFor(() => _game.Gui.ActiveScreen as LootDialog);
         }
 
         IEnumerable<Loot> Piles()

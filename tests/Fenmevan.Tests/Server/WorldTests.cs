@@ -139,7 +139,8 @@ namespace Fenmevan.Tests.Server
             Assert.Equal(EntityType.NPC, guide.EntityType);
 
             WalkToField();
-            Assert.Equal(2, Monsters("Slime").Count());
+            // Both slimes, the one a test before may have slain back too.
+            GameFixture.WaitFor(() => Monsters("Slime").Count() == 2);
             Assert.All(new[] { "Bat", "Wolf" }, name => Assert.Equal(EntityType.Monster, GameFixture.WaitFor(() => Monsters(name).SingleOrDefault()).EntityType));
             Assert.Equal(EntityType.Boss, GameFixture.WaitFor(() => Monsters("Ogre").SingleOrDefault()).EntityType);
         }
