@@ -330,8 +330,7 @@ namespace Fenmevan.Server
                     if (hero.Hp == 0)
                     {
                         Revive(session);
-                        var entry = Exits.First(e => e.ToMap == Town);
-                        Warp(session, Town, entry.ToX, entry.ToY);
+                        Warp(session, Town, Entry(Town).X, Entry(Town).Y);
                     }
                     break;
                 case Op.CP_REVIVE_POTION:

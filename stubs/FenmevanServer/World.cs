@@ -75,18 +75,17 @@ namespace Fenmevan.Server
                     break;
                 case Op.CP_PRIVATE_WARP:
                     {
-                        // The warp scroll: to the tile an exit of another map leads to.
+                        // The warp scroll: to the map's way in.
                         short mapId = (short)packet.GetInt();
-                        var entry = Exits.FirstOrDefault(e => e.ToMap == mapId);
-                        if (entry.ToMap != 0)
-                            Warp(session, mapId, entry.ToX, entry.ToY);
+                        if (Exits.Any(e => e.ToMap == mapId))
+                            Warp(session, mapId, Entry(mapId).X, Entry(mapId).Y);
                         break;
                     }
                 case Op.CP_MAP_ACTION:
                     {
                         // Action, dialogue or tile id, selection, the object's id or the new tile id, tile.
                         var action = (MapAction)packet.GetByte();
-                        short id = packet.GetShort();
+                        packet.GetShort();
                         packet.GetByte();
                         short tile = packet.GetShort();
                         byte x = packet.GetByte(), y = packet.GetByte();
@@ -106,6 +105,15 @@ namespace Fenmevan.Server
             Unlock,
             Move,
             Switch
+        }
+
+        /// <summary>
+        /// A map's way in: the tile an exit of another map leads to.
+        /// </summary>
+        static (byte X, byte Y) Entry(short mapId)
+        {
+            var exit = Exits.First(e => e.ToMap == mapId);
+            return (exit.ToX, exit.ToY);
         }
 
         /// <summary>
@@ -161,10 +169,7 @@ namespace Fenmevan.Server
             });
             session.OnMap = false;
             if (hero.Hp == 0)
-            {
-                var entry = Exits.First(e => e.ToMap == Town);
-                (hero.Hp, hero.MapId, hero.X, hero.Y) = (hero.MaxHp, Town, entry.ToX, entry.ToY);
-            }
+                (hero.Hp, hero.MapId, (hero.X, hero.Y)) = (hero.MaxHp, Town, Entry(Town));
         }
 
         /// <summary>

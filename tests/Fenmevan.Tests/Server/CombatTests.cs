@@ -126,14 +126,13 @@ namespace Fenmevan.Tests.Server
             FallToTheWolf();
             var died = (PlayerDiedDialog)_game.Gui.ActiveScreen;
             Assert.Contains("Wolf", died.FindControl<Label>("MainLabel").Text);
-            // Struggles shorten the wait until the button revives.
-            var button = Box<Button>("btnRevive");
-            while (button.Text == DbManager.FindMessage("Struggle"))
+            // Struggles (one a second counts) shorten the wait until the button revives.
+            for (int i = 0; i < 12 && Box<Button>("btnRevive").Text == DbManager.FindMessage("Struggle"); i++)
             {
-                _game.Tap(button);
+                _game.Tap(Box<Button>("btnRevive"));
                 Thread.Sleep(1000);
             }
-            _game.Tap(button);
+            _game.Tap(Box<Button>("btnRevive"));
             GameFixture.WaitFor(() => Hero.IsAlive && _game.Gui.ActiveScreen is MainScreen);
             Assert.Equal(14, Hero.MapId);
 

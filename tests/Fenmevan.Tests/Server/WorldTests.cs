@@ -1,5 +1,6 @@
 using Fenmevan.Database;
 using Fenmevan.Entities;
+using Fenmevan.Gui.Controls;
 using Fenmevan.Gui.GuiScreens;
 using Fenmevan.Map;
 using Fenmevan.Network;
@@ -78,6 +79,22 @@ namespace Fenmevan.Tests.Server
             // The town was shown before, and the hero shows once in it.
             _game.OnGameThread(() => { });
             Assert.Single(Renderer.World.EntityManager.Entities, e => e.Tag == Account.Instance.Player);
+        }
+
+        [Fact]
+        public void WarpScrollTakesTheHeroToTheMapPicked()
+        {
+            CreateAccount();
+            CreateHero();
+            HeroMenu("Inventory");
+            _game.Tap(Shown(c => c is ItemButton { Tag: Item { Id: 18013 } } && c.Parent?.Name == "InventoryPanel"));
+            Press("Use");
+            _game.Tap(Find("Field"));
+            Press("OK");
+
+            GameFixture.WaitFor(() => Account.Instance.Player.MapId == 14 && GameConfig.IsInitialized);
+            Assert.Equal(new Vector2(10, 15) * GameConfig.PixelSize, Account.Instance.Player.Position);
+            GameFixture.WaitFor(() => !Account.Instance.Player.Inventory.HasItem(18013));
         }
 
         [Fact]
