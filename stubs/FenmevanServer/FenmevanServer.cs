@@ -115,6 +115,8 @@ namespace Fenmevan.Server
             {
                 lock (_lock)
                 {
+                    LeaveChat(session);
+                    TellFriends(session, Op.SP_FRIEND_DISCONNECTED);
                     _sessions.Remove(session);
                     foreach (var room in _rooms.Values)
                         room.Remove(session);
@@ -326,6 +328,9 @@ namespace Fenmevan.Server
                         });
                         break;
                     }
+                default:
+                    OnAccount(session, packet);
+                    break;
             }
         }
 
@@ -376,6 +381,7 @@ namespace Fenmevan.Server
                         packet.GetString(64);
                         long heroId = packet.GetLong();
                         var hero = session.Hero = _accounts.Values.Where(a => a.Id == accountId).SelectMany(a => a.Heroes).First(h => h.Id == heroId);
+                        TellFriends(session, Op.SP_FRIEND_CONNECTED);
                         Send(session, Op.SP_CHANNEL_CONNECT_OK, r =>
                         {
                             // Time of day in hours, from this machine's clock.
@@ -396,9 +402,9 @@ namespace Fenmevan.Server
                             r.PutShort(50);
                             r.PutShort(0);
                             r.PutShort(0);
-                            // No spells, friends, current or completed quests.
+                            // No spells; the friends; no current or completed quests.
                             r.PutByte(0);
-                            r.PutShort(0);
+                            PutFriends(r, hero);
                             r.PutShort(0);
                             r.PutShort(0);
                             // Settings: PvP mode and scaling 0, then 8 empty, visible quick slots.
@@ -448,6 +454,10 @@ namespace Fenmevan.Server
                 case Op.CP_PING:
                     Write(session, BitConverter.GetBytes((short)Op.SP_PING));
                     break;
+                default:
+                    OnAccount(session, packet);
+                    OnPlayers(session, packet);
+                    break;
             }
         }
 
@@ -475,12 +485,15 @@ namespace Fenmevan.Server
                     {
                         // Room 0 is none: (room, 0) joins, (0, room) leaves, (new, old) moves.
                         int enter = packet.GetInt(), exit = packet.GetInt();
-                        if (exit != 0)
-                            Room(exit).Remove(session);
+                        if (exit != 0 && Room(exit).Remove(session))
+                            TellRoom(session, exit, Op.SP_PLAYER_LEFT_CHAT);
                         if (enter != 0)
                         {
                             if (!Room(enter).Contains(session))
+                            {
                                 Room(enter).Add(session);
+                                TellRoom(session, enter, Op.SP_PLAYER_JOINED_CHAT);
+                            }
                             Send(session, Op.SP_JOIN_ROOM_OK, r => r.PutInt(enter));
                         }
                         else
@@ -523,6 +536,9 @@ namespace Fenmevan.Server
                             });
                         break;
                     }
+                default:
+                    OnChatRooms(session, packet);
+                    break;
             }
         }
     }

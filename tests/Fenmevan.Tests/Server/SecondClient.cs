@@ -89,6 +89,35 @@ namespace Fenmevan.Tests.Server
             Chat.Expect(Op.SP_CHAT_CONNECT_OK);
         }
 
+        /// <summary>
+        /// Joins a chat room as the chat screen does, and waits for the stand-in's answer.
+        /// </summary>
+        public void JoinRoom(int roomId)
+        {
+            Chat.Send(Op.CP_CHANGE_ROOM, p =>
+            {
+                p.PutInt(roomId);
+                p.PutInt(0);
+            });
+            Chat.Expect(Op.SP_JOIN_ROOM_OK);
+        }
+
+        /// <summary>
+        /// Says a line in a chat room, as the room's text box sends it.
+        /// </summary>
+        public void Say(int roomId, string text)
+        {
+            Chat.Send(Op.CP_CHAT, p =>
+            {
+                p.PutString(Name, 12);
+                p.PutInt(roomId);
+                // Type 10: a chat line.
+                p.PutByte(10);
+                p.PutByte((byte)text.Length);
+                p.PutString(text);
+            });
+        }
+
         public void Dispose()
         {
             Channel?.Dispose();

@@ -27,6 +27,10 @@ namespace Fenmevan.Tests.Server
     public abstract class ServerTestBase : IDisposable
     {
         protected const string Password = "secret1";
+        /// <summary>
+        /// The local chat room of map 13, where new heroes start.
+        /// </summary>
+        protected const int LocalRoom = -13;
 
         protected readonly GameFixture _game;
         protected readonly string _email = Guid.NewGuid().ToString("N").Substring(0, 10) + "@fenmevan.test";
@@ -106,6 +110,42 @@ namespace Fenmevan.Tests.Server
         protected void WaitForWorld()
         {
             GameFixture.WaitFor(() => GameConfig.IsInitialized && Account.Instance.Player?.Entity != null && _game.Screen("ChatScreen") is ChatScreen { ActiveRoom: not 0 });
+        }
+
+        /// <summary>
+        /// The HUD's chat button opens the chat on its active room.
+        /// </summary>
+        protected void OpenChat()
+        {
+            _game.Tap(Shown(c => c is Button b && b.Image == GameConfig.Atlas.GetRegion("chat-icon")));
+        }
+
+        /// <summary>
+        /// A second hero in the local room, then this player's new account and hero in the world, the
+        /// chat open on the local room's tab.
+        /// </summary>
+        protected SecondClient MeetAnotherHero()
+        {
+            var other = new SecondClient(GameConfig.LoginPort);
+            other.JoinRoom(LocalRoom);
+            CreateAccount();
+            CreateHero();
+            OpenChat();
+            _game.Tap(Box<ToggleButton>(LocalRoom.ToString()));
+            return other;
+        }
+
+        /// <summary>
+        /// Waits for the name in the user list of the room shown.
+        /// </summary>
+        protected Control Listed(string name)
+        {
+            return Shown(c => IsListing(c, name));
+        }
+
+        protected static bool IsListing(Control control, string name)
+        {
+            return control is Label l && l.Text == name && l.Parent?.Parent is CharListControl;
         }
 
         protected void Swipe(Vector2 from, Vector2 to)

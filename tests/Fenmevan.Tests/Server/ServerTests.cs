@@ -113,7 +113,7 @@ namespace Fenmevan.Tests.Server
             CreateAccount();
             CreateHero();
 
-            _game.Tap(Shown(c => c is Button b && b.Image == GameConfig.Atlas.GetRegion("chat-icon")));
+            OpenChat();
             Enter(Box("Message"), "hello room");
             Shown(c => c is ChatLabel l && l.Name == _hero && l.Text == "hello room");
         }

@@ -1,0 +1,125 @@
+using Fenmevan.Database;
+using Fenmevan.Gui.GuiScreens;
+using Fenmevan.Network;
+using Fenmevan.Utils.Const;
+using Fenmevan.WorldContent;
+using MonoGame.Extended.Gui.Controls;
+using Xunit;
+
+namespace Fenmevan.Tests.Server
+{
+    /// <summary>
+    /// Account upkeep against the stand-in: password recovery, e-mail and password changes, the
+    /// verification e-mail, and a language pack downloaded at the sign-in form.
+    /// </summary>
+    public class AccountTests : ServerTestBase
+    {
+        public AccountTests(GameFixture game) : base(game)
+        {
+        }
+
+        [Fact]
+        public void ForgottenPasswordOfAKnownEmailIsMailed()
+        {
+            CreateAccount();
+            Press("Logout");
+            // The recovery connects only with a password in the form, so one is typed first.
+            Retype(Box("Password"), "forgotten");
+            Press("ForgotPassword");
+
+            Find(DbManager.FindMessage("PasswordEmailSent"));
+            Press("OK");
+
+            // With the password the mail tells, the player signs in.
+            Retype(Box("Password"), Password);
+            Press("Login");
+            GameFixture.WaitFor(() => Account.Instance.Name == _email);
+        }
+
+        [Fact]
+        public void RecoveryOfAnUnknownEmailIsRefused()
+        {
+            using var login = new SecondClient.Connection(GameConfig.LoginPort);
+            login.Send(Op.CP_RECOVER_PASSWORD, p => p.PutString("nobody-" + _email, 56));
+
+            Assert.Equal((byte)MsgType.AccountNotFound, login.Expect(Op.SP_MESSAGE).GetByte());
+        }
+
+        [Fact]
+        public void EmailAndPasswordChangeOnTheAccountScreenAndTheNextSignInTakesThem()
+        {
+            // An account with a hero, made by the script, its hero out of the world again.
+            var account = new SecondClient(GameConfig.LoginPort);
+            account.Dispose();
+            Enter(Box("Email"), account.Email);
+            Enter(Box("Password"), SecondClient.Password);
+            Press("Login");
+            Press("Account");
+
+            foreach (var (change, value, answer) in new[] { ("ChangeEmail", _email, "EmailChanged"), ("ChangePassword", Password, "PasswordChanged") })
+            {
+                Press(change);
+                foreach (var name in new[] { "Info1", "Info2" })
+                    Enter(Box(name), value);
+                Press("OK");
+                Find(DbManager.FindMessage(answer));
+                Press("OK");
+            }
+
+            Press("ResendEmail");
+            Find(DbManager.FindMessage("EmailSent"));
+            Press("OK");
+
+            FenmevanClient.Login.Disconnect();
+            Retype(Box("Email"), _email);
+            Retype(Box("Password"), Password);
+            Press("Login");
+            GameFixture.WaitFor(() => Account.Instance.Name == _email);
+            Find(DbManager.FindMessage("Play"));
+        }
+
+        [Fact]
+        public void AccountRequestsInGameChangeTheHerosAccountAndTheOldPasswordIsRefused()
+        {
+            using var hero = new SecondClient(GameConfig.LoginPort);
+            using var other = new SecondClient(GameConfig.LoginPort);
+
+            hero.Channel.Send(Op.CP_UPDATE_EMAIL, p => p.PutString(other.Email, 64));
+            Assert.Equal((byte)MsgType.AccountAlreadyExists, hero.Channel.Expect(Op.SP_MESSAGE).GetByte());
+            hero.Channel.Send(Op.CP_UPDATE_PASSWORD, p => p.PutString("secret9", 64));
+            Assert.Equal((byte)MsgType.PasswordChanged, hero.Channel.Expect(Op.SP_MESSAGE).GetByte());
+
+            foreach (var (password, answer) in new[] { (SecondClient.Password, Op.SP_MESSAGE), ("secret9", Op.SP_LOGINOK) })
+            {
+                using var login = new SecondClient.Connection(GameConfig.LoginPort);
+                login.Send(Op.CP_LOGIN, p =>
+                {
+                    p.PutString(hero.Email, 64);
+                    p.PutString(password, 64);
+                });
+                login.Expect(answer);
+            }
+        }
+
+        [Fact]
+        public void PortugueseIsDownloadedAndKeptAndEnglishComesBack()
+        {
+            _game.Tap(Shown(c => c.Name == "LanguageLabel"));
+            _game.Tap(Find("Português"));
+            Press("OK");
+
+            GameFixture.WaitFor(() => GameConfig.Language == Languages.pt);
+            Assert.Equal("Entrar", DbManager.FindMessage("Login"));
+            Find("Entrar");
+            Assert.True(DbManager.LanguageManager.HasLanguage(Languages.pt));
+            Assert.Contains("Bola de fogo", DbManager.Spells.Select(s => s.name));
+
+            // English is installed: the switch back stays local.
+            _game.Tap(Shown(c => c.Name == "LanguageLabel"));
+            _game.Tap(Find("English"));
+            Press("OK");
+            GameFixture.WaitFor(() => GameConfig.Language == Languages.en);
+            Find(DbManager.FindMessage("Login"));
+        }
+    }
+}
