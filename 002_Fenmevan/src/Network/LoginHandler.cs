@@ -189,7 +189,7 @@ namespace Fenmevan.Network
                 dialog.Hide();
                 LoginScreen screen = (LoginScreen)GuiSystem.Screens.GetScreen(ScreenIndex.SignInScreen.ToString());
                 screen.OnChangeLanguage(currentLang);
-                GuiSystem.ActiveScreen = screen;
+                screen.Show();
 
             }
 

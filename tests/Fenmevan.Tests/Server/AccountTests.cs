@@ -48,12 +48,7 @@ namespace Fenmevan.Tests.Server
         [Fact]
         public void EmailAndPasswordChangeOnTheAccountScreenAndTheNextSignInTakesThem()
         {
-            // An account with a hero, made by the script, its hero out of the world again.
-            var account = new SecondClient(GameConfig.LoginPort);
-            account.Dispose();
-            Enter(Box("Email"), account.Email);
-            Enter(Box("Password"), SecondClient.Password);
-            Press("Login");
+            SignInToAnAccountWithAHero();
             Press("Account");
 
             foreach (var (change, value, answer) in new[] { ("ChangeEmail", _email, "EmailChanged"), ("ChangePassword", Password, "PasswordChanged") })
@@ -104,22 +99,69 @@ namespace Fenmevan.Tests.Server
         [Fact]
         public void PortugueseIsDownloadedAndKeptAndEnglishComesBack()
         {
-            _game.Tap(Shown(c => c.Name == "LanguageLabel"));
-            _game.Tap(Find("Português"));
-            Press("OK");
+            // As at a first start, no pack is installed.
+            DbManager.LanguageManager.DeleteLanguages();
+            ChooseLanguage("Português");
 
-            GameFixture.WaitFor(() => GameConfig.Language == Languages.pt);
-            Assert.Equal("Entrar", DbManager.FindMessage("Login"));
+            Find("Idioma : Português");
             Find("Entrar");
-            Assert.True(DbManager.LanguageManager.HasLanguage(Languages.pt));
             Assert.Contains("Bola de fogo", DbManager.Spells.Select(s => s.name));
+            // The next start reads the pack kept on disk.
+            DbManager.LoadFiles(p => true);
+            Assert.Equal((Languages.pt, "Entrar"), (GameConfig.Language, DbManager.FindMessage("Login")));
 
             // English is installed: the switch back stays local.
-            _game.Tap(Shown(c => c.Name == "LanguageLabel"));
-            _game.Tap(Find("English"));
-            Press("OK");
+            ChooseLanguage("English");
             GameFixture.WaitFor(() => GameConfig.Language == Languages.en);
             Find(DbManager.FindMessage("Login"));
+        }
+
+        [Fact]
+        public void AccountScreenChangesThePasswordInAnotherLanguage()
+        {
+            ChooseLanguage("Português");
+            GameFixture.WaitFor(() => GameConfig.Language == Languages.pt);
+            try
+            {
+                SignInToAnAccountWithAHero();
+                Press("Account");
+                Press("ChangePassword");
+                foreach (var name in new[] { "Info1", "Info2" })
+                    Enter(Box(name), Password);
+                Press("OK");
+                Find(DbManager.FindMessage("PasswordChanged"));
+                Press("OK");
+            }
+            finally
+            {
+                FenmevanClient.Login.Disconnect();
+                ChooseLanguage("English");
+                GameFixture.WaitFor(() => GameConfig.Language == Languages.en);
+            }
+        }
+
+        /// <summary>
+        /// The sign-in form's language label, the language picked and confirmed.
+        /// </summary>
+        void ChooseLanguage(string name)
+        {
+            _game.Tap(Shown(c => c.Name == "LanguageLabel"));
+            _game.Tap(Find(name));
+            Press("OK");
+        }
+
+        /// <summary>
+        /// Signs in on the form to an account made by the script, whose hero is out of the world
+        /// again: the home screen opens.
+        /// </summary>
+        void SignInToAnAccountWithAHero()
+        {
+            var account = new SecondClient(GameConfig.LoginPort);
+            account.Dispose();
+            Enter(Box("Email"), account.Email);
+            Enter(Box("Password"), SecondClient.Password);
+            Press("Login");
+            Find(DbManager.FindMessage("Play"));
         }
     }
 }

@@ -276,9 +276,9 @@ namespace Fenmevan.Gui.Dialogs
             var txtBox1 = FindControl<TextBox>("Info1");
             var txtBox2 = FindControl<TextBox>("Info2");
 
-            // info is compared with the looked-up "Email" and "Password" messages. If it matches
-            // neither, nothing is sent, yet the panel below still switches to the update notice.
-            if (info == DbManager.FindMessage("Email"))
+            // info is the "Email" or "Password" key the panel was opened with. If it is neither,
+            // nothing is sent, yet the panel below still switches to the update notice.
+            if (info == "Email")
             {
                 string email1 = txtBox1.Text;
                 string email2 = txtBox2.Text;
@@ -313,7 +313,7 @@ namespace Fenmevan.Gui.Dialogs
 
                 Send.CP_UPDATE_EMAIL(email1);
             }
-            else if (info == DbManager.FindMessage("Password"))
+            else if (info == "Password")
             {
                 string password1 = txtBox1.Text;
                 string password2 = txtBox2.Text;

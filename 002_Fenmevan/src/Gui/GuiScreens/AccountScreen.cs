@@ -344,11 +344,9 @@ namespace Fenmevan.Gui.GuiScreens
             var _control1 = FindControl<TextBox>("Info1");
             var _control2 = FindControl<TextBox>("Info2");
 
-            // The dialog passes the raw "Email" or "Password" key, but this compares it against
-            // the localized message text, so a branch runs only when that text equals the key.
-            // When neither branch matches, nothing is sent and the code still falls through to the
-            // "AccountUpdate" confirmation.
-            if(info == DbManager.FindMessage("Email"))
+            // The dialog passes the raw "Email" or "Password" key. When neither branch matches,
+            // nothing is sent and the code still falls through to the "AccountUpdate" confirmation.
+            if(info == "Email")
             {
                 string info1 = _control1.Text.Trim();
                 string info2 = _control2.Text.Trim();
@@ -377,7 +375,7 @@ namespace Fenmevan.Gui.GuiScreens
                 _tempInfo = info1;
                 Send.CP_UPDATE_EMAIL(info1);
             }
-            else if(info == DbManager.FindMessage("Password"))
+            else if(info == "Password")
             {
                 string info1 = _control1.Text.Trim();
                 string info2 = _control2.Text.Trim();
