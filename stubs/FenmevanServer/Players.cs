@@ -42,7 +42,11 @@ namespace Fenmevan.Server
                         long id = packet.GetLong();
                         var friend = _accounts.Values.SelectMany(a => a.Heroes).FirstOrDefault(h => h.Id == id);
                         if (friend != null && !session.Hero.Friends.Contains(friend))
+                        {
                             session.Hero.Friends.Add(friend);
+                            // The first friend is an achievement (earned once).
+                            Achieve(session, 2);
+                        }
                         break;
                     }
                 case Op.CP_UNFRIEND:

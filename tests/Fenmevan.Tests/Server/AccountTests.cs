@@ -4,6 +4,7 @@ using Fenmevan.Network;
 using Fenmevan.Utils.Const;
 using Fenmevan.WorldContent;
 using MonoGame.Extended.Gui.Controls;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace Fenmevan.Tests.Server
@@ -23,8 +24,8 @@ namespace Fenmevan.Tests.Server
         {
             CreateAccount();
             Press("Logout");
-            // The recovery connects only with a password in the form, so one is typed first.
-            Retype(Box("Password"), "forgotten");
+            // A player who forgot the password has none in the form.
+            Retype(Box("Password"), "");
             Press("ForgotPassword");
 
             Find(DbManager.FindMessage("PasswordEmailSent"));
@@ -117,6 +118,14 @@ namespace Fenmevan.Tests.Server
         }
 
         [Fact]
+        public void PortuguesePackHoldsEveryRowOfTheEnglishData()
+        {
+            // In Portuguese a row the pack lacks is missing, and a message key missing throws.
+            foreach (var name in new[] { "messages", "items", "abilities", "spells", "achievements", "dialogues", "conditions" })
+                Assert.Equal(Rows(name, "en"), Rows(name, "pt"));
+        }
+
+        [Fact]
         public void AccountScreenChangesThePasswordInAnotherLanguage()
         {
             ChooseLanguage("Português");
@@ -138,6 +147,17 @@ namespace Fenmevan.Tests.Server
                 ChooseLanguage("English");
                 GameFixture.WaitFor(() => GameConfig.Language == Languages.en);
             }
+        }
+
+        /// <summary>
+        /// The keys of a data file beside the stand-in: the message keys, or each row's id (its first
+        /// field).
+        /// </summary>
+        static IEnumerable<string> Rows(string name, string language)
+        {
+            var text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", name + "-" + language + ".txt"));
+            var data = JsonNode.Parse(text.Substring(text.IndexOf('\n') + 1));
+            return data is JsonObject messages ? messages.Select(m => m.Key) : data.AsArray().Select(r => r.AsObject().First().Value.ToString());
         }
 
         /// <summary>

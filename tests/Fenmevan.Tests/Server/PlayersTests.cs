@@ -35,6 +35,9 @@ namespace Fenmevan.Tests.Server
             using var other = MeetAnotherHero();
             _game.Tap(Listed(other.Name));
             Press("AddFriend");
+            // The first friend earns its achievement.
+            Find(DbManager.FindAchievement(2).name);
+            Press("OK");
             Find(DbManager.FindMessage("Unfriend"));
             Press("Close");
 
@@ -47,40 +50,22 @@ namespace Fenmevan.Tests.Server
             other.Channel.Send(Op.CP_GET_PLAYER_APPEARANCE, p => p.PutString(_hero, 12));
             Assert.Equal(Account.Instance.Player.Handle, other.Channel.Expect(Op.SP_RETURN_PLAYER_APPEARANCE).GetInt());
 
-            SignInAgain();
+            LogOutAndIn();
             Assert.Equal(_hero, other.Channel.Expect(Op.SP_FRIEND_DISCONNECTED).GetString(12));
-            Press("Play");
-            WaitForWorld();
             Assert.Equal(_hero, other.Channel.Expect(Op.SP_FRIEND_CONNECTED).GetString(12));
             Assert.True(Account.Instance.Player.FriendList[other.Name]);
 
             other.Dispose();
             GameFixture.WaitFor(() => !Account.Instance.Player.FriendList[other.Name]);
-            _game.Tap(Shown(c => c is Button b && b.Image == GameConfig.Atlas.GetRegion("menu")));
-            Press("Friends");
+            _game.Tap(AccountMenu("Friends"));
             _game.Tap(Find(other.Name));
             // The card of a hero out of the world: no whisper.
             Assert.False(Find(DbManager.FindMessage("Message")).IsEnabled);
             Press("Unfriend");
             Press("Close");
 
-            SignInAgain();
-            Press("Play");
-            WaitForWorld();
+            LogOutAndIn();
             Assert.Empty(Account.Instance.Player.FriendList);
-        }
-
-        /// <summary>
-        /// Leaves the world as the Back key's logout does, every connection closed and the sign-in form
-        /// back with the account's e-mail and password, then signs in again: the home screen opens.
-        /// </summary>
-        void SignInAgain()
-        {
-            FenmevanClient.Chat.Disconnect();
-            FenmevanClient.Channel.Disconnect();
-            FenmevanClient.Login.Disconnect();
-            Press("Login");
-            Find(DbManager.FindMessage("Play"));
         }
     }
 }
