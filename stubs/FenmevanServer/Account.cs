@@ -1,6 +1,6 @@
-// Account upkeep and languages: password recovery, e-mail and password changes, the verification e-mail
-// (the stand-in sends no mail; it prints what it would send), and the language packs the sign-in form
-// downloads.
+// Stand-in for the game's servers (not the real servers): account upkeep and languages. It answers password
+// recovery, e-mail and password changes and the verification e-mail (it sends no mail: it prints what it would
+// send), and sends the language packs the sign-in form downloads.
 using Fenmevan.Network;
 using Fenmevan.Utils.Const;
 using System;

@@ -1,4 +1,5 @@
-// The chat beyond the main flow: who comes and goes in a room, whisper rooms, and the /time command.
+// Stand-in for the game's servers (not the real servers): the chat beyond the main flow. It tells a room who
+// comes and goes, keeps whisper rooms between two heroes and answers /time.
 using Fenmevan.Network;
 using System;
 using System.Linq;

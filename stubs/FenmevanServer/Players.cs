@@ -1,4 +1,5 @@
-// Other players: a player's card, and friends kept per hero and told when a friend enters or leaves the world.
+// Stand-in for the game's servers (not the real servers): other players. It answers a player's card and keeps
+// friends per hero, telling them when a friend enters or leaves the world.
 using Fenmevan.Network;
 using System;
 using System.Collections.Generic;

@@ -66,8 +66,13 @@ namespace Fenmevan.Tests.Server
             Find(DbManager.FindMessage("EmailSent"));
             Press("OK");
 
+            // The old password is refused, the new one signs in.
             FenmevanClient.Login.Disconnect();
             Retype(Box("Email"), _email);
+            Retype(Box("Password"), SecondClient.Password);
+            Press("Login");
+            Find(DbManager.FindMessage("UsernameOrPasswordIncorrect1"));
+            Press("OK");
             Retype(Box("Password"), Password);
             Press("Login");
             GameFixture.WaitFor(() => Account.Instance.Name == _email);
@@ -75,26 +80,33 @@ namespace Fenmevan.Tests.Server
         }
 
         [Fact]
-        public void AccountRequestsInGameChangeTheHerosAccountAndTheOldPasswordIsRefused()
+        public void AccountDialogInGameRefusesATakenEmailAndChangesEmailAndPassword()
         {
-            using var hero = new SecondClient(GameConfig.LoginPort);
             using var other = new SecondClient(GameConfig.LoginPort);
+            CreateAccount();
+            CreateHero();
+            _game.Tap(AccountMenu("Account"));
 
-            hero.Channel.Send(Op.CP_UPDATE_EMAIL, p => p.PutString(other.Email, 64));
-            Assert.Equal((byte)MsgType.AccountAlreadyExists, hero.Channel.Expect(Op.SP_MESSAGE).GetByte());
-            hero.Channel.Send(Op.CP_UPDATE_PASSWORD, p => p.PutString("secret9", 64));
-            Assert.Equal((byte)MsgType.PasswordChanged, hero.Channel.Expect(Op.SP_MESSAGE).GetByte());
-
-            foreach (var (password, answer) in new[] { (SecondClient.Password, Op.SP_MESSAGE), ("secret9", Op.SP_LOGINOK) })
+            // A refused e-mail opens the e-mail form again.
+            Press("ChangeEmail");
+            var email = "new-" + _email;
+            foreach (var (value, answer) in new[] { (other.Email, "AccountAlreadyExists"), (email, "EmailChanged") })
             {
-                using var login = new SecondClient.Connection(GameConfig.LoginPort);
-                login.Send(Op.CP_LOGIN, p =>
-                {
-                    p.PutString(hero.Email, 64);
-                    p.PutString(password, 64);
-                });
-                login.Expect(answer);
+                foreach (var name in new[] { "Info1", "Info2" })
+                    Enter(Box(name), value);
+                Press("OK");
+                Find(DbManager.FindMessage(answer));
+                Press("OK");
             }
+            Assert.Equal(email, Account.Instance.Name);
+
+            Press("ChangePassword");
+            foreach (var name in new[] { "Info1", "Info2" })
+                Enter(Box(name), "secret9");
+            Press("OK");
+            Find(DbManager.FindMessage("PasswordChanged"));
+            Press("OK");
+            Assert.Equal("secret9", Account.Instance.Password);
         }
 
         [Fact]
