@@ -117,6 +117,8 @@ namespace Fenmevan.Server
                 lock (_lock)
                 {
                     Leave(session);
+                    LeaveChat(session);
+                    TellFriends(session, Op.SP_FRIEND_DISCONNECTED);
                     _sessions.Remove(session);
                     foreach (var room in _rooms.Values)
                         room.Remove(session);
@@ -329,6 +331,9 @@ namespace Fenmevan.Server
                         });
                         break;
                     }
+                default:
+                    OnAccount(session, packet);
+                    break;
             }
         }
 
@@ -389,6 +394,7 @@ namespace Fenmevan.Server
                         long heroId = packet.GetLong();
                         var account = _accounts.Values.First(a => a.Id == accountId);
                         var hero = session.Hero = account.Heroes.First(h => h.Id == heroId);
+                        TellFriends(session, Op.SP_FRIEND_CONNECTED);
                         Send(session, Op.SP_CHANNEL_CONNECT_OK, r =>
                         {
                             // Time of day in hours, from this machine's clock.
@@ -402,8 +408,7 @@ namespace Fenmevan.Server
                             PutStats(r, hero);
                             PutInventory(r, hero);
                             PutSpells(r, hero);
-                            // No friends.
-                            r.PutShort(0);
+                            PutFriends(r, hero);
                             // No current or completed quests.
                             r.PutShort(0);
                             r.PutShort(0);
@@ -454,6 +459,8 @@ namespace Fenmevan.Server
                     OnHero(session, packet);
                     OnItems(session, packet);
                     OnLists(session, packet);
+                    OnAccount(session, packet);
+                    OnPlayers(session, packet);
                     OnWorld(session, packet);
                     OnCombat(session, packet);
                     OnLoot(session, packet);
@@ -485,12 +492,15 @@ namespace Fenmevan.Server
                     {
                         // Room 0 is none: (room, 0) joins, (0, room) leaves, (new, old) moves.
                         int enter = packet.GetInt(), exit = packet.GetInt();
-                        if (exit != 0)
-                            Room(exit).Remove(session);
+                        if (exit != 0 && Room(exit).Remove(session))
+                            TellRoom(session, exit, Op.SP_PLAYER_LEFT_CHAT);
                         if (enter != 0)
                         {
                             if (!Room(enter).Contains(session))
+                            {
                                 Room(enter).Add(session);
+                                TellRoom(session, enter, Op.SP_PLAYER_JOINED_CHAT);
+                            }
                             Send(session, Op.SP_JOIN_ROOM_OK, r => r.PutInt(enter));
                         }
                         else
@@ -533,6 +543,9 @@ namespace Fenmevan.Server
                             });
                         break;
                     }
+                default:
+                    OnChatRooms(session, packet);
+                    break;
             }
         }
     }

@@ -126,13 +126,15 @@ namespace Fenmevan.Tests.Server
             FallToTheWolf();
             var died = (PlayerDiedDialog)_game.Gui.ActiveScreen;
             Assert.Contains("Wolf", died.FindControl<Label>("MainLabel").Text);
-            // Struggles (one a second counts) shorten the wait until the button revives.
-            for (int i = 0; i < 12 && Box<Button>("btnRevive").Text == DbManager.FindMessage("Struggle"); i++)
+            // Struggles (one a second counts) shorten the wait, then the same button revives.
+            GameFixture.WaitFor(() =>
             {
-                _game.Tap(Box<Button>("btnRevive"));
+                if (Hero.IsAlive)
+                    return true;
+                _game.Tap(died.FindControl<Button>("btnRevive"));
                 Thread.Sleep(1000);
-            }
-            _game.Tap(Box<Button>("btnRevive"));
+                return false;
+            }, 20);
             GameFixture.WaitFor(() => Hero.IsAlive && _game.Gui.ActiveScreen is MainScreen);
             Assert.Equal(14, Hero.MapId);
 
@@ -314,12 +316,7 @@ namespace Fenmevan.Tests.Server
         void Fell(Monster monster)
         {
             while (monster.IsAlive)
-            {
-                int hp = monster.Stats.Hp;
-                var misses = monster.Entity.Get<RisingTextComponent>().GetTexts().Count(t => t.Text == "Miss!");
-                TapTile(monster.Position);
-                GameFixture.WaitFor(() => monster.Stats.Hp != hp || monster.Entity.Get<RisingTextComponent>().GetTexts().Count(t => t.Text == "Miss!") != misses);
-            }
+                Blow(monster);
         }
 
         /// <summary>
@@ -328,12 +325,22 @@ namespace Fenmevan.Tests.Server
         void FallToTheWolf()
         {
             var wolf = GameFixture.WaitFor(() => Monsters("Wolf").FirstOrDefault());
-            GameFixture.WaitFor(() =>
-            {
-                TapTile(wolf.Position);
-                Thread.Sleep(300);
-                return _game.Gui.ActiveScreen as PlayerDiedDialog;
-            });
+            while (Hero.IsAlive)
+                Blow(wolf);
+            GameFixture.WaitFor(() => _game.Gui.ActiveScreen as PlayerDiedDialog);
+        }
+
+        /// <summary>
+        /// One tap on the monster, and its whole answer: a miss, or the hit and, while it stands, its
+        /// blow back.
+        /// </summary>
+        void Blow(Monster monster)
+        {
+            int hp = monster.Stats.Hp, heroHp = Hero.Stats.Hp;
+            var texts = monster.Entity.Get<RisingTextComponent>().GetTexts();
+            TapTile(monster.Position);
+            GameFixture.WaitFor(() => monster.Entity.Get<RisingTextComponent>().GetTexts().Any(t => t.Text == "Miss!" && !texts.Contains(t))
+                || (monster.Stats.Hp != hp && (!monster.IsAlive || Hero.Stats.Hp != heroHp)));
         }
 
         /// <summary>

@@ -28,6 +28,10 @@ namespace Fenmevan.Tests.Server
     public abstract class ServerTestBase : IDisposable
     {
         protected const string Password = "secret1";
+        /// <summary>
+        /// The local chat room of map 13, where new heroes start.
+        /// </summary>
+        protected const int LocalRoom = -13;
 
         protected readonly GameFixture _game;
         protected readonly string _email = Guid.NewGuid().ToString("N").Substring(0, 10) + "@fenmevan.test";
@@ -46,6 +50,9 @@ namespace Fenmevan.Tests.Server
 
         public virtual void Dispose()
         {
+            // The links offered once a run (password recovery, verification e-mail) are offered again:
+            // each test plays a run of its own.
+            GameConfig.PreventRecover = GameConfig.PreventValidate = false;
             // Back to an empty sign-in form, whatever the test left open.
             FenmevanClient.Chat.Disconnect();
             FenmevanClient.Channel.Disconnect();
@@ -140,6 +147,42 @@ namespace Fenmevan.Tests.Server
             Find(_hero);
             Press("Play");
             WaitForWorld();
+        }
+
+        /// <summary>
+        /// The HUD's chat button opens the chat on its active room.
+        /// </summary>
+        protected void OpenChat()
+        {
+            _game.Tap(Shown(c => c is Button b && b.Image == GameConfig.Atlas.GetRegion("chat-icon")));
+        }
+
+        /// <summary>
+        /// A second hero in the local room, then this player's new account and hero in the world, the
+        /// chat open on the local room's tab.
+        /// </summary>
+        protected SecondClient MeetAnotherHero()
+        {
+            var other = new SecondClient(GameConfig.LoginPort);
+            other.JoinRoom(LocalRoom);
+            CreateAccount();
+            CreateHero();
+            OpenChat();
+            _game.Tap(Box<ToggleButton>(LocalRoom.ToString()));
+            return other;
+        }
+
+        /// <summary>
+        /// Waits for the name in the user list of the room shown.
+        /// </summary>
+        protected Control Listed(string name)
+        {
+            return Shown(c => IsListing(c, name));
+        }
+
+        protected static bool IsListing(Control control, string name)
+        {
+            return control is Label l && l.Text == name && l.Parent?.Parent is CharListControl;
         }
 
         /// <summary>
