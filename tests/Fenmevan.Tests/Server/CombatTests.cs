@@ -262,9 +262,7 @@ namespace Fenmevan.Tests.Server
         public void BossLobbyShowsItsInfoAndItsFightEndsWonWithItsLoot()
         {
             EnterField();
-            var boss = GameFixture.WaitFor(() => Monsters("Ogre").FirstOrDefault());
-            TapTile(boss.Position);
-            GameFixture.WaitFor(() => _game.Gui.ActiveScreen as BossDialog);
+            var boss = OpenLobby();
             Press("BossInfo");
             GameFixture.WaitFor(() => _game.Gui.ActiveScreen as BossInfoDialog);
             Find(DbManager.FindMessage("Experience") + 200);
@@ -275,13 +273,8 @@ namespace Fenmevan.Tests.Server
             GameFixture.WaitFor(() => _game.Gui.ActiveScreen is MainScreen);
 
             int money = Hero.Inventory.CountItem(32001);
-            GameFixture.WaitFor(() =>
-            {
-                TapTile(boss.Position);
-                Thread.Sleep(300);
-                return _game.Gui.ActiveScreen as EndBossFightDialog;
-            });
-            Assert.False(boss.IsAlive);
+            Fell(boss);
+            GameFixture.WaitFor(() => _game.Gui.ActiveScreen as EndBossFightDialog);
             Assert.Equal(money + 50, Hero.Inventory.CountItem(32001));
             Press("OK");
         }
@@ -290,9 +283,7 @@ namespace Fenmevan.Tests.Server
         public void FighterWhoWalksAwayFromTheBossEscapes()
         {
             EnterField();
-            var boss = GameFixture.WaitFor(() => Monsters("Ogre").FirstOrDefault());
-            TapTile(boss.Position);
-            GameFixture.WaitFor(() => _game.Gui.ActiveScreen as BossDialog);
+            OpenLobby();
             Press("Battle");
             Press("Close");
             Walk(new Vector2(0, -1), () => Hero.EscapeTime > 0);
@@ -308,6 +299,17 @@ namespace Fenmevan.Tests.Server
             CreateAccount();
             CreateHero();
             WalkToField();
+        }
+
+        /// <summary>
+        /// A tap on the boss opens its lobby.
+        /// </summary>
+        Monster OpenLobby()
+        {
+            var boss = GameFixture.WaitFor(() => Monsters("Ogre").FirstOrDefault());
+            TapTile(boss.Position);
+            GameFixture.WaitFor(() => _game.Gui.ActiveScreen as BossDialog);
+            return boss;
         }
 
         /// <summary>
