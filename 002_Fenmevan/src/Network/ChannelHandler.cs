@@ -1139,7 +1139,7 @@ namespace Fenmevan.Network
             // only shows floating level text.
             if (Account.Instance.Player.Handle == handle)
             {
-                Account.Instance.Player.LevelUp(level, statPoints, spellPoints, vitalityPoints);
+                Account.Instance.Player.LevelUp(level, statPoints, vitalityPoints, spellPoints);
                 var screen = (StatsScreen)GuiSystem.Screens.GetScreen(ScreenIndex.StatsScreen.ToString());
                 if (screen != null && screen == GuiSystem.ActiveScreen)
                     screen.Refresh();

@@ -46,7 +46,17 @@ namespace Fenmevan.Tests.Server
         [Fact]
         public void HigherMonsterDodgesEveryOtherBlowAndTheLevelComesAtItsThreshold()
         {
-            EnterField();
+            CreateAccount();
+            CreateHero();
+            // A vitality point spent, so that vitality and spell points differ.
+            HeroMenu("Stats");
+            Press("DistributePoints");
+            _game.Tap(Shown(c => c is Button b && b.Text == "+" && c.Parent?.Name == "Hp"));
+            Press("Confirm");
+            GameFixture.WaitFor(() => Hero.Stats.VitalityPoints == 4);
+            Press("Back");
+            Press("Back");
+            WalkToField();
             Fell(Monsters("Slime").First());
             GameFixture.WaitFor(() => Hero.Stats.Exp == 40);
             Assert.Equal(1, Hero.Level);
@@ -63,6 +73,8 @@ namespace Fenmevan.Tests.Server
             // 40 and 60 make the 100 that level 1 needs.
             GameFixture.WaitFor(() => Hero.Level == 2);
             Assert.Equal(100, Hero.Stats.Exp);
+            // A stat, a vitality and a spell point more.
+            Assert.Equal((6, 5, 6), (Hero.Stats.StatPoints, Hero.Stats.VitalityPoints, Hero.Stats.SpellPoints));
         }
 
         [Fact]
