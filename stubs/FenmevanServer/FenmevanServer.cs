@@ -413,8 +413,8 @@ namespace Fenmevan.Server
                             r.PutShort(0);
                             r.PutShort(0);
                             PutSettings(r, hero);
-                            // Session: no PK points or PvP state, no reset times.
-                            r.PutShort(0);
+                            // Session: the PK points, no PvP state, no reset times.
+                            r.PutShort(hero.PkPoints);
                             r.PutByte(0);
                             r.PutInt(0);
                             r.PutLong(0);

@@ -29,22 +29,30 @@ namespace Fenmevan.Tests.Server
             Press("Back");
             Press("Back");
 
-            // The rows become one picture at the first update after they arrive, so the GUI holds
-            // its updates from the tap until they are read.
-            var entry = AccountMenu("LB").BoundingRectangle.Center.ToVector2();
-            _game.OnGameThread(() => Touch(entry, TouchLocationState.Pressed));
-            _game.OnGameThread(() => Touch(entry, TouchLocationState.Released));
-            _game.OnGameThread(_game.Gui.Suspend);
-            var row = Shown(c => c is Label l && l.Text == _hero).Parent;
-            _game.OnGameThread(_game.Gui.Resume);
             // Rank, name, level and experience.
+            var row = Rows("LB", c => c is Label l && l.Text == _hero).Parent;
             Assert.Equal(new[] { _hero, "1", "0" }, ((StackPanel)row).Items.Skip(1).Select(c => ((Label)c).Text));
             Press("Back");
             Press("Back");
 
-            // No kills yet: the table has its headings only.
-            _game.Tap(AccountMenu("Bestiary"));
-            Find(DbManager.FindMessage("KILLS"));
+            // No kills yet: the table has its headings only, then becomes one picture.
+            Rows("Bestiary", c => (c as Label)?.Text == DbManager.FindMessage("KILLS"));
+            Shown(c => c.Name == "panel" && ((StackPanel)c).Items.Single() is Canvas);
+        }
+
+        /// <summary>
+        /// The rows of a list become one picture at the first update after they arrive, so the GUI
+        /// holds its updates from the menu entry's tap until the row is read.
+        /// </summary>
+        Control Rows(string entryKey, Func<Control, bool> match)
+        {
+            var entry = AccountMenu(entryKey).BoundingRectangle.Center.ToVector2();
+            _game.OnGameThread(() => Touch(entry, TouchLocationState.Pressed));
+            _game.OnGameThread(() => Touch(entry, TouchLocationState.Released));
+            _game.OnGameThread(_game.Gui.Suspend);
+            var row = Shown(match);
+            _game.OnGameThread(_game.Gui.Resume);
+            return row;
         }
     }
 }

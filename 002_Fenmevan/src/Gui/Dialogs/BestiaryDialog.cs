@@ -203,7 +203,7 @@ namespace Fenmevan.Gui.Dialogs
             // non-empty clipping rectangle. Drawing earlier would capture nothing.
             if (!_istexture)
             {
-                var sc = FindControl<StackPanel>("LBPanel");
+                var sc = FindControl<StackPanel>("panel");
                 if (sc != null && !sc.ClippingRectangle.IsEmpty)
                 {
                     // The live child controls are replaced by a single image of them, so later
