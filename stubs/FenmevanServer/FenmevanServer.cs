@@ -117,6 +117,8 @@ namespace Fenmevan.Server
                 {
                     LeaveChat(session);
                     TellFriends(session, Op.SP_FRIEND_DISCONNECTED);
+                    TellConnection(session, false);
+                    EndTrade(session);
                     _sessions.Remove(session);
                     foreach (var room in _rooms.Values)
                         room.Remove(session);
@@ -454,6 +456,8 @@ namespace Fenmevan.Server
                     OnLists(session, packet);
                     OnAccount(session, packet);
                     OnPlayers(session, packet);
+                    OnParty(session, packet);
+                    OnTrade(session, packet);
                     break;
             }
         }
@@ -535,6 +539,7 @@ namespace Fenmevan.Server
                     }
                 default:
                     OnChatRooms(session, packet);
+                    OnParty(session, packet);
                     break;
             }
         }

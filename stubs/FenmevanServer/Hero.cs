@@ -117,6 +117,8 @@ namespace Fenmevan.Server
                 PutStats(r, hero);
                 r.PutLong(0);
             });
+            if (stats.Contains((byte)0))
+                TellPartyHp(session);
         }
 
         /// <summary>
@@ -173,6 +175,8 @@ namespace Fenmevan.Server
                             r.PutByte(vitality);
                             r.PutShort(vitality ? hero.VitalityPoints : hero.StatPoints);
                         });
+                        if (stat == 0)
+                            TellPartyHp(session);
                         break;
                     }
                 case Op.CP_RESET:

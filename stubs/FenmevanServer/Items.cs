@@ -49,22 +49,12 @@ namespace Fenmevan.Server
         /// </summary>
         void AddItem(Session session, int itemId, int amount)
         {
-            var data = ItemData(itemId);
-            int maxStack = (int)data["maxStack"];
-            // The client stacks nothing of maxStack 1 and no ticket.
-            bool stacks = maxStack > 1 && !((string)data["name"]).StartsWith("ticket");
+            int maxStack = (int)ItemData(itemId)["maxStack"];
             while (amount > 0)
             {
-                int worldId = _nextWorldId++, put = Math.Min(amount, maxStack), left = put;
+                int worldId = _nextWorldId++, put = Math.Min(amount, maxStack);
                 amount -= put;
-                foreach (var item in session.Hero.Items.Where(i => stacks && i.Id == itemId && i.Slot == 0))
-                {
-                    int add = Math.Min(left, maxStack - item.Amount);
-                    item.Amount += add;
-                    left -= add;
-                }
-                if (left > 0)
-                    session.Hero.Items.Add(new Item { WorldId = worldId, Id = (short)itemId, Amount = left });
+                Stack(session.Hero, (short)itemId, put, worldId);
                 Send(session, Op.SP_ITEM_ADD, r =>
                 {
                     r.PutInt(worldId);
@@ -74,6 +64,26 @@ namespace Fenmevan.Server
                     r.PutByte(true);
                 });
             }
+        }
+
+        /// <summary>
+        /// Puts at most a stack of the item in the hero's bag as the client does: its stacks of that item
+        /// are topped up first, the rest makes a new stack with this world id.
+        /// </summary>
+        void Stack(Hero hero, short itemId, int amount, int worldId)
+        {
+            var data = ItemData(itemId);
+            int maxStack = (int)data["maxStack"];
+            // The client stacks nothing of maxStack 1 and no ticket.
+            bool stacks = maxStack > 1 && !((string)data["name"]).StartsWith("ticket");
+            foreach (var item in hero.Items.Where(i => stacks && i.Id == itemId && i.Slot == 0))
+            {
+                int add = Math.Min(amount, maxStack - item.Amount);
+                item.Amount += add;
+                amount -= add;
+            }
+            if (amount > 0)
+                hero.Items.Add(new Item { WorldId = worldId, Id = itemId, Amount = amount });
         }
 
         /// <summary>
@@ -113,13 +123,18 @@ namespace Fenmevan.Server
 
         /// <summary>
         /// What the client reads after an item of ids 2001-12000 (upgrade level, rune slots) or a rune
-        /// (upgrade level): not upgraded, no runes.
+        /// (upgrade level): not upgraded, no runes. An offer in a trade has the tier flag (its tier may be
+        /// raised) after the upgrade level.
         /// </summary>
-        static void PutUpgrade(Packet r, short itemId)
+        static void PutUpgrade(Packet r, short itemId, bool offered = false)
         {
             bool slotted = itemId > 2000 && itemId < 12001;
             if (slotted || (string)ItemData(itemId)["category"] == "Runes")
+            {
                 r.PutByte(0);
+                if (offered)
+                    r.PutByte(true);
+            }
             if (slotted)
                 r.PutByte(0);
         }
@@ -208,6 +223,7 @@ namespace Fenmevan.Server
                                 r.PutShort(hero.MaxHp + short.MinValue);
                                 r.PutByte(true);
                             });
+                            TellPartyHp(session);
                         }
                         if (bonus?["mp"] != null)
                         {

@@ -19,6 +19,7 @@ namespace Fenmevan.Tests.Server
 
         public long AccountId { get; private set; }
         public long HeroId { get; private set; }
+        public int Handle { get; private set; }
 
         public Connection Login { get; private set; }
         public Connection Channel { get; private set; }
@@ -73,7 +74,9 @@ namespace Fenmevan.Tests.Server
                 p.PutLong(HeroId);
                 p.PutString(Name, 12);
             });
-            Channel.Expect(Op.SP_CHANNEL_CONNECT_OK);
+            var connectOk = Channel.Expect(Op.SP_CHANNEL_CONNECT_OK);
+            connectOk.GetFloat();
+            Handle = connectOk.GetInt();
             Channel.Send(Op.CP_GAME_READY);
             Channel.Expect(Op.SP_GAME_READY);
 
