@@ -204,8 +204,8 @@ namespace Fenmevan.Server
 
         /// <summary>
         /// Each member in the world gets the party as SP_PARTY_MEMBERS has it: the count with itself, then
-        /// every other member (handle, 0 when out of the world; name, id, whether in the world, whether
-        /// captain, looks), then the HP of those in the world. The client counts itself captain unless
+        /// every other member (handle, 0 when out of the world; name, id, not ready, whether captain,
+        /// looks), then the HP of those in the world. The client counts itself captain unless
         /// another member is.
         /// </summary>
         void SendMembers(Party party)
@@ -218,11 +218,11 @@ namespace Fenmevan.Server
                     r.PutByte((byte)party.Members.Count);
                     foreach (var member in party.Members.Where(m => m != session.Hero))
                     {
-                        bool playing = online.Any(s => s.Hero == member);
-                        r.PutInt(playing ? member.Handle : 0);
+                        r.PutInt(online.Any(s => s.Hero == member) ? member.Handle : 0);
                         r.PutString(member.Name, 12);
                         r.PutLong(member.Id);
-                        r.PutByte(playing);
+                        // The client reads this flag as the member's readiness for a boss fight.
+                        r.PutByte(false);
                         r.PutByte(member == party.Captain);
                         r.PutByte(member.Gender);
                         PutLooks(r, member);
