@@ -1,3 +1,4 @@
+using Fenmevan.Database;
 using Fenmevan.Network;
 using Fenmevan.Network.Crypto;
 using System.Net.Sockets;
@@ -20,6 +21,11 @@ namespace Fenmevan.Tests.Server
         public long AccountId { get; private set; }
         public long HeroId { get; private set; }
         public int Handle { get; private set; }
+        /// <summary>
+        /// The world id of the stack of each item in its bag as it entered the world (its kit has one
+        /// stack of each).
+        /// </summary>
+        public readonly Dictionary<short, int> WorldIds = new Dictionary<short, int>();
 
         public Connection Login { get; private set; }
         public Connection Channel { get; private set; }
@@ -77,6 +83,16 @@ namespace Fenmevan.Tests.Server
             var connectOk = Channel.Expect(Op.SP_CHANNEL_CONNECT_OK);
             connectOk.GetFloat();
             Handle = connectOk.GetInt();
+            // The map, the tile and fall, the stats block (47 bytes) and the weight limit come before the
+            // bag, which the inventory block lists as SP_ITEM_ADD does each item.
+            connectOk.GetBin(4 + 3 + 47 + 2);
+            for (int count = connectOk.GetShort(); count > 0; count--)
+            {
+                int worldId = connectOk.GetInt();
+                var data = DbManager.FindItem(connectOk.GetShort());
+                connectOk.GetBin(4 + (data.IsUpgradable ? 1 : 0) + (data.IsSlotted ? 1 : 0) + 1);
+                WorldIds[data.itemId] = worldId;
+            }
             Channel.Send(Op.CP_GAME_READY);
             Channel.Expect(Op.SP_GAME_READY);
 
