@@ -307,8 +307,10 @@ namespace Fenmevan.Server
                     }
                 case Op.CP_BOSS_DIFFICULTY:
                     {
+                        // A party's captain chooses for the whole party.
                         byte difficulty = packet.GetByte();
-                        Send(session, Op.SP_BOSS_DIFFICULTY, r => r.PutByte(difficulty));
+                        foreach (var member in hero.Party != null ? Online(hero.Party) : new List<Session> { session })
+                            Send(member, Op.SP_BOSS_DIFFICULTY, r => r.PutByte(difficulty));
                         break;
                     }
                 case Op.CP_REVIVE_TIME:
@@ -518,6 +520,9 @@ namespace Fenmevan.Server
                 });
                 SendHp(session, target, hp, maxHp);
             }
+            // A hero struck: its party sees its HP.
+            if (Playing(target) is Session struck)
+                TellPartyHp(struck);
         }
 
         static void SendHp(Session session, int handle, int hp, int maxHp)
@@ -576,6 +581,7 @@ namespace Fenmevan.Server
             hero.Hp = hero.MaxHp;
             hero.Mp = 0;
             Send(session, Op.SP_REVIVE_OK);
+            TellPartyHp(session);
             foreach (var other in Heroes(hero.MapId))
                 if (other != session)
                     SendHp(other, hero.Handle, hero.Hp, hero.MaxHp);

@@ -120,7 +120,6 @@ namespace Fenmevan.Server
                     LeaveChat(session);
                     TellFriends(session, Op.SP_FRIEND_DISCONNECTED);
                     TellConnection(session, false);
-                    EndTrade(session);
                     _sessions.Remove(session);
                     foreach (var room in _rooms.Values)
                         room.Remove(session);

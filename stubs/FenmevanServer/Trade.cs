@@ -131,6 +131,17 @@ namespace Fenmevan.Server
         }
 
         /// <summary>
+        /// The hero leaves its map: its trade ends, and the requests waiting on it are dropped, as the
+        /// requesters' clients drop them when it leaves their sight.
+        /// </summary>
+        void LeaveTrade(Session session)
+        {
+            EndTrade(session);
+            foreach (var other in _sessions.Where(s => s.Trader == session))
+                other.Trader = null;
+        }
+
+        /// <summary>
         /// Tells both sides of the open trade how it ended and forgets it.
         /// </summary>
         static void CloseTrade(Session session, short op)

@@ -153,11 +153,12 @@ namespace Fenmevan.Server
 
         /// <summary>
         /// Takes the hero off its map (a warp, logout or a lost connection): the heroes there see it leave, it
-        /// is out of its fights, and a fallen hero is back in the town, whole, for when it comes back.
+        /// is out of its fights and trade, and a fallen hero is back in the town, whole, for when it comes back.
         /// </summary>
         void Leave(Session session)
         {
             var hero = session.Hero;
+            LeaveTrade(session);
             if (!session.OnMap)
                 return;
             LeaveFight(session);

@@ -216,5 +216,20 @@ namespace Fenmevan.Tests.Server
             other.Dispose();
             GameFixture.WaitFor(() => !Party.GetMember(other.HeroId).IsOnline);
         }
+
+        [Fact]
+        public void CaptainChoosesTheBossDifficultyForTheParty()
+        {
+            using var other = MeetAnotherHero();
+            PartyButton(other.Name, "InviteParty");
+            Accept(other);
+            Ring();
+            WalkToField();
+            TapTile(GameFixture.WaitFor(() => Monsters("Ogre").FirstOrDefault()).Position);
+            var difficulty = Box<ComboBox>("ComboBox");
+            Assert.True(difficulty.IsEnabled);
+            _game.OnGameThread(() => difficulty.SelectedIndex = 1);
+            Assert.Equal(1, other.Channel.Expect(Op.SP_BOSS_DIFFICULTY).GetByte());
+        }
     }
 }
