@@ -2,6 +2,7 @@
 // heroes near each other have each asked to trade with the other, carries each offer to the other side, and
 // once both have accepted both offers moves the offered items between the inventories it keeps.
 using Fenmevan.Network;
+using Fenmevan.Utils.Const;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -142,13 +143,20 @@ namespace Fenmevan.Server
         }
 
         /// <summary>
-        /// Tells both sides of the open trade how it ended and forgets it.
+        /// Tells both sides of the open trade how it ended and forgets it; the heroes around see both
+        /// trade emotes go down, which the sides' clients lower without a word.
         /// </summary>
-        static void CloseTrade(Session session, short op)
+        void CloseTrade(Session session, short op)
         {
             foreach (var side in new[] { session, session.Trader })
             {
                 Send(side, op);
+                ToOthers(side, Op.SP_EMOTE, r =>
+                {
+                    r.PutInt(side.Hero.Handle);
+                    r.PutByte((byte)EmoteType.None);
+                    r.PutByte(true);
+                });
                 side.Trader = null;
                 side.Offer = null;
                 side.Accepted = false;

@@ -23,17 +23,6 @@ namespace Fenmevan.Tests.Server
         bool HasPartyRoom => ((ChatScreen)_game.Screen("ChatScreen")).HasRoom("Party");
 
         /// <summary>
-        /// The hero's name in the local room's user list (the chat opened if it is not) opens its card.
-        /// </summary>
-        void Card(string name)
-        {
-            if (_game.Gui.ActiveScreen.Name != "ChatScreen")
-                OpenChat();
-            _game.Tap(Box<ToggleButton>(LocalRoom.ToString()));
-            _game.Tap(Listed(name));
-        }
-
-        /// <summary>
         /// The party button of the hero's card; the card closes.
         /// </summary>
         void PartyButton(string name, string key)

@@ -180,6 +180,17 @@ namespace Fenmevan.Tests.Server
             return Shown(c => IsListing(c, name));
         }
 
+        /// <summary>
+        /// The hero's name in the local room's user list (the chat opened if it is not) opens its card.
+        /// </summary>
+        protected void Card(string name)
+        {
+            if (_game.Gui.ActiveScreen.Name != "ChatScreen")
+                OpenChat();
+            _game.Tap(Box<ToggleButton>(LocalRoom.ToString()));
+            _game.Tap(Listed(name));
+        }
+
         protected static bool IsListing(Control control, string name)
         {
             return control is Label l && l.Text == name && l.Parent?.Parent is CharListControl;

@@ -1,6 +1,7 @@
 using Fenmevan.Database;
 using Fenmevan.Gui.Controls;
 using Fenmevan.Network;
+using Fenmevan.Utils.Const;
 using Fenmevan.WorldContent;
 using MonoGame.Extended.Gui.Controls;
 using Xunit;
@@ -21,17 +22,6 @@ namespace Fenmevan.Tests.Server
         }
 
         static int Amount(short itemId) => Account.Instance.Player.Inventory.GetItems(i => i.Id == itemId).Values.Sum(i => i.Amount);
-
-        /// <summary>
-        /// The hero's name in the local room's user list (the chat opened if it is not) opens its card.
-        /// </summary>
-        void Card(string name)
-        {
-            if (_game.Gui.ActiveScreen.Name != "ChatScreen")
-                OpenChat();
-            _game.Tap(Box<ToggleButton>(LocalRoom.ToString()));
-            _game.Tap(Listed(name));
-        }
 
         /// <summary>
         /// The other hero asks for a trade with this one, which asks in turn from the other's card: the
@@ -80,6 +70,10 @@ namespace Fenmevan.Tests.Server
             Press("AreYouSure");
             other.Channel.Send(Op.CP_COMPLETE_TRADE);
             other.Channel.Expect(Op.SP_TRADE_OK);
+            // This hero's trade emote, raised with its request, goes down for the heroes around.
+            other.Channel.Expect(Op.SP_EMOTE);
+            var emote = other.Channel.Expect(Op.SP_EMOTE);
+            Assert.Equal((Account.Instance.Player.Handle, (byte)EmoteType.None), (emote.GetInt(), emote.GetByte()));
             Find(DbManager.FindMessage("TradeSuccessfull"));
             Assert.Equal((0, 10), (Amount(WarpScroll), Amount(HpPotion)));
             Press("OK");
