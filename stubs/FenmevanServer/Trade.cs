@@ -38,6 +38,7 @@ namespace Fenmevan.Server
                         if (other == null || other == session || (other.Trader != null && other.Trader != session) || !Near(session.Hero, other.Hero))
                         {
                             Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.CannotTrade));
+                            LowerEmote(session);
                             break;
                         }
                         session.Trader = other;
@@ -143,24 +144,32 @@ namespace Fenmevan.Server
         }
 
         /// <summary>
-        /// Tells both sides of the open trade how it ended and forgets it; the heroes around see both
-        /// trade emotes go down, which the sides' clients lower without a word.
+        /// Tells both sides of the open trade how it ended and forgets it.
         /// </summary>
         void CloseTrade(Session session, short op)
         {
             foreach (var side in new[] { session, session.Trader })
             {
                 Send(side, op);
-                ToOthers(side, Op.SP_EMOTE, r =>
-                {
-                    r.PutInt(side.Hero.Handle);
-                    r.PutByte((byte)EmoteType.None);
-                    r.PutByte(true);
-                });
+                LowerEmote(side);
                 side.Trader = null;
                 side.Offer = null;
                 side.Accepted = false;
             }
+        }
+
+        /// <summary>
+        /// The heroes around see the hero's trade emote go down, as its client lowers it without a word
+        /// when its trade ends or is refused.
+        /// </summary>
+        void LowerEmote(Session session)
+        {
+            ToOthers(session, Op.SP_EMOTE, r =>
+            {
+                r.PutInt(session.Hero.Handle);
+                r.PutByte((byte)EmoteType.None);
+                r.PutByte(true);
+            });
         }
     }
 }
