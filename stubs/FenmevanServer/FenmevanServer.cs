@@ -119,6 +119,7 @@ namespace Fenmevan.Server
                     Leave(session);
                     LeaveChat(session);
                     TellFriends(session, Op.SP_FRIEND_DISCONNECTED);
+                    TellConnection(session, false);
                     _sessions.Remove(session);
                     foreach (var room in _rooms.Values)
                         room.Remove(session);
@@ -461,6 +462,8 @@ namespace Fenmevan.Server
                     OnLists(session, packet);
                     OnAccount(session, packet);
                     OnPlayers(session, packet);
+                    OnParty(session, packet);
+                    OnTrade(session, packet);
                     OnWorld(session, packet);
                     OnCombat(session, packet);
                     OnLoot(session, packet);
@@ -545,6 +548,7 @@ namespace Fenmevan.Server
                     }
                 default:
                     OnChatRooms(session, packet);
+                    OnParty(session, packet);
                     break;
             }
         }
