@@ -232,6 +232,8 @@ namespace Fenmevan.Server
                             Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.UsernameOrPasswordIncorrect1));
                             break;
                         }
+                        if (!Admit(session, account))
+                            break;
                         session.Account = account;
                         var publicKey = new byte[16];
                         Random.Shared.NextBytes(publicKey);
@@ -240,19 +242,18 @@ namespace Fenmevan.Server
                             r.PutLong(account.Id);
                             r.PutString(account.Email, 64);
                             r.PutByte(true);
-                            // Authority 10: a player.
-                            r.PutByte(10);
+                            r.PutByte(account.Authority);
                             r.PutInt(_nextHandle++);
                             r.PutBin(publicKey);
                             r.PutLong(Random.Shared.NextInt64());
                             r.PutInt((int)DateTimeOffset.UtcNow.ToUnixTimeSeconds());
-                            // No offenses.
-                            r.PutShort(0);
+                            PutRapSheet(r, account);
                         });
                         break;
                     }
                 case Op.CP_GET_CHARACTER_LIST:
                     SendCharacterList(session);
+                    AskRename(session);
                     break;
                 case Op.CP_CREATE_HERO:
                     {
@@ -327,6 +328,9 @@ namespace Fenmevan.Server
                         });
                         break;
                     }
+                default:
+                    OnRename(session, packet);
+                    break;
             }
         }
 
@@ -447,6 +451,8 @@ namespace Fenmevan.Server
                     OnHero(session, packet);
                     OnItems(session, packet);
                     OnLists(session, packet);
+                    OnStaff(session, packet);
+                    OnCommands(session, packet);
                     break;
             }
         }
@@ -512,6 +518,8 @@ namespace Fenmevan.Server
                         int roomId = packet.GetInt();
                         byte type = packet.GetByte(), length = packet.GetByte();
                         string text = packet.GetString();
+                        if (Muted(session))
+                            break;
                         foreach (var member in Room(roomId))
                             Send(member, Op.SP_CHAT, r =>
                             {
@@ -523,6 +531,9 @@ namespace Fenmevan.Server
                             });
                         break;
                     }
+                default:
+                    OnChatCommands(session, packet);
+                    break;
             }
         }
     }

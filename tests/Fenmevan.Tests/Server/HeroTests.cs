@@ -113,13 +113,8 @@ namespace Fenmevan.Tests.Server
             Press("OK");
             Press("Settings");
             _game.Tap(Find("PvP"));
-            // The PvP list opens under its box; the second line is Duel.
-            var box = Box<ComboBox>("ComboBox");
-            _game.Tap(box);
-            var line = (box.Font ?? Skin.Default.DefaultFont).LineHeight + box.Padding.Height;
-            var duel = new Vector2(box.BoundingRectangle.Center.X, box.BoundingRectangle.Bottom + line * 1.5f);
-            _game.OnGameThread(() => Touch(duel, TouchLocationState.Pressed));
-            _game.OnGameThread(() => Touch(duel, TouchLocationState.Released));
+            // The PvP list's second line is Duel.
+            Choose(Box<ComboBox>("ComboBox"), 1);
             Press("OK");
             Press("Back");
             Press("Back");

@@ -18,19 +18,26 @@ namespace Fenmevan.Tests.Server
         public readonly string Name = "S" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         public long AccountId { get; private set; }
+        public byte Authority { get; private set; }
         public long HeroId { get; private set; }
 
         public Connection Login { get; private set; }
         public Connection Channel { get; private set; }
         public Connection Chat { get; private set; }
 
+        readonly int _loginPort;
+
         /// <summary>
         /// Signs up and in on the login port, makes a female hero with the first looks, and enters the
         /// world with it: the channel connection ends with SP_GAME_READY and the chat connection with
-        /// SP_CHAT_CONNECT_OK. The hero joins no chat room; a test does that as it needs.
+        /// SP_CHAT_CONNECT_OK. The hero joins no chat room; a test does that as it needs. An authority
+        /// below 10 makes the account staff through the stand-in's setting.
         /// </summary>
-        public SecondClient(int loginPort)
+        public SecondClient(int loginPort, byte authority = 10)
         {
+            _loginPort = loginPort;
+            if (authority != 10)
+                ServerTestBase.MakeStaff(Email, authority);
             Login = new Connection(loginPort);
             Login.Send(Op.CP_CREATEACCOUNT, p =>
             {
@@ -38,13 +45,12 @@ namespace Fenmevan.Tests.Server
                 p.PutString(Password, 64);
             });
             Login.Expect(Op.SS_ACCOUNTCREATEOK);
-            Login.Send(Op.CP_LOGIN, p =>
-            {
-                p.PutString(Email, 64);
-                p.PutString(Password, 64);
-            });
+            SendSignIn(Login);
             var loginOk = Login.Expect(Op.SP_LOGINOK);
             AccountId = loginOk.GetLong();
+            loginOk.GetString(64);
+            loginOk.GetBool();
+            Authority = loginOk.GetByte();
             Login.Send(Op.CP_CREATE_HERO, p =>
             {
                 p.PutString(Name, 12);
@@ -81,12 +87,32 @@ namespace Fenmevan.Tests.Server
             Chat.Send(Op.CP_CHAT_CONNECT, p =>
             {
                 p.PutLong(AccountId);
-                // Authority 10: a player.
-                p.PutByte(10);
+                p.PutByte(Authority);
                 p.PutString(Name, 12);
                 p.PutLong(HeroId);
             });
             Chat.Expect(Op.SP_CHAT_CONNECT_OK);
+        }
+
+        void SendSignIn(Connection login)
+        {
+            login.Send(Op.CP_LOGIN, p =>
+            {
+                p.PutString(Email, 64);
+                p.PutString(Password, 64);
+            });
+        }
+
+        /// <summary>
+        /// Signs in again on a login connection of its own and returns the answer: SP_LOGINOK, or the
+        /// SP_MESSAGE of a refusal.
+        /// </summary>
+        public Packet SignIn()
+        {
+            using var login = new Connection(_loginPort);
+            SendSignIn(login);
+            GameFixture.WaitFor(() => login.Has(Op.SP_LOGINOK) || login.Has(Op.SP_MESSAGE));
+            return login.Expect(login.Has(Op.SP_LOGINOK) ? Op.SP_LOGINOK : Op.SP_MESSAGE);
         }
 
         public void Dispose()

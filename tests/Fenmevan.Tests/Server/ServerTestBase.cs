@@ -91,6 +91,15 @@ namespace Fenmevan.Tests.Server
         }
 
         /// <summary>
+        /// Makes the account of this e-mail staff with that authority from its next sign-in on, through the
+        /// stand-in's setting (FENMEVAN_STAFF, read at each sign-in); the other accounts stay players.
+        /// </summary>
+        internal static void MakeStaff(string email, byte authority)
+        {
+            Environment.SetEnvironmentVariable("FENMEVAN_STAFF", Environment.GetEnvironmentVariable("FENMEVAN_STAFF") + "," + email + "=" + authority);
+        }
+
+        /// <summary>
         /// In the world: the map holds the hero, and the chat has joined its rooms (before that
         /// the chat button only shows a wait).
         /// </summary>
@@ -139,6 +148,18 @@ namespace Fenmevan.Tests.Server
             Find(_hero);
             Press("Play");
             WaitForWorld();
+        }
+
+        /// <summary>
+        /// Opens the combo box's list under it and taps its line of that index.
+        /// </summary>
+        protected void Choose(ComboBox box, int index)
+        {
+            _game.Tap(box);
+            var line = (box.Font ?? Skin.Default.DefaultFont).LineHeight + box.Padding.Height;
+            var point = new Vector2(box.BoundingRectangle.Center.X, box.BoundingRectangle.Bottom + line * (index + 0.5f));
+            _game.OnGameThread(() => Touch(point, TouchLocationState.Pressed));
+            _game.OnGameThread(() => Touch(point, TouchLocationState.Released));
         }
 
         protected void Swipe(Vector2 from, Vector2 to)
