@@ -199,16 +199,8 @@ namespace Fenmevan.Server
                     {
                         long accountId = packet.GetLong();
                         var account = _accounts.Values.FirstOrDefault(a => a.Id == accountId);
-                        if (account == null || !Permitted(session, packet.OpCode))
-                            break;
-                        var offenses = account.Offenses.Take(byte.MaxValue).ToList();
-                        Send(session, Op.SP_RETURN_RAP_SHEET, r =>
-                        {
-                            r.PutLong(account.Id);
-                            r.PutByte((byte)offenses.Count);
-                            foreach (var offense in offenses)
-                                PutOffense(r, offense);
-                        });
+                        if (account != null && Permitted(session, packet.OpCode))
+                            SendRapSheet(session, account);
                         break;
                     }
                 case Op.CP_GET_SINGLE_OFFENSE:
@@ -247,6 +239,7 @@ namespace Fenmevan.Server
                         offense.Revoked = true;
                         offense.RevokeReason = reason;
                         offense.RevokedBy = session.Hero.Name;
+                        SendRapSheet(session, _accounts.Values.First(a => a.Offenses.Contains(offense)));
                         break;
                     }
                 case Op.CP_BAN:
@@ -266,6 +259,7 @@ namespace Fenmevan.Server
                             Date = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds(), Reason = reason, By = session.Hero.Name
                         };
                         Owner(hero).Offenses.Add(offense);
+                        SendRapSheet(session, Owner(hero));
                         var target = _sessions.FirstOrDefault(s => s.Hero == hero);
                         // A namelock asks for a new name at the next sign-in, so the hero in the world is
                         // signed out (SP_LOGOUT); the others are told at once (SP_BAN: a warning, a mute,
@@ -334,6 +328,22 @@ namespace Fenmevan.Server
                     Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.CannotRefund));
                     break;
             }
+        }
+
+        /// <summary>
+        /// The account's rap sheet (SP_RETURN_RAP_SHEET), asked for or new after a sanction or a
+        /// revocation: the staff's rap sheet dialog shows it.
+        /// </summary>
+        void SendRapSheet(Session session, Account account)
+        {
+            var offenses = account.Offenses.Take(byte.MaxValue).ToList();
+            Send(session, Op.SP_RETURN_RAP_SHEET, r =>
+            {
+                r.PutLong(account.Id);
+                r.PutByte((byte)offenses.Count);
+                foreach (var offense in offenses)
+                    PutOffense(r, offense);
+            });
         }
 
         /// <summary>

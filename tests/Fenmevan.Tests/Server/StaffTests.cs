@@ -1,6 +1,5 @@
 using Fenmevan.Database;
 using Fenmevan.Gui.Controls;
-using Fenmevan.Gui.Dialogs;
 using Fenmevan.Network;
 using Fenmevan.Utils.Const;
 using Fenmevan.WorldContent;
@@ -105,7 +104,7 @@ namespace Fenmevan.Tests.Server
             _game.Tap(Shown(c => c is CheckBox));
             Enter(Box("textBox"), "given to the wrong hero");
             _game.Tap(Find("Revoke"));
-            Assert.IsType<RapSheetDialog>(_game.Gui.ActiveScreen);
+            Find(DbManager.FindMessage("REVOKED"));
 
             // Gone from the hero's own sheet at its next sign-in.
             Assert.Equal(0, RapSheetCount(target.SignIn()));
@@ -144,6 +143,7 @@ namespace Fenmevan.Tests.Server
             Enter(Box("txtReason"), "selling gold for money");
             _game.Tap(Find("Abuse"));
             Press("OK");
+            Find("Ban");
 
             var ban = target.Channel.Expect(Op.SP_BAN);
             Assert.Equal((byte)Punishment.Ban, ban.GetByte());
