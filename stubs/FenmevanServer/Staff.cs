@@ -395,6 +395,19 @@ namespace Fenmevan.Server
         }
 
         /// <summary>
+        /// Whether the chatter may join the room: the staff rooms CM and Audit take the authorities the
+        /// client offers them to (below 3, and 4), as the chat connection told it; a refused join is
+        /// answered "InsufficientPriveleges" (SS_MESSAGE).
+        /// </summary>
+        bool MayJoin(Session session, int roomId)
+        {
+            if ((roomId != (int)ChatRooms.CM && roomId != (int)ChatRooms.Audit) || session.Authority < 3 || session.Authority == 4)
+                return true;
+            Send(session, Op.SS_MESSAGE, r => r.PutByte((byte)MsgType.InsufficientPriveleges));
+            return false;
+        }
+
+        /// <summary>
         /// A text of the game's messages (002_Fenmevan/Data/messages-en.txt, copied beside the program).
         /// </summary>
         static string Message(string key)

@@ -1,6 +1,7 @@
 using Fenmevan.Database;
 using Fenmevan.Gui.Controls;
 using Fenmevan.Network;
+using Fenmevan.Network.Chat;
 using Fenmevan.Utils.Const;
 using Fenmevan.WorldContent;
 using MonoGame.Extended.Gui.Controls;
@@ -35,8 +36,18 @@ namespace Fenmevan.Tests.Server
         void Command(string line)
         {
             if (_game.Gui.ActiveScreen?.Name != "ChatScreen")
-                _game.Tap(Shown(c => c is Button b && b.Image == GameConfig.Atlas.GetRegion("chat-icon")));
+                OpenChat();
             Enter(Box("Message"), line);
+        }
+
+        /// <summary>
+        /// The second hero's card (PlayerDialog), from a tap on its name on a line it says in the local
+        /// room.
+        /// </summary>
+        void OpenCard(SecondClient other)
+        {
+            other.Say(LocalRoom, "hello staff");
+            _game.Tap(Shown(c => c is Label l && l.Text == other.Name && l.Parent is ChatLabel));
         }
 
         /// <summary>
@@ -89,15 +100,17 @@ namespace Fenmevan.Tests.Server
         [Fact]
         public void ModerationCardOpensTheRapSheetWhereAnOffenseIsRevoked()
         {
-            using var target = new SecondClient(GameConfig.LoginPort);
             using var staff = new SecondClient(GameConfig.LoginPort, 1);
+            MakeStaff(_email, 1);
+            using var target = MeetAnotherHero();
             Sanction(staff, target.Name, Punishment.Warning, 0, "spam in the trade room");
             target.Channel.Expect(Op.SP_BAN);
             Assert.Equal(1, RapSheetCount(target.SignIn()));
-            EnterAsStaff();
 
-            Command("/abuse " + target.Name);
-            Find(target.Name);
+            OpenCard(target);
+            _game.Tap(Find("Moderate"));
+            // The moderation card: each hero of the account.
+            Shown(c => c is Label l && l.Text.StartsWith("Level: 1 \nLast Played: "));
             _game.Tap(Find("Moderate"));
             _game.Tap(Find("Warning"));
             Find("Reason: spam in the trade room");
@@ -229,6 +242,47 @@ namespace Fenmevan.Tests.Server
             Assert.Equal(_hero, timeline.GetString(12));
             Assert.Equal(Account.Instance.Id, timeline.GetLong());
             Assert.True(timeline.GetByte() > 0);
+        }
+
+        [Fact]
+        public void PurchasesOfAnotherAccountAreListedAndNoneIsRefunded()
+        {
+            MakeStaff(_email, 1);
+            using var target = MeetAnotherHero();
+
+            OpenCard(target);
+            _game.Tap(Find("Purchases"));
+            Find(DbManager.FindMessage("Purchases") + " - " + target.Name);
+            Find(DbManager.FindMessage("AvailableRefunds").Replace("[x]", "3"));
+
+            // The refund request of a purchase the stand-in does not hold.
+            target.Channel.Send(Op.SP_REFUND, p =>
+            {
+                p.PutString(target.Name, 12);
+                p.PutLong(1);
+            });
+            Assert.Equal((byte)MsgType.CannotRefund, target.Channel.Expect(Op.SP_MESSAGE).GetByte());
+        }
+
+        [Fact]
+        public void StaffRoomsAreJoinedOnlyByTheAuthoritiesTheClientOffersThemTo()
+        {
+            using var player = new SecondClient(GameConfig.LoginPort);
+            EnterAsStaff();
+
+            OpenChat();
+            Box<ToggleButton>(((int)ChatRooms.CM).ToString());
+            _game.Tap(Find("+"));
+            _game.Tap(Find(ChatRooms.Audit.ToString()));
+            Box<ToggleButton>(((int)ChatRooms.Audit).ToString());
+
+            player.Chat.Send(Op.CP_CHANGE_ROOM, p =>
+            {
+                p.PutInt((int)ChatRooms.CM);
+                p.PutInt(0);
+            });
+            Assert.Equal((byte)MsgType.InsufficientPriveleges, player.Chat.Expect(Op.SS_MESSAGE).GetByte());
+            Assert.False(player.Chat.Has(Op.SP_JOIN_ROOM_OK));
         }
 
         [Fact]
