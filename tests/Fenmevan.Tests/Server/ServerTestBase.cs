@@ -107,6 +107,26 @@ namespace Fenmevan.Tests.Server
         }
 
         /// <summary>
+        /// A staff account (authority 1) from the stand-in's setting, in the world.
+        /// </summary>
+        protected void EnterAsStaff()
+        {
+            MakeStaff(_email, 1);
+            CreateAccount();
+            CreateHero();
+        }
+
+        /// <summary>
+        /// A line typed into the chat, which the HUD's chat button opens.
+        /// </summary>
+        protected void Command(string line)
+        {
+            if (_game.Gui.ActiveScreen?.Name != ScreenIndex.ChatScreen.ToString())
+                OpenChat();
+            Enter(Box("Message"), line);
+        }
+
+        /// <summary>
         /// In the world: the map holds the hero, and the chat has joined its rooms (before that
         /// the chat button only shows a wait).
         /// </summary>

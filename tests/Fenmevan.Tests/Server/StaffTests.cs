@@ -1,5 +1,6 @@
 using Fenmevan.Database;
 using Fenmevan.Gui.Controls;
+using Fenmevan.Gui.GuiScreens;
 using Fenmevan.Network;
 using Fenmevan.Network.Chat;
 using Fenmevan.Utils.Const;
@@ -18,26 +19,6 @@ namespace Fenmevan.Tests.Server
     {
         public StaffTests(GameFixture game) : base(game)
         {
-        }
-
-        /// <summary>
-        /// A staff account (authority 1) from the stand-in's setting, in the world.
-        /// </summary>
-        void EnterAsStaff()
-        {
-            MakeStaff(_email, 1);
-            CreateAccount();
-            CreateHero();
-        }
-
-        /// <summary>
-        /// A line typed into the chat, which the HUD's chat button opens.
-        /// </summary>
-        void Command(string line)
-        {
-            if (_game.Gui.ActiveScreen?.Name != "ChatScreen")
-                OpenChat();
-            Enter(Box("Message"), line);
         }
 
         /// <summary>
@@ -191,6 +172,27 @@ namespace Fenmevan.Tests.Server
             });
             Command("hello again");
             Shown(c => c is ChatLabel l && l.Name == _hero && l.Text == "hello again");
+        }
+
+        [Fact]
+        public void NamelockSignsTheHeroOutAndItsNextSignInAsksForAFreeName()
+        {
+            using var staff = new SecondClient(GameConfig.LoginPort, 1);
+            CreateAccount();
+            CreateHero();
+            Sanction(staff, _hero, Punishment.Namelock, 1, "offensive hero name");
+            GameFixture.WaitFor(() => _game.Gui.ActiveScreen?.Name == ScreenIndex.SignInScreen.ToString());
+
+            Press("Login");
+            Find(DbManager.FindMessage("ChangeHeroName"));
+            Enter(Box("textBox"), staff.Name);
+            Press("OK");
+            Find(DbManager.FindMessage("NameAlreadyExists"));
+            string renamed = "R" + _hero.Substring(1);
+            Enter(Box("textBox"), renamed);
+            Press("OK");
+            Find(renamed);
+            Assert.Equal(renamed, Account.Instance.GetCharacterByIndex(1).Name);
         }
 
         [Fact]
