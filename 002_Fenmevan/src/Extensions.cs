@@ -220,7 +220,9 @@ namespace Fenmevan
         /// <summary>
         /// Closes the screen without asking the player: an IScreen through its Close, a dialog
         /// as cancelled, any other screen hidden and removed. The main and sign-in screens live
-        /// for the whole game and stay; for them the result is false.
+        /// for the whole game and stay; for them the result is false. The chat screen lives as
+        /// long as its connection (the chat's handlers and the HUD's chat button find it), so it
+        /// is only hidden; the next chat connection puts a new one in its place.
         /// </summary>
         public static bool ForceClose(this Screen screen)
         {
@@ -233,7 +235,8 @@ namespace Fenmevan
                 if (screen is DialogScreen dialog)
                     dialog.DialogResult = DialogResult.Cancel;
                 screen.Hide();
-                screen.Parent?.Screens.Remove(screen);
+                if (screen.Name != ScreenIndex.ChatScreen.ToString())
+                    screen.Parent?.Screens.Remove(screen);
             }
             return true;
         }

@@ -598,24 +598,34 @@ namespace Fenmevan.Server
                 hero.StatPoints++;
                 hero.VitalityPoints++;
                 hero.SpellPoints++;
-                foreach (var other in Heroes(hero.MapId))
-                    Send(other, Op.SP_PC_LEVELUP, r =>
-                    {
-                        r.PutInt(hero.Handle);
-                        r.PutShort(hero.Level);
-                        r.PutShort(hero.StatPoints);
-                        r.PutShort(hero.SpellPoints);
-                        r.PutShort(hero.VitalityPoints);
-                    });
-                int next = (int)(thresholds.FirstOrDefault(t => (short)t["level"] == hero.Level)?["exp"] ?? int.MaxValue);
-                Send(session, Op.SP_MAX_EXP_CHANGED, r =>
-                {
-                    r.PutInt(hero.Exp);
-                    r.PutInt(next);
-                });
+                Leveled(session);
                 if (hero.Level == 2)
                     Achieve(session, 1);
             }
+        }
+
+        /// <summary>
+        /// The hero's new level and points (SP_PC_LEVELUP, seen by all on the map) and its experience with
+        /// the new threshold (SP_MAX_EXP_CHANGED).
+        /// </summary>
+        void Leveled(Session session)
+        {
+            var hero = session.Hero;
+            foreach (var other in Heroes(hero.MapId))
+                Send(other, Op.SP_PC_LEVELUP, r =>
+                {
+                    r.PutInt(hero.Handle);
+                    r.PutShort(hero.Level);
+                    r.PutShort(hero.StatPoints);
+                    r.PutShort(hero.SpellPoints);
+                    r.PutShort(hero.VitalityPoints);
+                });
+            int next = (int)(Table("exp").FirstOrDefault(t => (short)t["level"] == hero.Level)?["exp"] ?? int.MaxValue);
+            Send(session, Op.SP_MAX_EXP_CHANGED, r =>
+            {
+                r.PutInt(hero.Exp);
+                r.PutInt(next);
+            });
         }
 
         /// <summary>

@@ -10,6 +10,14 @@ namespace Fenmevan.Server
 {
     public partial class FenmevanServer
     {
+        partial class Session
+        {
+            // The staff hero whose /warptome asked this hero to come, until it answers.
+            public Session Summoner;
+            // Hidden from the other heroes by /hide.
+            public bool Hidden;
+        }
+
         void OnCommands(Session session, Packet packet)
         {
             switch (packet.OpCode)
@@ -85,6 +93,95 @@ namespace Fenmevan.Server
                             hero.PvPMode = (byte)mode;
                         break;
                     }
+                case Op.CP_WARPTOME:
+                    {
+                        // The hero is asked (SP_MESSAGE GMWarp); its Yes (CP_GMWARP) takes it to the staff hero.
+                        string name = packet.GetString(12);
+                        if (!Permitted(session, packet.OpCode) || !(InWorld(session, name) is Session target))
+                            break;
+                        target.Summoner = session;
+                        Send(target, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.GMWarp));
+                        break;
+                    }
+                case Op.CP_GMWARP:
+                    {
+                        var staff = session.Summoner;
+                        session.Summoner = null;
+                        if (staff != null && _sessions.Contains(staff) && staff.OnMap)
+                            Warp(session, staff.Hero.MapId, staff.Hero.X, staff.Hero.Y);
+                        break;
+                    }
+                case Op.CP_WARPMETO:
+                    {
+                        string name = packet.GetString(12);
+                        if (Permitted(session, packet.OpCode) && InWorld(session, name) is Session target && target.OnMap)
+                            Warp(session, target.Hero.MapId, target.Hero.X, target.Hero.Y);
+                        break;
+                    }
+                case Op.CP_WARP:
+                    {
+                        short mapId = (short)packet.GetInt();
+                        byte x = packet.GetByte(), y = packet.GetByte();
+                        if (Permitted(session, packet.OpCode))
+                            WarpTo(session, mapId, x, y);
+                        break;
+                    }
+                case Op.CP_CHANNEL_WARP_VIA_NAME:
+                    {
+                        // The map's name is one word; the client sends the coordinates typed after it too.
+                        string name = packet.GetString(12).Split(' ')[0];
+                        byte x = packet.GetByte(), y = packet.GetByte();
+                        var map = Table("maps").FirstOrDefault(m => string.Equals((string)m["engName"], name, StringComparison.OrdinalIgnoreCase));
+                        if (Permitted(session, Op.CP_WARP))
+                            WarpTo(session, (short?)map?["mapId"] ?? 0, x, y);
+                        break;
+                    }
+                case Op.C2S_GM_SpawnEnemy_Req:
+                    {
+                        // From /spawn, or from the spawn scroll's list, which its holder may use (the scroll
+                        // is used up after). A monster of that name appears on the hero's tile.
+                        string name = packet.GetString(12);
+                        if (!session.Hero.Items.Any(i => i.Id == 18014) && !Permitted(session, packet.OpCode))
+                            break;
+                        var kind = Kinds.FirstOrDefault(k => k.Type == EntityMonster && string.Equals(k.Name, name, StringComparison.OrdinalIgnoreCase));
+                        if (kind != null)
+                            Spawn(kind.Kind, session.Hero.MapId, session.Hero.X, session.Hero.Y);
+                        else
+                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.InvalidCommand));
+                        break;
+                    }
+                case Op.CP_LEVEL:
+                    {
+                        // Up: the experience that level needs in all (exp-en.txt), with its points. Down: the
+                        // level and that experience are set.
+                        string name = packet.GetString(12);
+                        short level = packet.GetShort();
+                        if (!Permitted(session, packet.OpCode) || !(InWorld(session, name) is Session target))
+                            break;
+                        var hero = target.Hero;
+                        int exp = (int)(Table("exp").FirstOrDefault(t => (short)t["level"] == level - 1)?["exp"] ?? 0);
+                        if (level < 1 || (level > 1 && exp == 0))
+                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.InvalidCommand));
+                        else if (level > hero.Level)
+                            GainExp(target, exp - hero.Exp);
+                        else
+                        {
+                            (hero.Level, hero.Exp) = (level, exp);
+                            Leveled(target);
+                        }
+                        break;
+                    }
+                case Op.CP_HIDE:
+                    {
+                        // The hero's others on its map see it go or come back (SP_CHANGE_VISIBILITY), and
+                        // so do those it meets later.
+                        bool hidden = packet.GetBool();
+                        if (!Permitted(session, packet.OpCode))
+                            break;
+                        session.Hidden = hidden;
+                        ToOthers(session, Op.SP_CHANGE_VISIBILITY, r => PutVisibility(r, session));
+                        break;
+                    }
                 case Op.CP_BUYNUM:
                     // Billing answers unpaid, so no purchase has a number the stand-in knows.
                     if (Permitted(session, packet.OpCode))
@@ -112,6 +209,28 @@ namespace Fenmevan.Server
                         break;
                     }
             }
+        }
+
+        /// <summary>
+        /// /warp: to that map of the world, on the tile named, or at its way in when none is.
+        /// </summary>
+        void WarpTo(Session session, short mapId, byte x, byte y)
+        {
+            if (!Exits.Any(e => e.ToMap == mapId))
+                Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.InvalidCommand));
+            else if (x == 0 && y == 0)
+                Warp(session, mapId, Entry(mapId).X, Entry(mapId).Y);
+            else
+                Warp(session, mapId, x, y);
+        }
+
+        /// <summary>
+        /// SP_CHANGE_VISIBILITY: the hero's handle, whether it is hidden.
+        /// </summary>
+        static void PutVisibility(Packet r, Session session)
+        {
+            r.PutInt(session.Hero.Handle);
+            r.PutByte(session.Hidden);
         }
 
         /// <summary>

@@ -145,6 +145,11 @@ namespace Fenmevan.Server
             {
                 Send(other, Op.SP_ENTER_PC, r => PutEnter(r, hero));
                 Send(session, Op.SP_ENTER_PC, r => PutEnter(r, other.Hero));
+                // A hero hidden by /hide stays hidden to those it meets.
+                if (session.Hidden)
+                    Send(other, Op.SP_CHANGE_VISIBILITY, r => PutVisibility(r, session));
+                if (other.Hidden)
+                    Send(session, Op.SP_CHANGE_VISIBILITY, r => PutVisibility(r, other));
             }
             session.OnMap = true;
             ShowMonsters(session);

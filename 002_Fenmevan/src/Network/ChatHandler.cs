@@ -43,6 +43,8 @@ namespace Fenmevan.Network
             // The chat screen must be registered before any room join replies arrive, because
             // those handlers look it up and use it without a null check.
             var chatScreen = new ChatScreen(Game);
+            // The last connection's chat screen gives way to this one.
+            GuiSystem.Screens.Remove(GuiSystem.Screens.GetScreen(ScreenIndex.ChatScreen.ToString()));
             GuiSystem.Screens.Add(chatScreen);
             Send.CP_CHANGE_ROOM(-mapId, 0);
 

@@ -2,6 +2,8 @@ using Fenmevan.Database;
 using Fenmevan.Gui.Controls;
 using Fenmevan.Gui.GuiScreens;
 using Fenmevan.Network;
+using Fenmevan.WorldContent;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace Fenmevan.Tests.Server
@@ -40,6 +42,81 @@ namespace Fenmevan.Tests.Server
             var added = other.Channel.Expect(Op.SP_ITEM_ADD);
             added.GetInt();
             Assert.Equal((18014, 2), (added.GetShort(), added.GetInt()));
+        }
+
+        [Fact]
+        public void WarpToMeAsksTheHeroWhoseYesBringsItToTheStaff()
+        {
+            using var staff = new SecondClient(GameConfig.LoginPort, 1);
+            staff.Warp(14);
+            CreateAccount();
+            CreateHero();
+
+            staff.Channel.Send(Op.CP_WARPTOME, p => p.PutString(_hero, 12));
+            Find(DbManager.FindMessage("GMWarp"));
+            Press("Yes");
+            GameFixture.WaitFor(() => Account.Instance.Player.MapId == 14 && GameConfig.IsInitialized);
+            Assert.Equal(new Vector2(10, 15) * GameConfig.PixelSize, Account.Instance.Player.Position);
+        }
+
+        [Fact]
+        public void WarpCommandsTakeTheStaffToAHeroAMapIdAndAMapName()
+        {
+            using var other = new SecondClient(GameConfig.LoginPort);
+            other.Warp(14);
+            EnterAsStaff();
+
+            Command("/warpmeto " + other.Name);
+            GameFixture.WaitFor(() => Account.Instance.Player.MapId == 14 && GameConfig.IsInitialized);
+            Command("/warp 13 11 9");
+            GameFixture.WaitFor(() => Account.Instance.Player.MapId == 13 && GameConfig.IsInitialized);
+            Assert.Equal(new Vector2(11, 9) * GameConfig.PixelSize, Account.Instance.Player.Position);
+            Command("/warp field");
+            GameFixture.WaitFor(() => Account.Instance.Player.MapId == 14 && GameConfig.IsInitialized);
+            Assert.Equal(new Vector2(10, 15) * GameConfig.PixelSize, Account.Instance.Player.Position);
+        }
+
+        [Fact]
+        public void SpawnScrollBringsTheMonsterPickedAndIsUsedUp()
+        {
+            using var staff = new SecondClient(GameConfig.LoginPort, 1);
+            CreateAccount();
+            CreateHero();
+            staff.Channel.Send(Op.CP_GIVE, p =>
+            {
+                p.PutString(_hero, 12);
+                p.PutShort(18014);
+                p.PutInt(1);
+            });
+            GameFixture.WaitFor(() => Account.Instance.Player.Inventory.HasItem(18014));
+
+            HeroMenu("Inventory");
+            _game.Tap(Shown(c => c is ItemButton { Tag: Item { Id: 18014 } } && c.Parent?.Name == "InventoryPanel"));
+            Press("Use");
+            _game.Tap(Find("Wolf"));
+            Press("OK");
+            GameFixture.WaitFor(() => Monsters("Wolf").Any());
+            GameFixture.WaitFor(() => !Account.Instance.Player.Inventory.HasItem(18014));
+        }
+
+        [Fact]
+        public void SpawnLevelAndHideChangeTheStaffsWorld()
+        {
+            using var other = new SecondClient(GameConfig.LoginPort);
+            EnterAsStaff();
+
+            Command("/spawn Bat");
+            GameFixture.WaitFor(() => Monsters("Bat").Any());
+            Command("/level 3");
+            GameFixture.WaitFor(() => Account.Instance.Player.Level == 3 && Account.Instance.Player.Stats.StatPoints == 7);
+            // The first level-up earns its achievement.
+            Find(DbManager.FindAchievement(1).name);
+            Press("OK");
+            Command("/level " + _hero + " 1");
+            GameFixture.WaitFor(() => Account.Instance.Player.Level == 1);
+            Command("/hide t");
+            var hidden = other.Channel.Expect(Op.SP_CHANGE_VISIBILITY);
+            Assert.Equal((Account.Instance.Player.Handle, true), (hidden.GetInt(), hidden.GetBool()));
         }
 
         [Fact]

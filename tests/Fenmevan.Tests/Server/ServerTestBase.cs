@@ -122,7 +122,8 @@ namespace Fenmevan.Tests.Server
         /// </summary>
         protected void Command(string line)
         {
-            if (_game.Gui.ActiveScreen?.Name != ScreenIndex.ChatScreen.ToString())
+            // A zone change closes the chat.
+            if (_game.Gui.ActiveScreen is not { IsVisible: true } screen || screen.Name != ScreenIndex.ChatScreen.ToString())
                 OpenChat();
             Enter(Box("Message"), line);
         }

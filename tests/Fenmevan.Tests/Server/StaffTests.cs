@@ -293,7 +293,7 @@ namespace Fenmevan.Tests.Server
             using var player = new SecondClient(GameConfig.LoginPort);
             using var other = new SecondClient(GameConfig.LoginPort);
 
-            foreach (var op in new[] { Op.CP_FIND, Op.CP_PLAYER_MODERATION, Op.CP_GET_PURCHASES })
+            foreach (var op in new[] { Op.CP_FIND, Op.CP_PLAYER_MODERATION, Op.CP_GET_PURCHASES, Op.C2S_GM_SpawnEnemy_Req })
             {
                 player.Channel.Send(op, p => p.PutString(other.Name, 12));
                 Assert.Equal((byte)MsgType.InsufficientPriveleges, player.Channel.Expect(Op.SP_MESSAGE).GetByte());
