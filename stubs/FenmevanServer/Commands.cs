@@ -105,10 +105,13 @@ namespace Fenmevan.Server
                     }
                 case Op.CP_GMWARP:
                     {
+                        // A staff hero no longer in the world leaves the hero where it is, told so on its HUD.
                         var staff = session.Summoner;
                         session.Summoner = null;
                         if (staff != null && _sessions.Contains(staff) && staff.OnMap)
                             Warp(session, staff.Hero.MapId, staff.Hero.X, staff.Hero.Y);
+                        else
+                            Send(session, Op.SP_HUD_MESSAGE, r => r.PutByte((byte)MsgType.CannotWarp));
                         break;
                     }
                 case Op.CP_WARPMETO:

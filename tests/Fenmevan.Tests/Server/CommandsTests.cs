@@ -60,6 +60,21 @@ namespace Fenmevan.Tests.Server
         }
 
         [Fact]
+        public void SummonsOfAStaffHeroGoneCannotWarp()
+        {
+            var staff = new SecondClient(GameConfig.LoginPort, 1);
+            CreateAccount();
+            CreateHero();
+
+            staff.Channel.Send(Op.CP_WARPTOME, p => p.PutString(_hero, 12));
+            Find(DbManager.FindMessage("GMWarp"));
+            staff.Dispose();
+            Press("Yes");
+            GameFixture.WaitFor(() => _game.Game.GameControls.HudText == DbManager.FindMessage("CannotWarp"));
+            Assert.Equal(13, Account.Instance.Player.MapId);
+        }
+
+        [Fact]
         public void WarpCommandsTakeTheStaffToAHeroAMapIdAndAMapName()
         {
             using var other = new SecondClient(GameConfig.LoginPort);
