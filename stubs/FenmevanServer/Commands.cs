@@ -176,8 +176,8 @@ namespace Fenmevan.Server
                     }
                 case Op.CP_HIDE:
                     {
-                        // The hero's others on its map see it go or come back (SP_CHANGE_VISIBILITY), and
-                        // so do those it meets later.
+                        // The other heroes on its map see it go or come back (SP_CHANGE_VISIBILITY), and so
+                        // do those it meets later.
                         bool hidden = packet.GetBool();
                         if (!Permitted(session, packet.OpCode))
                             break;
