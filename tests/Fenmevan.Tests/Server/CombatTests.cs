@@ -177,11 +177,19 @@ namespace Fenmevan.Tests.Server
         {
             using var second = new SecondClient(GameConfig.LoginPort);
             second.Warp(14);
-            var wolf = second.Channel.Expect(Op.SP_ENTER_MONSTER);
-            // Its first blows go to whatever comes first; the wolf is found among them.
-            while (wolf.GetShort() != 3)
-                wolf = second.Channel.Expect(Op.SP_ENTER_MONSTER);
-            int handle = wolf.GetInt();
+            // The Field's wolf, at (11, 13), is found among the monsters shown (the town's come first, and a
+            // wolf may have been spawned there).
+            int handle = 0;
+            while (handle == 0)
+            {
+                var wolf = second.Channel.Expect(Op.SP_ENTER_MONSTER);
+                short kind = wolf.GetShort();
+                int each = wolf.GetInt();
+                wolf.GetString(12);
+                wolf.GetBin(2);
+                if (kind == 3 && (wolf.GetByte(), wolf.GetByte()) == (11, 13))
+                    handle = each;
+            }
             // From (10, 15), one step north brings the wolf at (11, 13) into reach.
             for (int i = 0; i < 3 && !second.Channel.Has(Op.SP_PC_DEAD); i++)
                 second.Channel.Send(Op.CP_ATTACK, p =>
