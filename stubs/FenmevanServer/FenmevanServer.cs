@@ -237,6 +237,8 @@ namespace Fenmevan.Server
                             Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.UsernameOrPasswordIncorrect1));
                             break;
                         }
+                        if (!Admit(session, account))
+                            break;
                         session.Account = account;
                         var publicKey = new byte[16];
                         Random.Shared.NextBytes(publicKey);
@@ -245,19 +247,18 @@ namespace Fenmevan.Server
                             r.PutLong(account.Id);
                             r.PutString(account.Email, 64);
                             r.PutByte(true);
-                            // Authority 10: a player.
-                            r.PutByte(10);
+                            r.PutByte(account.Authority);
                             r.PutInt(_nextHandle++);
                             r.PutBin(publicKey);
                             r.PutLong(Random.Shared.NextInt64());
                             r.PutInt((int)DateTimeOffset.UtcNow.ToUnixTimeSeconds());
-                            // No offenses.
-                            r.PutShort(0);
+                            PutRapSheet(r, account);
                         });
                         break;
                     }
                 case Op.CP_GET_CHARACTER_LIST:
                     SendCharacterList(session);
+                    AskRename(session);
                     break;
                 case Op.CP_CREATE_HERO:
                     {
@@ -334,6 +335,7 @@ namespace Fenmevan.Server
                     }
                 default:
                     OnAccount(session, packet);
+                    OnRename(session, packet);
                     break;
             }
         }
@@ -464,6 +466,8 @@ namespace Fenmevan.Server
                     OnPlayers(session, packet);
                     OnParty(session, packet);
                     OnTrade(session, packet);
+                    OnStaff(session, packet);
+                    OnCommands(session, packet);
                     OnWorld(session, packet);
                     OnCombat(session, packet);
                     OnLoot(session, packet);
@@ -495,6 +499,8 @@ namespace Fenmevan.Server
                     {
                         // Room 0 is none: (room, 0) joins, (0, room) leaves, (new, old) moves.
                         int enter = packet.GetInt(), exit = packet.GetInt();
+                        if (enter != 0 && !MayJoin(session, enter))
+                            break;
                         if (exit != 0 && Room(exit).Remove(session))
                             TellRoom(session, exit, Op.SP_PLAYER_LEFT_CHAT);
                         if (enter != 0)
@@ -535,6 +541,8 @@ namespace Fenmevan.Server
                         int roomId = packet.GetInt();
                         byte type = packet.GetByte(), length = packet.GetByte();
                         string text = packet.GetString();
+                        if (Muted(session))
+                            break;
                         foreach (var member in Room(roomId))
                             Send(member, Op.SP_CHAT, r =>
                             {
@@ -549,6 +557,7 @@ namespace Fenmevan.Server
                 default:
                     OnChatRooms(session, packet);
                     OnParty(session, packet);
+                    OnChatCommands(session, packet);
                     break;
             }
         }

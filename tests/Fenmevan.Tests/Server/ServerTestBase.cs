@@ -99,6 +99,36 @@ namespace Fenmevan.Tests.Server
         }
 
         /// <summary>
+        /// Makes the account of this e-mail staff with that authority from its next sign-in on, through the
+        /// stand-in's setting (FENMEVAN_STAFF, read at each sign-in); the other accounts stay players.
+        /// </summary>
+        internal static void MakeStaff(string email, byte authority)
+        {
+            Environment.SetEnvironmentVariable("FENMEVAN_STAFF", Environment.GetEnvironmentVariable("FENMEVAN_STAFF") + "," + email + "=" + authority);
+        }
+
+        /// <summary>
+        /// A staff account (authority 1) from the stand-in's setting, in the world.
+        /// </summary>
+        protected void EnterAsStaff()
+        {
+            MakeStaff(_email, 1);
+            CreateAccount();
+            CreateHero();
+        }
+
+        /// <summary>
+        /// A line typed into the chat, which the HUD's chat button opens.
+        /// </summary>
+        protected void Command(string line)
+        {
+            // A zone change closes the chat.
+            if (_game.Gui.ActiveScreen is not { IsVisible: true } screen || screen.Name != ScreenIndex.ChatScreen.ToString())
+                OpenChat();
+            Enter(Box("Message"), line);
+        }
+
+        /// <summary>
         /// In the world: the map holds the hero, and the chat has joined its rooms (before that
         /// the chat button only shows a wait).
         /// </summary>
@@ -147,6 +177,18 @@ namespace Fenmevan.Tests.Server
             Find(_hero);
             Press("Play");
             WaitForWorld();
+        }
+
+        /// <summary>
+        /// Opens the combo box's list under it and taps its line of that index.
+        /// </summary>
+        protected void Choose(ComboBox box, int index)
+        {
+            _game.Tap(box);
+            var line = (box.Font ?? Skin.Default.DefaultFont).LineHeight + box.Padding.Height;
+            var point = new Vector2(box.BoundingRectangle.Center.X, box.BoundingRectangle.Bottom + line * (index + 0.5f));
+            _game.OnGameThread(() => Touch(point, TouchLocationState.Pressed));
+            _game.OnGameThread(() => Touch(point, TouchLocationState.Released));
         }
 
         /// <summary>
