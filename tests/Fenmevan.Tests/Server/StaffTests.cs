@@ -181,7 +181,8 @@ namespace Fenmevan.Tests.Server
             CreateAccount();
             CreateHero();
             Sanction(staff, _hero, Punishment.Namelock, 1, "offensive hero name");
-            GameFixture.WaitFor(() => _game.Gui.ActiveScreen?.Name == ScreenIndex.SignInScreen.ToString());
+            // The channel's close resets the game after the sign-in form shows: its end empties the account.
+            GameFixture.WaitFor(() => _game.Gui.ActiveScreen?.Name == ScreenIndex.SignInScreen.ToString() && Account.Instance.Name == "");
 
             Press("Login");
             Find(DbManager.FindMessage("ChangeHeroName"));
