@@ -409,9 +409,7 @@ namespace Fenmevan.Server
                             PutInventory(r, hero);
                             PutSpells(r, hero);
                             PutFriends(r, hero);
-                            // No current or completed quests.
-                            r.PutShort(0);
-                            r.PutShort(0);
+                            PutQuests(r, hero);
                             PutSettings(r, hero);
                             // Session: no PK points or PvP state, no reset times.
                             r.PutShort(0);
@@ -464,6 +462,9 @@ namespace Fenmevan.Server
                     OnWorld(session, packet);
                     OnCombat(session, packet);
                     OnLoot(session, packet);
+                    OnNpc(session, packet);
+                    OnShop(session, packet);
+                    OnStore(session, packet);
                     break;
             }
         }

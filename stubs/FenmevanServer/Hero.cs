@@ -23,8 +23,8 @@ namespace Fenmevan.Server
             public Dictionary<byte, short> Attributes = new Dictionary<byte, short> { [3] = 1, [4] = 1, [5] = 1, [7] = 1 };
             // Vitality points buy 5 HP or MP each.
             public short StatPoints = 5, VitalityPoints = 5, SpellPoints = 5;
-            // Spell id -> level: every spell of the data, at level 1.
-            public Dictionary<short, byte> Spells = Table("spells").ToDictionary(s => (short)s["id"], s => (byte)1);
+            // Spell id -> level: every spell of the data but the one the town's NPC teaches, at level 1.
+            public Dictionary<short, byte> Spells = Table("spells").Where(s => (short)s["id"] != TaughtSpell).ToDictionary(s => (short)s["id"], s => (byte)1);
             public byte PvPMode, Scaling;
             // The quick slots as the client last sent them: kind (0 item or empty, 1 screen, 3 spell)
             // and id; 8 empty ones at first.
@@ -39,8 +39,8 @@ namespace Fenmevan.Server
 
         /// <summary>
         /// The stats block (what CharacterHelper.GetStats reads): experience to the next level of
-        /// exp-en.txt, HP and MP, the six stats, the points, no spell capacity, speed 1. Agility and
-        /// accuracy follow the level, as the client's level-up sets them.
+        /// exp-en.txt, HP and MP, the six stats, the points, room for every spell of the data (their
+        /// sizes' sum), speed 1. Agility and accuracy follow the level, as the client's level-up sets them.
         /// </summary>
         static void PutStats(Packet r, Hero hero)
         {
@@ -50,7 +50,7 @@ namespace Fenmevan.Server
             short byLevel = (short)(hero.Level * 1.2f);
             foreach (short value in new[] { hero.Attributes[4], hero.Attributes[3], hero.Attributes[5], byLevel, byLevel, hero.Attributes[7], hero.StatPoints, hero.VitalityPoints, hero.SpellPoints })
                 r.PutShort(value);
-            r.PutByte(0);
+            r.PutByte((byte)Table("spells").Sum(s => (int)s["size"]));
             r.PutFloat(1f);
         }
 
@@ -221,13 +221,22 @@ namespace Fenmevan.Server
                     }
                 case Op.CP_CHANGE_APPEARANCE:
                     {
-                        // Free: the new looks go to the hero and to everyone on its map.
+                        // The new looks go to the hero and to everyone on its map; looks with a skin that is
+                        // sold for Nummus are refused as the client's skin shop refuses them.
+                        short[] parts = new short[6];
+                        byte[] colors = new byte[5];
                         for (int i = 0; i < 5; i++)
                         {
-                            hero.Parts[i] = packet.GetShort();
-                            hero.Colors[i] = packet.GetByte();
+                            parts[i] = packet.GetShort();
+                            colors[i] = packet.GetByte();
                         }
-                        hero.Parts[5] = packet.GetShort();
+                        parts[5] = packet.GetShort();
+                        if (parts.Any(p => !FreeSkins.Contains(p)))
+                        {
+                            Message(session, MsgType.NotEnoughMoney);
+                            break;
+                        }
+                        (hero.Parts, hero.Colors) = (parts, colors);
                         foreach (var other in _sessions.Where(s => s.Hero?.MapId == hero.MapId))
                             Send(other, Op.SP_PLAYER_APPEARANCE_CHANGED, r =>
                             {

@@ -15,7 +15,7 @@ namespace Fenmevan.Server
         /// A stack of one item in a hero's inventory: in the bag (slot 0) or worn in an equip slot (the
         /// client's EquipSlot: 1 accessory ... 5 weapon ... 9 necklace).
         /// </summary>
-        class Item
+        partial class Item
         {
             public int WorldId;
             public short Id;
@@ -33,13 +33,15 @@ namespace Fenmevan.Server
         int _nextWorldId = 10000;
 
         /// <summary>
-        /// A new hero's kit beside its default equipment: a weapon and an armour to wear, HP and MP
-        /// potions, money, a warp scroll, a stat-reset and a spell-reset item.
+        /// A new hero's kit beside its default equipment: a weapon (with a rune slot) and an armour to
+        /// wear, HP and MP potions, money, a warp scroll, a stat-reset and a spell-reset item, and what
+        /// the rune dialogs work on: a sword rune, the normal minae its upgrade takes and a weapon
+        /// engraving.
         /// </summary>
         void GiveKit(Hero hero)
         {
-            foreach (var (itemId, amount) in new (short, int)[] { (2002, 1), (4002, 1), (18001, 5), (18015, 5), (32001, 100), (18013, 1), (18023, 1), (18024, 1) })
-                hero.Items.Add(new Item { WorldId = _nextWorldId++, Id = itemId, Amount = amount });
+            foreach (var (itemId, amount) in new (short, int)[] { (2002, 1), (4002, 1), (18001, 5), (18015, 5), (32001, 100), (18013, 1), (18023, 1), (18024, 1), (22001, 1), (20001, 1), (18030, 1) })
+                hero.Items.Add(new Item { WorldId = _nextWorldId++, Id = itemId, Amount = amount, Upgrade = FirstUpgrade(itemId) });
         }
 
         /// <summary>
@@ -49,28 +51,37 @@ namespace Fenmevan.Server
         /// </summary>
         void AddItem(Session session, int itemId, int amount)
         {
-            var data = ItemData(itemId);
-            int maxStack = (int)data["maxStack"];
+            AddItem(session, new Item { Id = (short)itemId, Amount = amount, Upgrade = FirstUpgrade(itemId) });
+        }
+
+        /// <summary>
+        /// The same for items that keep their upgrade level and runes (from the bank, off equipment):
+        /// they stack only with the same upgrade level, as the client stacks them.
+        /// </summary>
+        void AddItem(Session session, Item added)
+        {
+            var data = ItemData(added.Id);
+            int maxStack = (int)data["maxStack"], amount = added.Amount;
             // The client stacks nothing of maxStack 1 and no ticket.
             bool stacks = maxStack > 1 && !((string)data["name"]).StartsWith("ticket");
             while (amount > 0)
             {
                 int worldId = _nextWorldId++, put = Math.Min(amount, maxStack), left = put;
                 amount -= put;
-                foreach (var item in session.Hero.Items.Where(i => stacks && i.Id == itemId && i.Slot == 0))
+                foreach (var item in session.Hero.Items.Where(i => stacks && i.Id == added.Id && i.Upgrade == added.Upgrade && i.Slot == 0))
                 {
                     int add = Math.Min(left, maxStack - item.Amount);
                     item.Amount += add;
                     left -= add;
                 }
                 if (left > 0)
-                    session.Hero.Items.Add(new Item { WorldId = worldId, Id = (short)itemId, Amount = left });
+                    session.Hero.Items.Add(new Item { WorldId = worldId, Id = added.Id, Amount = left, Upgrade = added.Upgrade, Runes = added.Runes });
                 Send(session, Op.SP_ITEM_ADD, r =>
                 {
                     r.PutInt(worldId);
-                    r.PutShort(itemId);
+                    r.PutShort(added.Id);
                     r.PutInt(put);
-                    PutUpgrade(r, (short)itemId);
+                    PutUpgrade(r, added);
                     r.PutByte(true);
                 });
             }
@@ -112,25 +123,32 @@ namespace Fenmevan.Server
         }
 
         /// <summary>
-        /// What the client reads after an item of ids 2001-12000 (upgrade level, rune slots) or a rune
-        /// (upgrade level): not upgraded, no runes.
+        /// What the client reads after an item of ids 2001-12000 (upgrade level, then its runes, each
+        /// free to upgrade) or a rune (upgrade level).
         /// </summary>
-        static void PutUpgrade(Packet r, short itemId)
+        static void PutUpgrade(Packet r, Item item)
         {
-            bool slotted = itemId > 2000 && itemId < 12001;
-            if (slotted || (string)ItemData(itemId)["category"] == "Runes")
-                r.PutByte(0);
-            if (slotted)
-                r.PutByte(0);
+            bool slotted = item.Id > 2000 && item.Id < 12001;
+            if (slotted || (string)ItemData(item.Id)["category"] == "Runes")
+                r.PutByte(item.Upgrade);
+            if (!slotted)
+                return;
+            r.PutByte((byte)item.Runes.Count);
+            foreach (var rune in item.Runes)
+            {
+                r.PutShort(rune.Id);
+                r.PutByte(rune.Upgrade);
+                r.PutByte(true);
+            }
         }
 
         /// <summary>
-        /// The inventory block of SP_CHANNEL_CONNECT_OK: weight limit 50, the bag with each stack's
+        /// The inventory block of SP_CHANNEL_CONNECT_OK: the weight limit, the bag with each stack's
         /// amount, then the worn items with their slot. Every item is tradable.
         /// </summary>
         static void PutInventory(Packet r, Hero hero)
         {
-            r.PutShort(50);
+            r.PutShort(MaxWeight);
             var bag = hero.Items.Where(i => i.Slot == 0).ToList();
             r.PutShort(bag.Count);
             foreach (var item in bag)
@@ -138,7 +156,7 @@ namespace Fenmevan.Server
                 r.PutInt(item.WorldId);
                 r.PutShort(item.Id);
                 r.PutInt(item.Amount);
-                PutUpgrade(r, item.Id);
+                PutUpgrade(r, item);
                 r.PutByte(true);
             }
             var worn = hero.Items.Where(i => i.Slot != 0).ToList();
@@ -147,7 +165,7 @@ namespace Fenmevan.Server
             {
                 r.PutInt(item.WorldId);
                 r.PutShort(item.Id);
-                PutUpgrade(r, item.Id);
+                PutUpgrade(r, item);
                 r.PutByte(true);
                 r.PutByte(item.Slot);
             }

@@ -85,7 +85,7 @@ namespace Fenmevan.Server
                     {
                         // Action, dialogue or tile id, selection, the object's id or the new tile id, tile.
                         var action = (MapAction)packet.GetByte();
-                        packet.GetShort();
+                        short id = packet.GetShort();
                         packet.GetByte();
                         short tile = packet.GetShort();
                         byte x = packet.GetByte(), y = packet.GetByte();
@@ -93,6 +93,8 @@ namespace Fenmevan.Server
                             Send(session, Op.SP_UNLOCK, r => r.PutInt(tile));
                         else if (action == MapAction.Switch)
                             _switches[(hero.MapId, x, y)] = tile;
+                        else if (action == MapAction.Dialogue)
+                            HandIn(session, id);
                         break;
                     }
             }
