@@ -137,6 +137,8 @@ namespace Fenmevan.Tests.Server
             var guide = GameFixture.WaitFor(() => Renderer.GetCharacter("Guide"));
             TapTile(guide.Position);
             GameFixture.WaitFor(() => Account.Instance.Player.Target == guide);
+            // The guide greets the hero; Goodbye ends the talk.
+            _game.Tap(Find("Goodbye"));
 
             WalkToField();
             var slime = Monsters("Slime").First();
