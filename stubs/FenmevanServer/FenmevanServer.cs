@@ -119,6 +119,7 @@ namespace Fenmevan.Server
                     Leave(session);
                     LeaveChat(session);
                     TellFriends(session, Op.SP_FRIEND_DISCONNECTED);
+                    TellConnection(session, false);
                     _sessions.Remove(session);
                     foreach (var room in _rooms.Values)
                         room.Remove(session);
@@ -411,8 +412,8 @@ namespace Fenmevan.Server
                             PutFriends(r, hero);
                             PutQuests(r, hero);
                             PutSettings(r, hero);
-                            // Session: no PK points or PvP state, no reset times.
-                            r.PutShort(0);
+                            // Session: the PK points, no PvP state, no reset times.
+                            r.PutShort(hero.PkPoints);
                             r.PutByte(0);
                             r.PutInt(0);
                             r.PutLong(0);
@@ -459,6 +460,8 @@ namespace Fenmevan.Server
                     OnLists(session, packet);
                     OnAccount(session, packet);
                     OnPlayers(session, packet);
+                    OnParty(session, packet);
+                    OnTrade(session, packet);
                     OnWorld(session, packet);
                     OnCombat(session, packet);
                     OnLoot(session, packet);
@@ -546,6 +549,7 @@ namespace Fenmevan.Server
                     }
                 default:
                     OnChatRooms(session, packet);
+                    OnParty(session, packet);
                     break;
             }
         }

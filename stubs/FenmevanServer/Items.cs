@@ -55,27 +55,16 @@ namespace Fenmevan.Server
         }
 
         /// <summary>
-        /// The same for items that keep their upgrade level and runes (from the bank, off equipment):
-        /// they stack only with the same upgrade level, as the client stacks them.
+        /// The same for items that keep their upgrade level and runes (from the bank, off equipment).
         /// </summary>
         void AddItem(Session session, Item added)
         {
-            var data = ItemData(added.Id);
-            int maxStack = (int)data["maxStack"], amount = added.Amount;
-            // The client stacks nothing of maxStack 1 and no ticket.
-            bool stacks = maxStack > 1 && !((string)data["name"]).StartsWith("ticket");
+            int maxStack = (int)ItemData(added.Id)["maxStack"], amount = added.Amount;
             while (amount > 0)
             {
-                int worldId = _nextWorldId++, put = Math.Min(amount, maxStack), left = put;
+                int worldId = _nextWorldId++, put = Math.Min(amount, maxStack);
                 amount -= put;
-                foreach (var item in session.Hero.Items.Where(i => stacks && i.Id == added.Id && i.Upgrade == added.Upgrade && i.Slot == 0))
-                {
-                    int add = Math.Min(left, maxStack - item.Amount);
-                    item.Amount += add;
-                    left -= add;
-                }
-                if (left > 0)
-                    session.Hero.Items.Add(new Item { WorldId = worldId, Id = added.Id, Amount = left, Upgrade = added.Upgrade, Runes = added.Runes });
+                Stack(session.Hero, added, put, worldId);
                 Send(session, Op.SP_ITEM_ADD, r =>
                 {
                     r.PutInt(worldId);
@@ -85,6 +74,27 @@ namespace Fenmevan.Server
                     r.PutByte(true);
                 });
             }
+        }
+
+        /// <summary>
+        /// Puts at most a stack of the item in the hero's bag as the client does: its stacks of that item
+        /// and upgrade level are topped up first, the rest makes a new stack with this world id, keeping the
+        /// item's upgrade level and runes.
+        /// </summary>
+        void Stack(Hero hero, Item added, int amount, int worldId)
+        {
+            var data = ItemData(added.Id);
+            int maxStack = (int)data["maxStack"];
+            // The client stacks nothing of maxStack 1 and no ticket.
+            bool stacks = maxStack > 1 && !((string)data["name"]).StartsWith("ticket");
+            foreach (var item in hero.Items.Where(i => stacks && i.Id == added.Id && i.Upgrade == added.Upgrade && i.Slot == 0))
+            {
+                int add = Math.Min(amount, maxStack - item.Amount);
+                item.Amount += add;
+                amount -= add;
+            }
+            if (amount > 0)
+                hero.Items.Add(new Item { WorldId = worldId, Id = added.Id, Amount = amount, Upgrade = added.Upgrade, Runes = added.Runes });
         }
 
         /// <summary>
@@ -124,13 +134,18 @@ namespace Fenmevan.Server
 
         /// <summary>
         /// What the client reads after an item of ids 2001-12000 (upgrade level, then its runes, each
-        /// free to upgrade) or a rune (upgrade level).
+        /// free to upgrade) or a rune (upgrade level). An offer in a trade has the tier flag (its tier may be
+        /// raised) after the upgrade level.
         /// </summary>
-        static void PutUpgrade(Packet r, Item item)
+        static void PutUpgrade(Packet r, Item item, bool offered = false)
         {
             bool slotted = item.Id > 2000 && item.Id < 12001;
             if (slotted || (string)ItemData(item.Id)["category"] == "Runes")
+            {
                 r.PutByte(item.Upgrade);
+                if (offered)
+                    r.PutByte(true);
+            }
             if (!slotted)
                 return;
             r.PutByte((byte)item.Runes.Count);
@@ -226,6 +241,7 @@ namespace Fenmevan.Server
                                 r.PutShort(hero.MaxHp + short.MinValue);
                                 r.PutByte(true);
                             });
+                            TellPartyHp(session);
                         }
                         if (bonus?["mp"] != null)
                         {
