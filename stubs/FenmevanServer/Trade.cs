@@ -67,7 +67,7 @@ namespace Fenmevan.Server
                                 r.PutInt(item.WorldId);
                                 r.PutShort(item.Id);
                                 r.PutInt(item.Amount);
-                                PutUpgrade(r, item.Id, true);
+                                PutUpgrade(r, session.Hero.Items.FirstOrDefault(i => i.WorldId == item.WorldId) ?? item, true);
                             }
                         });
                         if (other.Offer != null)
@@ -117,7 +117,7 @@ namespace Fenmevan.Server
                 item.Amount -= amount;
                 if (item.Amount == 0)
                     from.Hero.Items.Remove(item);
-                Stack(to.Hero, item.Id, amount, item.WorldId);
+                Stack(to.Hero, item, amount, item.WorldId);
             }
         }
 
