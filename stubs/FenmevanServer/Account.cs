@@ -43,10 +43,10 @@ namespace Fenmevan.Server
                         if (_accounts.TryGetValue(email, out var known))
                         {
                             Console.WriteLine("Mail to " + known.Email + ": your Fenmevan password is " + known.Password);
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.PasswordEmailSent));
+                            Message(session, MsgType.PasswordEmailSent);
                         }
                         else
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.AccountNotFound));
+                            Message(session, MsgType.AccountNotFound);
                         break;
                     }
                 case Op.CP_UPDATE_EMAIL:
@@ -54,21 +54,21 @@ namespace Fenmevan.Server
                         string email = packet.GetString(64);
                         if (_accounts.ContainsKey(email))
                         {
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.AccountAlreadyExists));
+                            Message(session, MsgType.AccountAlreadyExists);
                             break;
                         }
                         _accounts.Remove(account.Email);
                         _accounts[account.Email = email] = account;
-                        Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.EmailChanged));
+                        Message(session, MsgType.EmailChanged);
                         break;
                     }
                 case Op.CP_UPDATE_PASSWORD:
                     account.Password = packet.GetString(64);
-                    Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.PasswordChanged));
+                    Message(session, MsgType.PasswordChanged);
                     break;
                 case Op.CP_VERIFICATION_EMAIL:
                     Console.WriteLine("Mail to " + account.Email + ": a link that verifies your Fenmevan account");
-                    Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.EmailSent));
+                    Message(session, MsgType.EmailSent);
                     break;
                 case Op.CP_GET_LANGUAGE:
                     {

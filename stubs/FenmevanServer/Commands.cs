@@ -81,7 +81,7 @@ namespace Fenmevan.Server
                         if (amount > 0 && Table("items").Any(i => (int)i["itemId"] == itemId))
                             AddItem(target, itemId, amount);
                         else
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.InvalidCommand));
+                            Message(session, MsgType.InvalidCommand);
                         break;
                     }
                 case Op.CP_PVP:
@@ -100,7 +100,7 @@ namespace Fenmevan.Server
                         if (!Permitted(session, packet.OpCode) || !(InWorld(session, name) is Session target))
                             break;
                         target.Summoner = session;
-                        Send(target, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.GMWarp));
+                        Message(target, MsgType.GMWarp);
                         break;
                     }
                 case Op.CP_GMWARP:
@@ -150,7 +150,7 @@ namespace Fenmevan.Server
                         if (kind != null)
                             Spawn(kind.Kind, session.Hero.MapId, session.Hero.X, session.Hero.Y);
                         else
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.InvalidCommand));
+                            Message(session, MsgType.InvalidCommand);
                         break;
                     }
                 case Op.CP_LEVEL:
@@ -164,7 +164,7 @@ namespace Fenmevan.Server
                         var hero = target.Hero;
                         int exp = (int)(Table("exp").FirstOrDefault(t => (short)t["level"] == level - 1)?["exp"] ?? 0);
                         if (level < 1 || (level > 1 && exp == 0))
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.InvalidCommand));
+                            Message(session, MsgType.InvalidCommand);
                         else if (level > hero.Level)
                             GainExp(target, exp - hero.Exp);
                         else
@@ -188,7 +188,7 @@ namespace Fenmevan.Server
                 case Op.CP_BUYNUM:
                     // Billing answers unpaid, so no purchase has a number the stand-in knows.
                     if (Permitted(session, packet.OpCode))
-                        Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.InvalidCommand));
+                        Message(session, MsgType.InvalidCommand);
                     break;
                 case Op.CP_ONLINE:
                     if (Permitted(session, packet.OpCode))
@@ -220,7 +220,7 @@ namespace Fenmevan.Server
         void WarpTo(Session session, short mapId, byte x, byte y)
         {
             if (!Exits.Any(e => e.ToMap == mapId))
-                Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.InvalidCommand));
+                Message(session, MsgType.InvalidCommand);
             else if (x == 0 && y == 0)
                 Warp(session, mapId, Entry(mapId).X, Entry(mapId).Y);
             else

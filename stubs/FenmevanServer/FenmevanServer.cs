@@ -157,6 +157,14 @@ namespace Fenmevan.Server
         }
 
         /// <summary>
+        /// A message of the data that the client shows (SP_MESSAGE).
+        /// </summary>
+        static void Message(Session session, MsgType message)
+        {
+            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)message));
+        }
+
+        /// <summary>
         /// Frames a reply as the client reads it: fixed packets at their registered size, variable ones with
         /// their total size, then the plain XOR of all earlier bytes as two uppercase hex digits.
         /// </summary>
@@ -221,7 +229,7 @@ namespace Fenmevan.Server
                         if (email.StartsWith("new//"))
                             email = email.Substring(5);
                         if (_accounts.ContainsKey(email))
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.AccountAlreadyExists));
+                            Message(session, MsgType.AccountAlreadyExists);
                         else
                         {
                             _accounts[email] = new Account { Id = _nextId++, Email = email, Password = password };
@@ -234,7 +242,7 @@ namespace Fenmevan.Server
                         string email = packet.GetString(64), password = packet.GetString(64);
                         if (!_accounts.TryGetValue(email, out var account) || account.Password != password)
                         {
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.UsernameOrPasswordIncorrect1));
+                            Message(session, MsgType.UsernameOrPasswordIncorrect1);
                             break;
                         }
                         if (!Admit(session, account))
@@ -274,7 +282,7 @@ namespace Fenmevan.Server
                         hero.Parts[5] = packet.GetShort();
                         if (_accounts.Values.SelectMany(a => a.Heroes).Any(h => string.Equals(h.Name, hero.Name, StringComparison.OrdinalIgnoreCase)))
                         {
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.NameAlreadyExists));
+                            Message(session, MsgType.NameAlreadyExists);
                             break;
                         }
                         hero.Id = _nextId++;
@@ -290,7 +298,7 @@ namespace Fenmevan.Server
                         string password = packet.GetString(64);
                         var hero = session.Account.Heroes.FirstOrDefault(h => h.Id == id && h.Name == name);
                         if (hero == null || password != session.Account.Password)
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.CannotDeleteCharacter1));
+                            Message(session, MsgType.CannotDeleteCharacter1);
                         else
                         {
                             session.Account.Heroes.Remove(hero);

@@ -254,7 +254,7 @@ namespace Fenmevan.Server
                         // The hero list carries the quest line; the client learns it at the next sign-in.
                         byte quest = packet.GetByte();
                         if (hero.QuestLine == quest)
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.QuestAlreadyAssigned));
+                            Message(session, MsgType.QuestAlreadyAssigned);
                         hero.QuestLine = quest;
                         break;
                     }

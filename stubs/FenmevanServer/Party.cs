@@ -39,9 +39,9 @@ namespace Fenmevan.Server
                     {
                         var other = Playing(packet.GetInt());
                         if (other == null)
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.PlayerNotOnline));
+                            Message(session, MsgType.PlayerNotOnline);
                         else if (other.Hero.Party != null)
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.PlayerAlreadyInParty));
+                            Message(session, MsgType.PlayerAlreadyInParty);
                         else
                             Send(other, Op.SP_RECEIVE_PARTY_INVITE, r =>
                             {
@@ -129,7 +129,7 @@ namespace Fenmevan.Server
                         }
                         else
                             foreach (var captain in Online(party).Where(s => s.Hero == party.Captain))
-                                Send(captain, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.PartyCaptainRejected));
+                                Message(captain, MsgType.PartyCaptainRejected);
                         break;
                     }
                 case Op.CP_GAME_READY_OK:

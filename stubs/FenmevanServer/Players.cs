@@ -25,7 +25,7 @@ namespace Fenmevan.Server
                         var account = _accounts.Values.FirstOrDefault(a => a.Heroes.Any(h => string.Equals(h.Name, name, StringComparison.OrdinalIgnoreCase)));
                         if (account == null)
                         {
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.PlayerNotFound));
+                            Message(session, MsgType.PlayerNotFound);
                             break;
                         }
                         var hero = account.Heroes.First(h => string.Equals(h.Name, name, StringComparison.OrdinalIgnoreCase));

@@ -82,11 +82,6 @@ namespace Fenmevan.Server
             return hero.Items.Where(i => i.Id == itemId && i.Slot == 0).Sum(i => i.Amount) >= amount;
         }
 
-        static void Message(Session session, MsgType message)
-        {
-            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)message));
-        }
-
         /// <summary>
         /// The shop's goods, at the data's prices.
         /// </summary>

@@ -74,7 +74,7 @@ namespace Fenmevan.Server
             account.Authority = StaffAuthority(account.Email) ?? account.Authority;
             if (!account.Offenses.Any(o => o.Punishment == Punishment.Ban && o.Runs))
                 return true;
-            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.AccountBlocked1));
+            Message(session, MsgType.AccountBlocked1);
             return false;
         }
 
@@ -123,7 +123,7 @@ namespace Fenmevan.Server
         {
             var hero = _accounts.Values.SelectMany(a => a.Heroes).FirstOrDefault(h => string.Equals(h.Name, name, StringComparison.OrdinalIgnoreCase));
             if (hero == null)
-                Send(staff, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.PlayerNotFound));
+                Message(staff, MsgType.PlayerNotFound);
             return hero;
         }
 
@@ -138,7 +138,7 @@ namespace Fenmevan.Server
                 return null;
             var session = _sessions.FirstOrDefault(s => s.Hero == hero);
             if (session == null)
-                Send(staff, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.PlayerNotOnline));
+                Message(staff, MsgType.PlayerNotOnline);
             return session;
         }
 
@@ -156,7 +156,7 @@ namespace Fenmevan.Server
                 : row != null && op != Op.CP_BOT ? authority <= (byte)row["authority"]
                 : authority < 3 || authority == 4;
             if (!permitted)
-                Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.InsufficientPriveleges));
+                Message(session, MsgType.InsufficientPriveleges);
             return permitted;
         }
 
@@ -325,7 +325,7 @@ namespace Fenmevan.Server
                     }
                 case Op.SP_REFUND:
                     // The stand-in keeps no purchase to refund.
-                    Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.CannotRefund));
+                    Message(session, MsgType.CannotRefund);
                     break;
             }
         }

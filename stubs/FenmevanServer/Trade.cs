@@ -37,7 +37,7 @@ namespace Fenmevan.Server
                         other = Playing(packet.GetInt());
                         if (other == null || other == session || (other.Trader != null && other.Trader != session) || !Near(session.Hero, other.Hero))
                         {
-                            Send(session, Op.SP_MESSAGE, r => r.PutByte((byte)MsgType.CannotTrade));
+                            Message(session, MsgType.CannotTrade);
                             LowerEmote(session);
                             break;
                         }
