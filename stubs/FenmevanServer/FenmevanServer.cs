@@ -7,7 +7,6 @@
 using Fenmevan.Network;
 using Fenmevan.Network.Crypto;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -59,8 +58,6 @@ namespace Fenmevan.Server
         // Every open connection, whatever it serves.
         readonly List<Session> _sessions = new List<Session>();
         readonly int _loginPort;
-        // The data files' rows, by file name, once read.
-        static readonly ConcurrentDictionary<string, JsonArray> _tables = new ConcurrentDictionary<string, JsonArray>();
         long _nextId = 1;
         int _nextHandle = 1000;
 
@@ -206,15 +203,12 @@ namespace Fenmevan.Server
 
         /// <summary>
         /// The rows of one of the game's data files (002_Fenmevan/Data/name-en.txt, copied beside the program):
-        /// the JSON array after the version line, read once.
+        /// the JSON array after the version line.
         /// </summary>
         static JsonArray Table(string name)
         {
-            return _tables.GetOrAdd(name, _ =>
-            {
-                var text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", name + "-en.txt"));
-                return JsonNode.Parse(text.Substring(text.IndexOf('\n') + 1)).AsArray();
-            });
+            var text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", name + "-en.txt"));
+            return JsonNode.Parse(text.Substring(text.IndexOf('\n') + 1)).AsArray();
         }
 
         void OnLogin(Session session, Packet packet)
