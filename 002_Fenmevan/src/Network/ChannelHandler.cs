@@ -1270,7 +1270,7 @@ namespace Fenmevan.Network
 
             // Rune fields are read only for an equippable item that is present. Otherwise they are
             // left unread; nothing follows them in this packet.
-            var item = Account.Instance.Player.Inventory.GetItem(itemId);
+            var item = Account.Instance.Player.Inventory.GetItem(itemId) ?? Account.Instance.Player.Inventory.GetEquipItem(itemId);
             if (item != null && item.IsEquippable)
             {
                 for (var i = 0; i < runeCount; i++)

@@ -2,6 +2,7 @@ using Fenmevan.Database;
 using Fenmevan.Entities;
 using Fenmevan.Gui.Controls;
 using Fenmevan.Network;
+using Fenmevan.Utils.Const;
 using Fenmevan.WorldContent;
 using MonoGame.Extended.Gui.Controls;
 using Xunit;
@@ -208,6 +209,24 @@ namespace Fenmevan.Tests.Server
             Find(DbManager.FindMessage("RuneEngraveSuccess"));
             Assert.Null(Inventory.GetItemById(18030));
             Assert.Equal(22001, Assert.Single(Inventory.GetItemById(2002).AttachedRunes).Id);
+        }
+
+        [Fact]
+        public void RuneIsEngravedOnTheWornSword()
+        {
+            CreateAccount();
+            CreateHero();
+            HeroMenu("Inventory");
+            _game.Tap(Stack(2002));
+            Press("Equip");
+            GameFixture.WaitFor(() => Inventory.GetItem(EquipSlot.Weapon).Id == 2002);
+            Press("Back");
+            Press("Back");
+            Talk("Runes", "Engrave");
+            _game.Tap(Find("Sword rune"));
+            Press("Yes");
+            Find(DbManager.FindMessage("RuneEngraveSuccess"));
+            Assert.Equal(22001, Assert.Single(Inventory.GetItem(EquipSlot.Weapon).AttachedRunes).Id);
         }
 
         [Fact]
