@@ -1,4 +1,5 @@
 using Fenmevan.Database;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input.Touch;
 using MonoGame.Extended.Gui;
 using MonoGame.Extended.Gui.Controls;
@@ -38,6 +39,22 @@ namespace Fenmevan.Tests.Server
             // No kills yet: the table has its headings only, then becomes one picture.
             Rows("Bestiary", c => (c as Label)?.Text == DbManager.FindMessage("KILLS"));
             Shown(c => c.Name == "panel" && ((StackPanel)c).Items.Single() is Canvas);
+        }
+
+        [Fact]
+        public void BestiaryRowsShowInItsPanel()
+        {
+            CreateAccount();
+            CreateHero();
+            _game.Tap(AccountMenu("Bestiary"));
+            Shown(c => c.Name == "panel" && ((StackPanel)c).Items.FirstOrDefault() is Canvas);
+            // The window is the Gui's size here, so the panel's clip is also its place on the back buffer.
+            var clip = Shown(c => c.Name == "ScrollPanel").ClippingRectangle;
+            var pixels = new Color[clip.Width * clip.Height];
+            _game.OnGameThread(() => { });
+            _game.OnGameThread(() => _game.Game.GraphicsDevice.GetBackBufferData(clip, pixels, 0, pixels.Length));
+            // The headings' black letters and lines on the dialog's ground.
+            Assert.Contains(Color.Black, pixels);
         }
 
         /// <summary>

@@ -217,7 +217,7 @@ namespace Fenmevan.Gui.Dialogs
                         Width = GameConfig.GuiWidth,
                         Height = newItem.Height,
                         ImageSize = new Size2(GameConfig.GuiWidth, newItem.Height),
-                        Offset = new Vector2(0, -64),
+                        Offset = new Vector2(0, -sc.Position.Y),
                         HorizontalImageAlignment = HorizontalAlignment.Left,
                         VerticalImageAlignment = VerticalAlignment.Top
                     };
