@@ -100,13 +100,24 @@ namespace Fenmevan.Tests.Server
             }
             Assert.Equal(email, Account.Instance.Name);
 
-            Press("ChangePassword");
-            foreach (var name in new[] { "Info1", "Info2" })
-                Enter(Box(name), "secret9");
-            Press("OK");
-            Find(DbManager.FindMessage("PasswordChanged"));
-            Press("OK");
+            ChangePassword("secret9");
             Assert.Equal("secret9", Account.Instance.Password);
+        }
+
+        [Fact]
+        public void PasswordChangedInGameSignsInAtSwapHero()
+        {
+            CreateAccount();
+            CreateHero();
+            // Signed in on the form, which saves the account for the next sign-ins.
+            LogOutAndIn();
+            _game.Tap(AccountMenu("Account"));
+            ChangePassword("secret9");
+            Press("Back");
+            Press("Back");
+
+            _game.Tap(AccountMenu("SwapHero"));
+            Find(_hero);
         }
 
         [Fact]
@@ -146,12 +157,7 @@ namespace Fenmevan.Tests.Server
             {
                 SignInToAnAccountWithAHero();
                 Press("Account");
-                Press("ChangePassword");
-                foreach (var name in new[] { "Info1", "Info2" })
-                    Enter(Box(name), Password);
-                Press("OK");
-                Find(DbManager.FindMessage("PasswordChanged"));
-                Press("OK");
+                ChangePassword(Password);
             }
             finally
             {
@@ -179,6 +185,19 @@ namespace Fenmevan.Tests.Server
         {
             _game.Tap(Shown(c => c.Name == "LanguageLabel"));
             _game.Tap(Find(name));
+            Press("OK");
+        }
+
+        /// <summary>
+        /// The account form's new password, typed twice and taken.
+        /// </summary>
+        void ChangePassword(string password)
+        {
+            Press("ChangePassword");
+            foreach (var name in new[] { "Info1", "Info2" })
+                Enter(Box(name), password);
+            Press("OK");
+            Find(DbManager.FindMessage("PasswordChanged"));
             Press("OK");
         }
 

@@ -5,6 +5,7 @@ using MonoGame.Extended.Gui;
 using MonoGame.Extended.Gui.Controls;
 using MonoGame.Extended.Input.InputListeners;
 using Fenmevan.Database;
+using Fenmevan.Gui.GuiScreens;
 using Fenmevan.Network;
 using Fenmevan.Network.Crypto;
 using Fenmevan.Screens.Dialogs;
@@ -355,55 +356,25 @@ namespace Fenmevan.Gui.Dialogs
             Content = _mainDialog;
         }
 
-        void UpdateSettings()
-        {
-            // Nothing is written unless the player chose to save credentials, so a stored file
-            // only changes if one is wanted.
-            if (GameConfig.SaveCredentials == false) return;
-
-            string email = Account.Instance.Name;
-            string pass = Account.Instance.Password;
-
-            string folderPath = GameConfig.LocalFolder;
-            string loginSettingsPath = Path.Combine(folderPath, "settings.json");
-
-            // The stored password goes through Crypto; the same argument has to be used wherever
-            // this file is read back.
-            var crypto = new Crypto(6);
-
-            var settings = new UserSettings {
-                Email = email,
-                Password = crypto.Encrypt(pass),
-                SaveCredentials = true
-            };
-
-            JsonManager<UserSettings> jsonManager = new JsonManager<UserSettings>();
-            jsonManager.Save(loginSettingsPath, settings);
-        }
-
         /// <summary>
-        /// Called once the server confirms the e-mail change. The account name is replaced before
-        /// UpdateSettings runs, so the saved file uses the new address. LoadDialog then rebuilds
+        /// Called once the server confirms the e-mail change. The saved file is found by the old
+        /// address, so it is updated before the account name is replaced. LoadDialog then rebuilds
         /// the screen with the new name.
         /// </summary>
         public void OnEmailUpdated()
         {
+            AccountScreen.UpdateSettings("Email", _tempInfo);
             Account.Instance.Name = _tempInfo;
-            UpdateSettings();
 
             LoadDialog();
 
             _tempInfo = "";           
         }
 
-        /// <summary>
-        /// The password is set before UpdateSettings so that the saved file is encrypted from the
-        /// new value.
-        /// </summary>
         public void OnPasswordUpdated()
         {
             Account.Instance.Password = _tempInfo;
-            UpdateSettings();
+            AccountScreen.UpdateSettings("Password", _tempInfo);
 
             LoadDialog();
 

@@ -413,7 +413,7 @@ namespace Fenmevan.Gui.GuiScreens
             Content = _mainDialog;
         }
 
-        private void UpdateSettings(string type)
+        internal static void UpdateSettings(string type, string info)
         {
             // Nothing is written to disk unless the player chose to keep their credentials.
             if(!GameConfig.SaveCredentials) return;
@@ -434,9 +434,9 @@ namespace Fenmevan.Gui.GuiScreens
                     if(userSettings.Email == Account.Instance.Name)
                     {
                         if (type == "Email")
-                            userSettings.Email = _tempInfo;
+                            userSettings.Email = info;
                         else
-                            userSettings.Password = c.Encrypt(_tempInfo);
+                            userSettings.Password = c.Encrypt(info);
                         json.Save(file, userSettings);
                     }
                 }
@@ -447,7 +447,7 @@ namespace Fenmevan.Gui.GuiScreens
         {
             // Order matters: UpdateSettings reads _tempInfo and the old account name, so both must
             // still be intact. The name is changed and _tempInfo cleared only after it runs.
-            UpdateSettings("Email");
+            UpdateSettings("Email", _tempInfo);
             Account.Instance.Name = _tempInfo;
             Load();
             _tempInfo = "";
@@ -455,7 +455,7 @@ namespace Fenmevan.Gui.GuiScreens
 
         public void OnPasswordUpdated()
         {
-            UpdateSettings("Password");
+            UpdateSettings("Password", _tempInfo);
             // The in-memory account receives the plain new password, while the file copy holds the
             // encrypted form.
             Account.Instance.Password = _tempInfo;
