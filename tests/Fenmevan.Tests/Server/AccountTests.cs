@@ -38,6 +38,28 @@ namespace Fenmevan.Tests.Server
         }
 
         [Fact]
+        public void LanguageIsDownloadedAfterARecovery()
+        {
+            CreateAccount();
+            Press("Logout");
+            Press("ForgotPassword");
+            Find(DbManager.FindMessage("PasswordEmailSent"));
+            Press("OK");
+
+            DbManager.LanguageManager.DeleteLanguages();
+            ChooseLanguage("Português");
+            try
+            {
+                Find("Entrar");
+            }
+            finally
+            {
+                ChooseLanguage("English");
+                GameFixture.WaitFor(() => GameConfig.Language == Languages.en);
+            }
+        }
+
+        [Fact]
         public void RecoveryOfAnUnknownEmailIsRefused()
         {
             using var login = new SecondClient.Connection(GameConfig.LoginPort);

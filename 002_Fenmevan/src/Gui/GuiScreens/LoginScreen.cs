@@ -305,6 +305,7 @@ namespace Fenmevan.Gui.GuiScreens
             if (!string.IsNullOrEmpty(email))
             {
                 Send.CP_RECOVER_PASSWORD(email);
+                _creatingNewAccount = false;
                 // The flag is only set here, after a request is sent. LoadLogin reads it to
                 // disable the "forgot password" link.
                 GameConfig.PreventRecover = true;
