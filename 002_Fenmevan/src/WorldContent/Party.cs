@@ -203,6 +203,7 @@ namespace Fenmevan.WorldContent
                     {
                         PartyInvite pi;
                         ReceivedInvites.TryRemove(item.Key, out pi);
+                        IsDirty = true;
                     }
                 }
             }

@@ -104,6 +104,18 @@ namespace Fenmevan.Tests.Server
         }
 
         [Fact]
+        public void ExpiredInviteTakesItsIconAway()
+        {
+            using var other = MeetAnotherHero();
+            _game.Tap(Box<Button>("exit"));
+            other.Channel.Send(Op.CP_INVITE_PARTY_MEMBER, p => p.PutInt(Account.Instance.Player.Handle));
+            var icon = Shown(c => c is Button b && b.Image == GameConfig.Atlas.GetRegion("party-invite"));
+            // The invite's 30 s run out.
+            _game.OnGameThread(() => Party.ReceivedInvites.Values.Single().Time = 1);
+            GameFixture.WaitFor(() => !icon.IsVisible);
+        }
+
+        [Fact]
         public void InviteToAFullPartyIsTurnedAway()
         {
             using var captain = MeetAnotherHero();
