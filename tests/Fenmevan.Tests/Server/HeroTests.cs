@@ -56,6 +56,20 @@ namespace Fenmevan.Tests.Server
         }
 
         [Fact]
+        public void StatsResetAsksOfNoSpells()
+        {
+            CreateAccount();
+            CreateHero();
+            HeroMenu("Stats");
+            Press("DistributePoints");
+            Plus("Strength");
+            Press("Confirm");
+            GameFixture.WaitFor(() => Player.Stats.Strength == 2);
+            Press("Reset");
+            Assert.DoesNotContain("spell", Box<Label>("Label").Text, StringComparison.OrdinalIgnoreCase);
+        }
+
+        [Fact]
         public void NoPointLeftLeavesNothingToSpend()
         {
             CreateAccount();
