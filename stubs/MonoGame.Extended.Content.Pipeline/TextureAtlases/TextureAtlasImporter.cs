@@ -18,7 +18,8 @@ namespace MonoGame.Extended.Content.Pipeline.TextureAtlases
 
     /// <summary>
     /// The source is plain text: the first line names the image, relative to the file, and each
-    /// further line names a region covering the whole image.
+    /// further line names a region: the rectangle after its name (x y width height), else the
+    /// image's first square (as wide as the image is high).
     /// </summary>
     [ContentImporter(".atlas", DisplayName = "Texture Atlas Importer", DefaultProcessor = "PassThroughProcessor")]
     public class TextureAtlasImporter : ContentImporter<TextureAtlasContent>
@@ -30,8 +31,10 @@ namespace MonoGame.Extended.Content.Pipeline.TextureAtlases
             context.AddDependency(imagePath);
             var atlas = new TextureAtlasContent { Texture = new TextureImporter().Import(imagePath, context) };
             var image = atlas.Texture.Faces[0][0];
-            foreach (var name in lines.Skip(1))
-                atlas.Regions[name] = new Rectangle(0, 0, image.Width, image.Height);
+            foreach (var words in lines.Skip(1).Select(l => l.Split(' ', System.StringSplitOptions.RemoveEmptyEntries)))
+                atlas.Regions[words[0]] = words.Length == 5
+                    ? new Rectangle(int.Parse(words[1]), int.Parse(words[2]), int.Parse(words[3]), int.Parse(words[4]))
+                    : new Rectangle(0, 0, image.Height, image.Height);
             return atlas;
         }
     }

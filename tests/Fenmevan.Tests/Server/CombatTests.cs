@@ -8,6 +8,7 @@ using Fenmevan.Screens.Dialogs;
 using Fenmevan.Utils.Const;
 using Fenmevan.WorldContent;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input.Touch;
 using MonoGame.Extended.Gui.Controls;
 using Xunit;
 
@@ -176,28 +177,7 @@ namespace Fenmevan.Tests.Server
         public void StrugglesReportedBringTheTimeLeftNearer()
         {
             using var second = new SecondClient(GameConfig.LoginPort);
-            second.Warp(14);
-            // The Field's wolf, at (11, 13), is found among the monsters shown (the town's come first, and a
-            // wolf may have been spawned there).
-            int handle = 0;
-            while (handle == 0)
-            {
-                var wolf = second.Channel.Expect(Op.SP_ENTER_MONSTER);
-                short kind = wolf.GetShort();
-                int each = wolf.GetInt();
-                wolf.GetString(12);
-                wolf.GetBin(2);
-                if (kind == 3 && (wolf.GetByte(), wolf.GetByte()) == (11, 13))
-                    handle = each;
-            }
-            // From (10, 15), one step north brings the wolf at (11, 13) into reach.
-            for (int i = 0; i < 3 && !second.Channel.Has(Op.SP_PC_DEAD); i++)
-                second.Channel.Send(Op.CP_ATTACK, p =>
-                {
-                    p.PutInt(handle);
-                    p.PutByte((byte)EntityType.Monster);
-                });
-            var dead = second.Channel.Expect(Op.SP_PC_DEAD);
+            var dead = FallToTheWolf(second);
             dead.GetString(12);
             dead.GetByte();
             byte seconds = dead.GetByte();
@@ -223,6 +203,28 @@ namespace Fenmevan.Tests.Server
             second.Channel.Send(Op.CP_PC_HEAL, p => p.PutInt(Hero.Handle));
             GameFixture.WaitFor(() => Hero.IsAlive && _game.Gui.Screens.GetScreen("PlayerDiedDialog") == null);
             Assert.Equal(14, Hero.MapId);
+        }
+
+        [Fact]
+        public void ReviveButtonShowsAboveTheFallenHeroAndHeldItStandsItUp()
+        {
+            EnterField();
+            using var second = new SecondClient(GameConfig.LoginPort);
+            FallToTheWolf(second);
+            var other = (Player)GameFixture.WaitFor(() => Renderer.GetCharacter(second.Name));
+            GameFixture.WaitFor(() => !other.IsAlive);
+
+            // A tap on the fallen hero; the button shows on the tile above it, not in the hero's colour.
+            TapTile(other.Position);
+            var button = OnWindow(other.Position - new Vector2(0, GameConfig.PixelSize));
+            GameFixture.WaitFor(() => Pixel(button) == Colour("revive"));
+            Assert.NotEqual(Pixel(OnWindow(other.Position)), Colour("revive"));
+
+            // Held until the other hero stands.
+            _game.OnGameThread(() => Touch(button, TouchLocationState.Pressed));
+            second.Channel.Expect(Op.SP_REVIVE_OK);
+            _game.OnGameThread(() => Touch(button, TouchLocationState.Released));
+            GameFixture.WaitFor(() => other.IsAlive);
         }
 
         [Fact]
@@ -350,6 +352,35 @@ namespace Fenmevan.Tests.Server
             while (Hero.IsAlive)
                 Blow(wolf);
             GameFixture.WaitFor(() => _game.Gui.ActiveScreen as PlayerDiedDialog);
+        }
+
+        /// <summary>
+        /// The second hero goes to the Field and strikes its wolf until it falls; returns its SP_PC_DEAD.
+        /// </summary>
+        static Packet FallToTheWolf(SecondClient second)
+        {
+            second.Warp(14);
+            // The Field's wolf, at (11, 13), is found among the monsters shown (the town's come first, and a
+            // wolf may have been spawned there).
+            int handle = 0;
+            while (handle == 0)
+            {
+                var wolf = second.Channel.Expect(Op.SP_ENTER_MONSTER);
+                short kind = wolf.GetShort();
+                int each = wolf.GetInt();
+                wolf.GetString(12);
+                wolf.GetBin(2);
+                if (kind == 3 && (wolf.GetByte(), wolf.GetByte()) == (11, 13))
+                    handle = each;
+            }
+            // From (10, 15), one step north brings the wolf at (11, 13) into reach.
+            for (int i = 0; i < 3 && !second.Channel.Has(Op.SP_PC_DEAD); i++)
+                second.Channel.Send(Op.CP_ATTACK, p =>
+                {
+                    p.PutInt(handle);
+                    p.PutByte((byte)EntityType.Monster);
+                });
+            return second.Channel.Expect(Op.SP_PC_DEAD);
         }
 
         /// <summary>

@@ -272,10 +272,21 @@ namespace Fenmevan.Tests.Server
 
         /// <summary>
         /// A finger on the middle of the map tile whose corner is at that world position (a character's or a
-        /// map object's), as the main screen shows the world now: the camera's place and zoom, the back
-        /// buffer's place in the window.
+        /// map object's).
         /// </summary>
         protected void TapTile(Vector2 corner)
+        {
+            var at = OnWindow(corner);
+            _game.OnGameThread(() => Touch(at, TouchLocationState.Pressed));
+            _game.OnGameThread(() => Touch(at, TouchLocationState.Released));
+            _game.OnGameThread(() => { });
+        }
+
+        /// <summary>
+        /// Where the middle of the map tile whose corner is at that world position shows in the window, as the
+        /// main screen shows the world now: the camera's place and zoom, the back buffer's place in the window.
+        /// </summary>
+        protected Vector2 OnWindow(Vector2 corner)
         {
             Vector2 at = default;
             _game.OnGameThread(() =>
@@ -287,9 +298,28 @@ namespace Fenmevan.Tests.Server
                 var window = _game.Game.Window.ClientBounds;
                 at = gui * new Vector2(window.Width / (float)GameConfig.GuiWidth, window.Height / (float)GameConfig.GuiHeight);
             });
-            _game.OnGameThread(() => Touch(at, TouchLocationState.Pressed));
-            _game.OnGameThread(() => Touch(at, TouchLocationState.Released));
-            _game.OnGameThread(() => { });
+            return at;
+        }
+
+        /// <summary>
+        /// The colour the last frame shows at that point of the window.
+        /// </summary>
+        protected Color Pixel(Vector2 at)
+        {
+            var colour = new Color[1];
+            _game.OnGameThread(() => _game.Game.GraphicsDevice.GetBackBufferData(new Rectangle(at.ToPoint(), new Point(1, 1)), colour, 0, 1));
+            return colour[0];
+        }
+
+        /// <summary>
+        /// The colour of the atlas region's art (a flat placeholder).
+        /// </summary>
+        protected Color Colour(string region)
+        {
+            var image = GameConfig.Atlas.GetRegion(region);
+            var colour = new Color[1];
+            _game.OnGameThread(() => image.Texture.GetData(0, new Rectangle(image.Bounds.Location, new Point(1, 1)), colour, 0, 1));
+            return colour[0];
         }
 
         protected void Swipe(Vector2 from, Vector2 to)
