@@ -228,6 +228,26 @@ namespace Fenmevan.Tests.Server
         }
 
         [Fact]
+        public void PvpButtonShowsAboveATargetedHeroAndItsTapStrikesIt()
+        {
+            EnterField();
+            using var second = new SecondClient(GameConfig.LoginPort);
+            second.Warp(14);
+            var other = (Player)GameFixture.WaitFor(() => Renderer.GetCharacter(second.Name));
+
+            // A tap on the other hero; the button shows on the tile above it, not in the hero's colour.
+            TapTile(other.Position);
+            var above = other.Position - new Vector2(0, GameConfig.PixelSize);
+            GameFixture.WaitFor(() => Pixel(OnWindow(above)) == Colour("pvp"));
+            Assert.NotEqual(Pixel(OnWindow(other.Position)), Colour("pvp"));
+
+            // Its tap strikes the other hero.
+            TapTile(above);
+            var hit = second.Channel.Expect(Op.SP_ATTACK_HIT);
+            Assert.Equal((Hero.Handle, other.Handle), (hit.GetInt(), hit.GetInt()));
+        }
+
+        [Fact]
         public void HeroesFightEachOtherOnThePvpMapOnly()
         {
             CreateAccount();
