@@ -3,6 +3,7 @@ using Fenmevan.Gui.Controls;
 using Fenmevan.Gui.GuiScreens;
 using Fenmevan.Network;
 using Fenmevan.WorldContent;
+using Microsoft.Xna.Framework;
 using MonoGame.Extended.Gui.Controls;
 using Xunit;
 
@@ -204,6 +205,17 @@ namespace Fenmevan.Tests.Server
 
             other.Dispose();
             GameFixture.WaitFor(() => !Party.GetMember(other.HeroId).IsOnline);
+        }
+
+        [Fact]
+        public void MembersButtonShowsItsHpRing()
+        {
+            using var other = MeetAnotherHero();
+            PartyButton(other.Name, "InviteParty");
+            Accept(other);
+            var ring = Ring();
+            // Full HP: the ring is green.
+            GameFixture.WaitFor(() => Pixels(ring).Contains(new Color(0, 255, 0)));
         }
 
         [Fact]

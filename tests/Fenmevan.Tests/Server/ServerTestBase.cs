@@ -306,9 +306,25 @@ namespace Fenmevan.Tests.Server
         /// </summary>
         protected Color Pixel(Vector2 at)
         {
-            var colour = new Color[1];
-            _game.OnGameThread(() => _game.Game.GraphicsDevice.GetBackBufferData(new Rectangle(at.ToPoint(), new Point(1, 1)), colour, 0, 1));
-            return colour[0];
+            return Pixels(new Rectangle(at.ToPoint(), new Point(1, 1)))[0];
+        }
+
+        /// <summary>
+        /// The colours the last frame shows over the control.
+        /// </summary>
+        protected Color[] Pixels(Control control)
+        {
+            var window = _game.Game.Window.ClientBounds;
+            var scale = new Vector2(window.Width / (float)GameConfig.GuiWidth, window.Height / (float)GameConfig.GuiHeight);
+            var bounds = control.BoundingRectangle;
+            return Pixels(new Rectangle((bounds.Location.ToVector2() * scale).ToPoint(), (bounds.Size.ToVector2() * scale).ToPoint()));
+        }
+
+        Color[] Pixels(Rectangle area)
+        {
+            var colours = new Color[area.Width * area.Height];
+            _game.OnGameThread(() => _game.Game.GraphicsDevice.GetBackBufferData(area, colours, 0, colours.Length));
+            return colours;
         }
 
         /// <summary>
