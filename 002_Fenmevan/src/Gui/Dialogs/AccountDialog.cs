@@ -356,6 +356,32 @@ namespace Fenmevan.Gui.Dialogs
             Content = _mainDialog;
         }
 
+        void UpdateSettings()
+        {
+            // Nothing is written unless the player chose to save credentials, so a stored file
+            // only changes if one is wanted.
+            if (GameConfig.SaveCredentials == false) return;
+
+            string email = Account.Instance.Name;
+            string pass = Account.Instance.Password;
+
+            string folderPath = GameConfig.LocalFolder;
+            string loginSettingsPath = Path.Combine(folderPath, "settings.json");
+
+            // The stored password goes through Crypto; the same argument has to be used wherever
+            // this file is read back.
+            var crypto = new Crypto(6);
+
+            var settings = new UserSettings {
+                Email = email,
+                Password = crypto.Encrypt(pass),
+                SaveCredentials = true
+            };
+
+            JsonManager<UserSettings> jsonManager = new JsonManager<UserSettings>();
+            jsonManager.Save(loginSettingsPath, settings);
+        }
+
         /// <summary>
         /// Called once the server confirms the e-mail change. The saved file is found by the old
         /// address, so it is updated before the account name is replaced. LoadDialog then rebuilds
