@@ -69,8 +69,18 @@ namespace Fenmevan.AndroidHost
             };
             Game.Deactivated += (s, e) => OnPause();
             Game.Window.TextInput += (s, e) => Type(e.Character.ToString());
-            Game.Window.KeyDown += (s, e) => Key(KeyEventActions.Down, e.Key);
-            Game.Window.KeyUp += (s, e) => Key(KeyEventActions.Up, e.Key);
+            // A key of Android's is one press, down and up, handed on at its release; the game's
+            // keyboard does not see it.
+            Game.Window.KeyDown += (s, e) =>
+            {
+                if (KeyCodes.ContainsKey(e.Key))
+                    ((List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Remove(e.Key);
+            };
+            Game.Window.KeyUp += (s, e) =>
+            {
+                Key(KeyEventActions.Down, e.Key);
+                Key(KeyEventActions.Up, e.Key);
+            };
             base.SetContentView(view);
         }
 

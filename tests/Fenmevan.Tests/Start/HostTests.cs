@@ -1,4 +1,6 @@
 using System.Runtime.InteropServices;
+using Fenmevan.Database;
+using Fenmevan.Gui.GuiScreens;
 using Fenmevan.Tests.Server;
 using Microsoft.Xna.Framework;
 using MonoGame.Extended.Gui.Controls;
@@ -74,6 +76,25 @@ namespace Fenmevan.Tests.Start
                 XSync(Display, false);
             });
             GameFixture.WaitFor(() => _game.Gui.ActiveScreen == _game.Screen("SignInScreen") && _game.Screen("SignInScreen").IsVisible, 3);
+        }
+
+        [Fact]
+        public void HeldBackClosesOnlyTheDialog()
+        {
+            CreateAccount();
+            CreateHero();
+            _game.Tap(AccountMenu("Account"));
+            Find(DbManager.FindMessage("ChangeEmail"));
+            // Held for several frames, on a dialog that reads Escape itself: one Back press all the same.
+            var escape = XKeysymToKeycode(Display, EscapeSymbol);
+            XTestFakeKeyEvent(Display, escape, true, 0);
+            XSync(Display, false);
+            Thread.Sleep(150);
+            XTestFakeKeyEvent(Display, escape, false, 0);
+            XSync(Display, false);
+            Thread.Sleep(50);
+            _game.OnGameThread(() => { });
+            Assert.IsType<AccountMenuScreen>(_game.Gui.ActiveScreen);
         }
 
         /// <summary>
