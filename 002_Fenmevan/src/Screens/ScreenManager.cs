@@ -223,12 +223,16 @@ namespace Fenmevan.Screens
             _isLogout = true;
 
             var activeScreen = GuiSystem.ActiveScreen;
-            if (activeScreen.Name != ScreenIndex.MainScreen.ToString())
+            // The home screen and the hero list, like the world, ask before leaving the game.
+            if (activeScreen.Name != ScreenIndex.MainScreen.ToString() && activeScreen.Name != ScreenIndex.HomeScreen.ToString()
+                && activeScreen.Name != ScreenIndex.CharacterSelectionScreen.ToString())
             {
-                // A non-main screen that closes on the back press takes the press instead of a
-                // logout, so the flow ends here with the flag reset.
+                // Any other screen that closes on the back press takes the press instead of a
+                // logout, a dialog going back to the screen it came from, so the flow ends here
+                // with the flag reset.
                 if (activeScreen.ForceClose())
                 {
+                    (activeScreen as DialogScreen)?.ReturnScreen?.Show();
                     _isLogout = false;
                     return;
                 }

@@ -1,3 +1,4 @@
+using Android.Views;
 using Fenmevan.Database;
 using Fenmevan.Entities;
 using Fenmevan.Entities.Components;
@@ -34,18 +35,31 @@ namespace Fenmevan.Tests.Client
         [Fact]
         public void CloseAppOnTheHomeScreenAsksFirst()
         {
-            CreateAccount();
-            CreateHero();
-            // Out of the world as the menu's Logout leaves it, then signed in again: with a hero, the
-            // home screen opens.
-            FenmevanClient.Chat.Disconnect();
-            FenmevanClient.Channel.Disconnect();
-            Press("Login");
-
+            Home();
             _game.Tap(Find(DbManager.FindMessage("CloseApp")));
             Find(DbManager.FindMessage("ExitFenmevan"));
             Press("Cancel");
             Find(DbManager.FindMessage("CloseApp"));
+        }
+
+        [Fact]
+        public void BackOnTheHomeScreenAsksToExit()
+        {
+            Home();
+            Back();
+            Find(DbManager.FindMessage("ExitFenmevan"));
+            Press("Cancel");
+            Find(DbManager.FindMessage("CloseApp"));
+        }
+
+        [Fact]
+        public void BackOnTheRapSheetReturnsToTheAccount()
+        {
+            Home();
+            Press("Account");
+            Press("RapSheet");
+            Back();
+            Find(DbManager.FindMessage("ChangeEmail"));
         }
 
         [Fact]
@@ -204,6 +218,29 @@ namespace Fenmevan.Tests.Client
             var button = Account.Instance.Player.Entity.Get<ButtonComponent>();
             GameFixture.WaitFor(() => button.ButtonType == ButtonType.Revive);
             Assert.True(Account.Instance.Player.IsAlive);
+        }
+
+        /// <summary>
+        /// Out of the world as the menu's Logout leaves it, then signed in again: with a hero, the home
+        /// screen opens.
+        /// </summary>
+        void Home()
+        {
+            CreateAccount();
+            CreateHero();
+            FenmevanClient.Chat.Disconnect();
+            FenmevanClient.Channel.Disconnect();
+            Press("Login");
+            Find(DbManager.FindMessage("CloseApp"));
+        }
+
+        /// <summary>
+        /// One press of Android's Back key, down and up a frame apart, as Android hands it to the activity.
+        /// </summary>
+        void Back()
+        {
+            _game.OnGameThread(() => _game.Activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, Keycode.Back)));
+            _game.OnGameThread(() => _game.Activity.DispatchKeyEvent(new KeyEvent(KeyEventActions.Up, Keycode.Back)));
         }
 
         /// <summary>
