@@ -36,7 +36,8 @@ namespace MonoGame.Extended.Content.Pipeline.Tiled
 
     /// <summary>
     /// Writes the map size, its properties, each tileset with its image and the tiles that carry
-    /// properties or shapes, then every tile and object layer in document order.
+    /// properties, shapes or an animation (its frames' tile ids), then every tile and object layer
+    /// in document order.
     /// </summary>
     [ContentTypeWriter]
     public class TiledMapWriter : ContentTypeWriter<TiledMapContent>
@@ -60,6 +61,10 @@ namespace MonoGame.Extended.Content.Pipeline.Tiled
                     output.Write(Int(tile, "id"));
                     WriteProperties(output, tile);
                     WriteObjects(output, tile.Element("objectgroup"));
+                    var frames = tile.Element("animation")?.Elements("frame").ToList() ?? new List<XElement>();
+                    output.Write(frames.Count);
+                    foreach (var frame in frames)
+                        output.Write(Int(frame, "tileid"));
                 }
             }
             var layers = map.Elements().Where(e => e.Name == "layer" || e.Name == "objectgroup").ToList();

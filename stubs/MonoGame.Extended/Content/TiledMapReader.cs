@@ -26,6 +26,9 @@ namespace MonoGame.Extended.Content
                     var tile = new TiledMapTilesetTile(input.ReadInt32());
                     ReadProperties(input, tile.Properties);
                     tile.Objects.AddRange(ReadObjects(input));
+                    var frameCount = input.ReadInt32();
+                    for (var k = 0; k < frameCount; k++)
+                        tile.AnimationFrames.Add(input.ReadInt32());
                     tileset.Tiles.Add(tile);
                 }
                 map.AddTileset(tileset, firstGlobalIdentifier);

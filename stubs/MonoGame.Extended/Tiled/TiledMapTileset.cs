@@ -1,5 +1,5 @@
 // Replacement of MonoGame.Extended written for this project: a tileset image cut into tiles,
-// with the tiles that carry properties or shapes.
+// with the tiles that carry properties, shapes or an animation.
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -49,5 +49,8 @@ namespace MonoGame.Extended.Tiled
         public int LocalTileIdentifier { get; }
         public TiledMapProperties Properties { get; } = new TiledMapProperties();
         public List<TiledMapObject> Objects { get; } = new List<TiledMapObject>();
+
+        /// <summary>The local ids of its animation's frames, in order (none when it is not animated).</summary>
+        public List<int> AnimationFrames { get; } = new List<int>();
     }
 }

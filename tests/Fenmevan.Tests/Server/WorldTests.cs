@@ -130,6 +130,20 @@ namespace Fenmevan.Tests.Server
         }
 
         [Fact]
+        public void UnlockedDoorShowsOpen()
+        {
+            CreateAccount();
+            CreateHero();
+            var map = _game.Game.Services.GetService<MapRenderer>().Map;
+            var door = map.ObjectLayers.First(l => l.Name == "dialogues").Objects.First(o => o.Identifier == 3);
+            var tiles = map.TileLayers.First(l => l.Name == "Dynamic").Tiles;
+
+            TapTile(door.Position);
+            // The door's tile steps from its closed look (local id 1) to its open one (local id 9).
+            GameFixture.WaitFor(() => tiles[(int)(door.Position.X / 20 + door.Position.Y / 20 * map.Width)].GlobalIdentifier == 10);
+        }
+
+        [Fact]
         public void TargetIsEchoedAndAMonsterShowsItsCard()
         {
             CreateAccount();

@@ -36,26 +36,28 @@ namespace MonoGame.Extended.Tiled.Renderers
         }
 
         /// <summary>
-        /// Marks the given layers for rebuilding when they hold a tile listed in updateIndices
-        /// (global id - 1), so queued tile changes show at the next draw. Changes made with
-        /// SetTile show anyway.
+        /// Steps each tile of the given layers within mapBounds whose global id - 1 is listed in updateIndices
+        /// to the next frame of its tileset tile's animation (an unlocked door to its open look); the change
+        /// shows at the next draw.
         /// </summary>
         public void Update(GameTime gameTime, TiledMapLayer[] layers, int[] updateIndices, Rectangle mapBounds)
         {
             if (updateIndices.Length == 0)
                 return;
-            var models = _models;
             foreach (var layer in layers)
             {
-                if (!(layer is TiledMapTileLayer tileLayer) || !models.TryGetValue(tileLayer, out var model))
+                if (!(layer is TiledMapTileLayer tileLayer))
                     continue;
                 foreach (var tile in tileLayer.Tiles)
                 {
-                    if (System.Array.IndexOf(updateIndices, tile.GlobalIdentifier - 1) >= 0)
-                    {
-                        model.IsStale = true;
-                        break;
-                    }
+                    var bounds = new Rectangle(tile.X * _map.TileWidth, tile.Y * _map.TileHeight, _map.TileWidth, _map.TileHeight);
+                    if (tile.IsBlank || System.Array.IndexOf(updateIndices, tile.GlobalIdentifier - 1) < 0 || !mapBounds.Intersects(bounds))
+                        continue;
+                    var tileset = _map.GetTilesetByTileGlobalIdentifier(tile.GlobalIdentifier);
+                    var first = _map.GetTilesetFirstGlobalIdentifier(tileset);
+                    var frames = tileset.Tiles.Find(t => t.LocalTileIdentifier == tile.GlobalIdentifier - first)?.AnimationFrames;
+                    if (frames?.Count > 0)
+                        tileLayer.SetTile(tile.X, tile.Y, (uint)(first + frames[(frames.IndexOf(tile.GlobalIdentifier - first) + 1) % frames.Count]));
                 }
             }
         }
@@ -118,7 +120,7 @@ namespace MonoGame.Extended.Tiled.Renderers
         private LayerModel GetModel(TiledMapTileLayer layer)
         {
             var models = _models;
-            if (models.TryGetValue(layer, out var model) && !model.IsStale && model.Version == layer.Version)
+            if (models.TryGetValue(layer, out var model) && model.Version == layer.Version)
                 return model;
             model = BuildModel(layer);
             models[layer] = model;
@@ -171,7 +173,6 @@ namespace MonoGame.Extended.Tiled.Renderers
         private class LayerModel
         {
             public int Version;
-            public bool IsStale;
             public readonly Dictionary<Texture2D, VertexPositionTexture[]> Batches = new Dictionary<Texture2D, VertexPositionTexture[]>();
         }
     }
