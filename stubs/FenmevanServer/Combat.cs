@@ -408,8 +408,8 @@ namespace Fenmevan.Server
         /// <summary>
         /// The plain rule of a blow: 10 HP a level of the striker. A monster above the hero's level dodges
         /// every other blow. A wounded monster strikes back at once; a slain one falls (SP_DEAD), gives its
-        /// experience and leaves a pile where it fell, and comes back there after a while (its body and a pile
-        /// still there are gone); a slain boss ends its fight.
+        /// experience and leaves a pile where it fell, and comes back there after a while (its body gone); a
+        /// slain boss ends its fight.
         /// </summary>
         void Strike(Session session, Monster monster, byte animation)
         {
@@ -448,8 +448,6 @@ namespace Fenmevan.Server
                             r.PutInt(monster.Handle);
                             r.PutByte(monster.Type);
                         });
-                    foreach (var pile in _piles.Where(p => p.MapId == monster.MapId && p.X == monster.X && p.Y == monster.Y).ToList())
-                        Remove(pile);
                     Spawn(monster.Kind, monster.MapId, monster.X, monster.Y);
                 }
             });

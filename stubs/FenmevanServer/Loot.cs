@@ -1,9 +1,11 @@
 // Stand-in for the game's channel server (not the real server): loot piles. A slain monster leaves its items
 // in a pile that every hero on the map sees; the items a hero takes go into its inventory, and an emptied
-// pile is gone.
+// pile is gone, as is one left for a minute.
 using Fenmevan.Network;
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace Fenmevan.Server
 {
@@ -23,6 +25,9 @@ namespace Fenmevan.Server
 
         readonly List<Pile> _piles = new List<Pile>();
 
+        // A pile left untaken is gone after this while.
+        static readonly TimeSpan PileTime = TimeSpan.FromMinutes(1);
+
         void OnLoot(Session session, Packet packet)
         {
             switch (packet.OpCode)
@@ -41,6 +46,9 @@ namespace Fenmevan.Server
                             if (pile != null && pile.Items.Any(item => item.Item == itemId))
                                 taken.Add(pile.Items.First(item => item.Item == itemId));
                         }
+                        // A pile gone meanwhile (taken, or its time over) is told gone again.
+                        if (pile == null)
+                            Send(session, Op.SP_REMOVE_LOOT, r => r.PutInt(handle));
                         if (pile == null || taken.Count == 0)
                             break;
                         foreach (var item in taken)
@@ -58,7 +66,8 @@ namespace Fenmevan.Server
         }
 
         /// <summary>
-        /// Lays a pile of these items on the tile, seen by the heroes on the map.
+        /// Lays a pile of these items on the tile, seen by the heroes on the map, until it is taken or its
+        /// time is over.
         /// </summary>
         void Drop(short mapId, byte x, byte y, IEnumerable<(short Item, int Amount)> items)
         {
@@ -66,6 +75,14 @@ namespace Fenmevan.Server
             _piles.Add(pile);
             foreach (var session in Heroes(mapId))
                 ShowPile(session, pile);
+            Task.Delay(PileTime).ContinueWith(t =>
+            {
+                lock (_lock)
+                {
+                    if (_piles.Contains(pile))
+                        Remove(pile);
+                }
+            });
         }
 
         void Remove(Pile pile)

@@ -41,6 +41,8 @@ namespace Fenmevan.Tests.Server
             GameFixture.WaitFor(() => Hero.Stats.Exp == 40);
 
             GameFixture.WaitFor(() => Monsters("Slime").FirstOrDefault(m => m.Position == place && m != slime));
+            // Its pile, which a tap there opens before the slime back on it, is taken.
+            TakePile(place);
         }
 
         [Fact]
@@ -57,7 +59,8 @@ namespace Fenmevan.Tests.Server
             Press("Back");
             Press("Back");
             WalkToField();
-            Fell(Monsters("Slime").First());
+            var slime = Monsters("Slime").First();
+            Fell(slime);
             GameFixture.WaitFor(() => Hero.Stats.Exp == 40);
             Assert.Equal(1, Hero.Level);
 
@@ -75,6 +78,11 @@ namespace Fenmevan.Tests.Server
             Assert.Equal(100, Hero.Stats.Exp);
             // A stat, a vitality and a spell point more.
             Assert.Equal((6, 5, 6), (Hero.Stats.StatPoints, Hero.Stats.VitalityPoints, Hero.Stats.SpellPoints));
+            // The first level-up earns its achievement.
+            Find(DbManager.FindAchievement(1).name);
+            Press("OK");
+            TakePile(slime.Position);
+            TakePile(bat.Position);
         }
 
         [Fact]
@@ -103,6 +111,21 @@ namespace Fenmevan.Tests.Server
         }
 
         [Fact]
+        public void PileTakenAfterItsMonsterIsBackGoesIntoTheInventory()
+        {
+            EnterField();
+            var slime = Monsters("Slime").First();
+            Fell(slime);
+            int money = Hero.Inventory.CountItem(32001);
+
+            // Taken at a person's pace: the slime is back (5 s after it fell) before Take.
+            OpenPile(slime.Position);
+            GameFixture.WaitFor(() => Monsters("Slime").FirstOrDefault(m => m.Position == slime.Position && m != slime));
+            Press("Take");
+            GameFixture.WaitFor(() => Hero.Inventory.CountItem(32001) == money + 5);
+        }
+
+        [Fact]
         public void SpellsFromQuickSlotsStrikeTheTargetOrASpotAndAreRefusedWithoutATarget()
         {
             EnterField();
@@ -122,6 +145,7 @@ namespace Fenmevan.Tests.Server
             Cast(0);
             GameFixture.WaitFor(() => !slime.IsAlive);
             Assert.True(bash.Cooldown > 0);
+            TakePile(slime.Position);
 
             var other = GameFixture.WaitFor(() => Monsters("Slime").FirstOrDefault());
             GameFixture.WaitFor(() => fireball.Cooldown <= 0);
@@ -373,6 +397,17 @@ namespace Fenmevan.Tests.Server
             GameFixture.WaitFor(() => Piles().Any(p => p.Position == at));
             TapTile(at);
             GameFixture.WaitFor(() => _game.Gui.ActiveScreen as LootDialog);
+        }
+
+        /// <summary>
+        /// Takes the whole pile on that tile, so that a tap there reaches the monster back on it in the
+        /// tests after.
+        /// </summary>
+        void TakePile(Vector2 at)
+        {
+            OpenPile(at);
+            Press("Take");
+            GameFixture.WaitFor(() => !Piles().Any(p => p.Position == at));
         }
 
         IEnumerable<Loot> Piles()
