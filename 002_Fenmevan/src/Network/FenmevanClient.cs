@@ -101,6 +101,9 @@ namespace Fenmevan.Network
                 _tokenSource = new CancellationTokenSource();
                 _sw = new Stopwatch();
                 _connectDone.Reset();
+                // A new connection starts with a new packet, whatever the last one left half read.
+                _index = _startIndex = 0;
+                _newPacket = true;
 
                 var asyncResult = _client.BeginConnect(ipAddress, port, ConnectCallback, null);
                 // Waits at most 5 s for the connection. If it is still not connected after that,

@@ -15,6 +15,7 @@ using MonoGame.Extended.Gui;
 using MonoGame.Extended.Gui.Controls;
 using MonoGame.Extended.Tiled;
 using System.Net;
+using System.Reflection;
 using System.Net.Sockets;
 using Xunit;
 using FenmevanServer = Fenmevan.Server.FenmevanServer;
@@ -166,6 +167,21 @@ namespace Fenmevan.Tests.Client
             {
                 listener.Stop();
             }
+        }
+
+        [Fact]
+        public void HeroLeavingWhileAPacketIsHalfReadEntersTheWorldAgain()
+        {
+            CreateAccount();
+            CreateHero();
+            // The channel has read the start of a packet (a large one comes in several reads) when the hero leaves.
+            var start = BitConverter.GetBytes(Op.SP_UPDATE_CHARACTER).Concat(new byte[3]).ToArray();
+            typeof(FenmevanClient).GetMethod("OnDataReceived", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(FenmevanClient.Channel, new object[] { start, start.Length });
+            Back();
+            Press("OK");
+            Press("Login");
+            Press("Play");
+            WaitForWorld();
         }
 
         [Fact]
