@@ -445,8 +445,8 @@ namespace Fenmevan.Gui.GuiScreens
 
         public void OnEmailUpdated()
         {
-            // Order matters: UpdateSettings reads _tempInfo and the old account name, so both must
-            // still be intact. The name is changed and _tempInfo cleared only after it runs.
+            // Order matters: UpdateSettings finds the saved file by the old account name, so the
+            // name is changed and _tempInfo cleared only after it runs.
             UpdateSettings("Email", _tempInfo);
             Account.Instance.Name = _tempInfo;
             Load();
