@@ -32,8 +32,7 @@ namespace Fenmevan.Server
                         Send(session, Op.SP_RETURN_PLAYER_APPEARANCE, r =>
                         {
                             r.PutInt(_sessions.Any(s => s.Hero == hero) ? hero.Handle : 0);
-                            // No PK points.
-                            r.PutShort(0);
+                            r.PutShort(hero.PkPoints);
                             PutHero(r, hero, account.Heroes.IndexOf(hero) + 1);
                         });
                         break;

@@ -272,6 +272,35 @@ namespace Fenmevan.Tests.Server
         }
 
         [Fact]
+        public void CardOfAHeroThatStruckShowsItsPvpPoints()
+        {
+            EnterField();
+            using var second = new SecondClient(GameConfig.LoginPort);
+            second.Warp(14);
+            // The second hero steps beside the first and strikes it.
+            second.Channel.Send(Op.CP_MOVE_PC, p =>
+            {
+                p.PutByte(10);
+                p.PutByte(15);
+                p.PutByte((byte)Direction.West);
+            });
+            second.Channel.Send(Op.CP_ATTACK, p =>
+            {
+                p.PutInt(Hero.Handle);
+                p.PutByte((byte)EntityType.Player);
+            });
+            second.Channel.Expect(Op.SP_PK_POINTS);
+
+            // Its card, from the target button.
+            var other = (Player)GameFixture.WaitFor(() => Renderer.GetCharacter(second.Name));
+            GameFixture.WaitFor(() => other.Position == new Vector2(9, 15) * GameConfig.PixelSize && !other.IsMoving);
+            TapTile(other.Position);
+            GameFixture.WaitFor(() => Hero.Target == other);
+            _game.Tap(Shown(c => c is Button && c.Position == new Point(GameConfig.GuiWidth - 120, 10)));
+            Find("Behavior: 1");
+        }
+
+        [Fact]
         public void HeroesFightEachOtherOnThePvpMapOnly()
         {
             CreateAccount();
