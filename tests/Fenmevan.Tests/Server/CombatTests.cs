@@ -277,13 +277,8 @@ namespace Fenmevan.Tests.Server
             EnterField();
             using var second = new SecondClient(GameConfig.LoginPort);
             second.Warp(14);
-            // The second hero steps beside the first and strikes it.
-            second.Channel.Send(Op.CP_MOVE_PC, p =>
-            {
-                p.PutByte(10);
-                p.PutByte(15);
-                p.PutByte((byte)Direction.West);
-            });
+            // The second hero strikes the first from beside it.
+            var other = StepBeside(second);
             second.Channel.Send(Op.CP_ATTACK, p =>
             {
                 p.PutInt(Hero.Handle);
@@ -292,8 +287,6 @@ namespace Fenmevan.Tests.Server
             second.Channel.Expect(Op.SP_PK_POINTS);
 
             // Its card, from the target button.
-            var other = (Player)GameFixture.WaitFor(() => Renderer.GetCharacter(second.Name));
-            GameFixture.WaitFor(() => other.Position == new Vector2(9, 15) * GameConfig.PixelSize && !other.IsMoving);
             TapTile(other.Position);
             GameFixture.WaitFor(() => Hero.Target == other);
             _game.Tap(Shown(c => c is Button && c.Position == new Point(GameConfig.GuiWidth - 120, 10)));
@@ -317,15 +310,7 @@ namespace Fenmevan.Tests.Server
 
             WalkToField();
             second.Warp(14);
-            // The second hero steps west of the way in, beside the first.
-            second.Channel.Send(Op.CP_MOVE_PC, p =>
-            {
-                p.PutByte(10);
-                p.PutByte(15);
-                p.PutByte((byte)Direction.West);
-            });
-            other = (Player)GameFixture.WaitFor(() => Renderer.GetCharacter(second.Name));
-            GameFixture.WaitFor(() => other.Position == new Vector2(9, 15) * GameConfig.PixelSize && !other.IsMoving);
+            other = StepBeside(second);
             Assert.Equal(Hero.Stats.MaxHp, Hero.Stats.Hp);
 
             // A double tap strikes it: PvP points follow.
@@ -425,6 +410,22 @@ namespace Fenmevan.Tests.Server
             while (Hero.IsAlive)
                 Blow(wolf);
             GameFixture.WaitFor(() => _game.Gui.ActiveScreen as PlayerDiedDialog);
+        }
+
+        /// <summary>
+        /// The second hero, in the Field, steps west of the way in, beside the first; returns it as shown.
+        /// </summary>
+        Player StepBeside(SecondClient second)
+        {
+            second.Channel.Send(Op.CP_MOVE_PC, p =>
+            {
+                p.PutByte(10);
+                p.PutByte(15);
+                p.PutByte((byte)Direction.West);
+            });
+            var other = (Player)GameFixture.WaitFor(() => Renderer.GetCharacter(second.Name));
+            GameFixture.WaitFor(() => other.Position == new Vector2(9, 15) * GameConfig.PixelSize && !other.IsMoving);
+            return other;
         }
 
         /// <summary>
