@@ -1281,6 +1281,8 @@ namespace Fenmevan.Network
                     var rune = new RuneData(runeId, runeUpgarde, canUpgrade);
                     item.AttachedRunes.Add(rune);
                 }
+                if (Account.Instance.Player.Inventory.GetEquipItem(itemId) != null)
+                    Account.Instance.Player.Inventory.OnEquipChanged();
             }
             if (GuiSystem.ActiveScreen.Name == ScreenIndex.InventoryScreen.ToString())
                 GuiSystem.ActiveScreen.Show();

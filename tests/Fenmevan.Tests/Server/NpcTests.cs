@@ -227,6 +227,7 @@ namespace Fenmevan.Tests.Server
             Press("Yes");
             Find(DbManager.FindMessage("RuneEngraveSuccess"));
             Assert.Equal(22001, Assert.Single(Inventory.GetItem(EquipSlot.Weapon).AttachedRunes).Id);
+            Assert.Equal(0.01f, Inventory.InventoryStats.CritChance);
 
             // The hero wearing it enters its world again, the Guide there, with the rune's bonus.
             Press("OK");
