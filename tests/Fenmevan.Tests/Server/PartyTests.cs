@@ -171,6 +171,8 @@ namespace Fenmevan.Tests.Server
             second.JoinRoom(LocalRoom);
             PartyButton(first.Name, "InviteParty");
             Accept(first);
+            // The party's room, shown when it opens, comes before the local room's list is used again.
+            GameFixture.WaitFor(() => HasPartyRoom);
             PartyButton(second.Name, "InviteParty");
             Accept(second);
             GameFixture.WaitFor(() => Party.GetMembers().Count == 3 && HasPartyRoom);
