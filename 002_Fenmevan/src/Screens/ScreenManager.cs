@@ -200,7 +200,7 @@ namespace Fenmevan.Screens
                 if (Account.Instance.Player?.EquipCoolTime > 0)
                     Account.Instance.Player.EquipCoolTime -= elapsed * 1000;
 
-                foreach (var a in Account.Instance.Player.Abilities.GetList())
+                foreach (var a in Account.Instance.Player?.Abilities.GetList() ?? Array.Empty<Ability>())
                 {
                     // Negative cooldowns are skipped, but a cooldown at zero or a small positive
                     // value still gets decremented, so it can go below zero; after that it stays

@@ -313,13 +313,11 @@ namespace Fenmevan.Tests.Server
             other = StepBeside(second);
             Assert.Equal(Hero.Stats.MaxHp, Hero.Stats.Hp);
 
-            // A double tap strikes it: PvP points follow.
-            GameFixture.WaitFor(() =>
-            {
-                TapTile(other.Position);
-                TapTile(other.Position);
-                return Hero.Settings.PkPoints > 0;
-            });
+            // A double tap strikes it once (the first tap takes it as target): PvP points follow.
+            TapTile(other.Position);
+            GameFixture.WaitFor(() => Hero.Target == other);
+            TapTile(other.Position);
+            GameFixture.WaitFor(() => Hero.Settings.PkPoints > 0);
             var hit = second.Channel.Expect(Op.SP_ATTACK_HIT);
             Assert.Equal((handle, other.Handle), (hit.GetInt(), hit.GetInt()));
 

@@ -92,6 +92,9 @@ namespace Fenmevan.Tests.Server
             _game.Tap(Shown(c => c is Button b && b.Text == "+" && c.Parent?.Name == "Hp"));
             Press("Confirm");
             GameFixture.WaitFor(() => stats.MaxHp == 55);
+            // Each of the two answers rebuilds the screen, and a tap while it is rebuilt is lost: Back waits
+            // for the vitality points left, which the second answer shows.
+            Shown(c => c is Label { Text: "4" } l && l.Image == GameConfig.Atlas.GetRegion("hp-mp-stat"));
             Press("Back");
             Press("Inventory");
             _game.Tap(Bag(18001));

@@ -53,10 +53,14 @@ namespace Fenmevan.Tests.Server
             // The links offered once a run (password recovery, verification e-mail) are offered again:
             // each test plays a run of its own.
             GameConfig.PreventRecover = GameConfig.PreventValidate = false;
-            // Back to an empty sign-in form, whatever the test left open.
-            FenmevanClient.Chat.Disconnect();
-            FenmevanClient.Channel.Disconnect();
-            FenmevanClient.Login.Disconnect();
+            // Back to an empty sign-in form, whatever the test left open: on the game thread, as a
+            // sign-out from the menu runs, so the reset does not race a frame.
+            _game.OnGameThread(() =>
+            {
+                FenmevanClient.Chat.Disconnect();
+                FenmevanClient.Channel.Disconnect();
+                FenmevanClient.Login.Disconnect();
+            });
             var email = Box("Email");
             _game.OnGameThread(() => email.Text = _game.Screen("SignInScreen").FindControl<TextBox>("Password").Text = "");
         }

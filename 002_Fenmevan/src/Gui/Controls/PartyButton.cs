@@ -78,6 +78,9 @@ namespace Fenmevan.Gui.Controls {
             // The layout is rebuilt only when the party is marked dirty; ring progress still
             // updates every frame.
             if(Account.Instance.Player != null && Account.Instance.Player.Party.IsDirty) {
+                // Cleared first, so a change made while the buttons are rebuilt (the members come
+                // from the network thread) marks the party again, and the next update shows it.
+                Account.Instance.Player.Party.IsDirty = false;
 
                 foreach(CircularProgressButton btn in _memberButtons) {
                     btn.IsVisible = false;
@@ -129,10 +132,6 @@ namespace Fenmevan.Gui.Controls {
 					for(int i = 0; i < _memberButtons.Length; i++)
 						_memberButtons[i].IsVisible = false;
 				}
-
-                // Cleared last, so a failure above leaves the flag set and the rebuild is tried
-                // again on the next update.
-                Account.Instance.Player.Party.IsDirty = false;
             }
 			UpdateProgress(gameTime);
         }
