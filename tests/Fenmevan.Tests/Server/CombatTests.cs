@@ -57,6 +57,7 @@ namespace Fenmevan.Tests.Server
             _game.Tap(Shown(c => c is Button b && b.Text == "+" && c.Parent?.Name == "Hp"));
             Press("Confirm");
             GameFixture.WaitFor(() => Hero.Stats.VitalityPoints == 4);
+            PointsLeft(true, 4);
             Press("Back");
             Press("Back");
             WalkToField();

@@ -44,6 +44,7 @@ namespace Fenmevan.Tests.Server
             Press("Confirm");
             Find(DbManager.FindMessage("Strength") + "3");
             GameFixture.WaitFor(() => Player.Stats.MaxHp == 55 && Player.Stats.StatPoints == 3 && Player.Stats.VitalityPoints == 4);
+            PointsLeft(true, 4);
             Press("Back");
             Press("Back");
 
@@ -65,6 +66,7 @@ namespace Fenmevan.Tests.Server
             Plus("Strength");
             Press("Confirm");
             GameFixture.WaitFor(() => Player.Stats.Strength == 2);
+            PointsLeft(false, 4);
             Press("Reset");
             Assert.DoesNotContain("spell", Box<Label>("Label").Text, StringComparison.OrdinalIgnoreCase);
         }
@@ -83,6 +85,7 @@ namespace Fenmevan.Tests.Server
             }
             Press("Confirm");
             GameFixture.WaitFor(() => Player.Stats.StatPoints == 0 && Player.Stats.VitalityPoints == 0);
+            PointsLeft(true, 0);
             Find(DbManager.FindMessage("Dexterity") + "6");
             Assert.DoesNotContain(Controls(_game.Gui.ActiveScreen.Content), c => c is Button b && b.Text == DbManager.FindMessage("DistributePoints"));
 

@@ -1,3 +1,4 @@
+using Fenmevan.Database;
 using Fenmevan.Gui.Controls;
 using Fenmevan.Network;
 using Fenmevan.Utils.Const;
@@ -92,9 +93,7 @@ namespace Fenmevan.Tests.Server
             _game.Tap(Shown(c => c is Button b && b.Text == "+" && c.Parent?.Name == "Hp"));
             Press("Confirm");
             GameFixture.WaitFor(() => stats.MaxHp == 55);
-            // Each of the two answers rebuilds the screen, and a tap while it is rebuilt is lost: Back waits
-            // for the vitality points left, which the second answer shows.
-            Shown(c => c is Label { Text: "4" } l && l.Image == GameConfig.Atlas.GetRegion("hp-mp-stat"));
+            PointsLeft(true, 4);
             Press("Back");
             Press("Inventory");
             _game.Tap(Bag(18001));
@@ -142,12 +141,15 @@ namespace Fenmevan.Tests.Server
             _game.Tap(Shown(c => c is Button b && b.Text == "+" && c.Parent?.Name == "Strength"));
             Press("Confirm");
             GameFixture.WaitFor(() => player.Stats.Strength == 2 && player.Stats.StatPoints == 4);
+            PointsLeft(false, 4);
             Press("Back");
             Press("Spells");
             _game.Tap(Find("Shield bash"));
             Press("LevelUp");
             Press("Yes");
             GameFixture.WaitFor(() => player.Abilities.Get(12005).Level == 2 && player.Stats.SpellPoints == 4);
+            // The screen, rebuilt by the answer, shows the points left.
+            Find(DbManager.FindMessage("AvailablePoints") + "4");
             Press("Back");
             Press("Inventory");
 

@@ -152,6 +152,15 @@ namespace Fenmevan.Tests.Server
         }
 
         /// <summary>
+        /// Waits for the stats screen to show that many vitality or stat points left. Each answer to a spend
+        /// rebuilds the screen, and a tap while it is rebuilt is lost; the last answer shows the points left.
+        /// </summary>
+        protected void PointsLeft(bool vitality, int count)
+        {
+            Shown(c => c is Label l && l.Text == count.ToString() && l.Image == GameConfig.Atlas.GetRegion(vitality ? "hp-mp-stat" : "atk-def-stat"));
+        }
+
+        /// <summary>
         /// The HUD's menu button opens the account menu, whose buttons stand in a row that slides
         /// sideways; it is slid until the entry with this message key shows, for the caller to tap.
         /// </summary>
