@@ -82,11 +82,14 @@ namespace Fenmevan.Tests.Network
         }
 
         /// <summary>
-        /// Reads one client frame by its opcode's size (or its size field) and checks its checksum.
+        /// Reads one client frame by its opcode's size (or its size field) and checks its checksum. The
+        /// pings that the game's update sends every 10 s of connection (a bare opcode) are passed over.
         /// </summary>
         byte[] ReadFrame()
         {
             var frame = Read(2);
+            while (BitConverter.ToInt16(frame, 0) == Op.CP_PING)
+                frame = Read(2);
             int size = Op.GetSize(BitConverter.ToInt16(frame, 0));
             if (size == Op.MAX_VARIETY)
             {
