@@ -153,9 +153,12 @@ namespace Fenmevan.Droid
             {
                 // _game can be null here if OnCreate threw before creating it.
                 _game?.Disconnect();
-                base.OnPause();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex);
+            }
+            base.OnPause();
         }
         protected override void OnResume()
         {
