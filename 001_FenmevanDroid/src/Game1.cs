@@ -40,7 +40,7 @@ namespace Fenmevan.Droid
             }
             catch (Exception)
             {
-                // ignored
+                throw;
             }
 
         }
@@ -71,7 +71,7 @@ namespace Fenmevan.Droid
             }
             catch (Exception)
             {
-                // ignored
+                throw;
             }
         }
 
