@@ -138,6 +138,10 @@ namespace Fenmevan.Droid
                         _leftTouch = t;
                 }
             }
+            // A lifted finger is dropped too, whether its release was seen here or only by another
+            // reader of the touch state this frame.
+            if (_leftTouch.HasValue && (_leftTouch.Value.State == TouchLocationState.Released || !list.FindById(_leftTouch.Value.Id, out _)))
+                _leftTouch = null;
             if (_leftTouch.HasValue)
             {
                 float X = _leftTouch.Value.Position.X;

@@ -360,10 +360,10 @@ namespace Fenmevan.Tests.Server
             _game.OnGameThread(() => { });
         }
 
-        protected void Touch(Vector2 position, TouchLocationState state)
+        protected void Touch(Vector2 position, TouchLocationState state, int finger = 2)
         {
             typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.Static | BindingFlags.NonPublic, new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) })
-                .Invoke(null, new object[] { 2, state, position });
+                .Invoke(null, new object[] { finger, state, position });
         }
 
         protected InputMethodManager Keyboard => (InputMethodManager)_game.Activity.Application.GetSystemService(Context.InputMethodService);

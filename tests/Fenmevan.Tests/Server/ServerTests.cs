@@ -86,7 +86,12 @@ namespace Fenmevan.Tests.Server
             var east = pad.Center.ToVector2() + new Vector2(pad.Width / 4, 0);
             _game.OnGameThread(() => Touch(east, TouchLocationState.Pressed));
             GameFixture.WaitFor(() => Account.Instance.Player.Position != start);
+            // With a second finger held off the pad, the lifted one no longer steers.
+            var away = new Vector2(pad.Right + pad.Width / 2, pad.Top);
+            _game.OnGameThread(() => Touch(away, TouchLocationState.Pressed, 3));
             _game.OnGameThread(() => Touch(east, TouchLocationState.Released));
+            GameFixture.WaitFor(() => ((VirtualGamePad)InputManager.Instance.GamePad).DPadTouchLocation == null);
+            _game.OnGameThread(() => Touch(away, TouchLocationState.Released, 3));
             GameFixture.WaitFor(() => !Account.Instance.Player.IsMoving);
             var end = Account.Instance.Player.Position;
             Assert.Equal(start.Y, end.Y);
