@@ -88,7 +88,7 @@ namespace Fenmevan.Entities.Systems.Draw
                         {
                             depth += 0.000001f;
                             _spriteBatch.Draw(region.Regions2D[i].Texture, transform.Position,
-                                region.Regions2D[i].Bounds, region.RegionColors[i], 0, Vector2.Zero,
+                                region.Regions2D[i].Bounds, region.RegionColors[i], 0, animated.Sprite.Origin,
                                 transform.Scale, animated.Sprite.Effect, depth);
                         }
                     }
@@ -233,9 +233,9 @@ namespace Fenmevan.Entities.Systems.Draw
             var tileMax = (tileIndex + 1) * 5 - 1;
             var tileMin = tileIndex * 10;
             depth = depth + 0.000001f;
-            for (var i = 0; i < 20; i++)
+            for (var i = 0; i < region.Bounds.Height; i++)
             {
-                var value = 20 - i;
+                var value = region.Bounds.Height - i;
                 var minByte = Convert.ToInt32(totalBarSpace / (float) (tileMax - 5) *
                                               (tileMin - 10 - value));
                 var minAlpha = Math.Max(
@@ -255,7 +255,7 @@ namespace Fenmevan.Entities.Systems.Draw
                 // land.
                 if (!player.Character.HasCollision && player.Character.IsAlive)
                     currentAlpha = (short) (currentAlpha * 0.6f);
-                var rect = new Rectangle(region.Bounds.X, region.Bounds.Y + i, 20, 1);
+                var rect = new Rectangle(region.Bounds.X, region.Bounds.Y + i, region.Bounds.Width, 1);
                 var color = new Color(Color.White, currentAlpha);
                 var animPos = new Vector2(animation.Sprite.Origin.X, animation.Sprite.Origin.Y - i);
                 var scalePos = new Vector2(0, region.Bounds.Height - 20);
