@@ -51,11 +51,11 @@ namespace Fenmevan.Entities.Systems.Draw
             {
                 var button = _buttonMapper.Get(entityId);
                 var animation = _animationMapper.Get(entityId);
-                // These checks return rather than continue, so the first entity that fails them
-                // ends drawing for every entity after it in this frame.
-                if(button?.Target == null || animation == null) return;
-                if (button.Target == null || animation.Character == null)  return;
-                if(button.Target.EntityType != Const.EntityType.Player) return;
+                // These checks continue, so an entity that fails them is skipped and drawing
+                // goes on for every entity after it in this frame.
+                if(button?.Target == null || animation == null) continue;
+                if (button.Target == null || animation.Character == null)  continue;
+                if(button.Target.EntityType != Const.EntityType.Player) continue;
                 
                 button.Update(gameTime);
                 if(button.ButtonType == ButtonType.Revive)  DrawReviveButton(gameTime, button, animation);
