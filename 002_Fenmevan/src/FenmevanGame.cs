@@ -201,7 +201,7 @@ namespace Fenmevan {
                 // -1 is treated as backspace. It needs non-empty text and a cursor after the
                 // start.
                 if (unicodecharacter == -1 && _inputTextbox.Text.Length > 0 && _inputTextbox.SelectionStart > 0) {
-                    _inputTextbox.Text = _inputTextbox.Text.Remove(_inputTextbox.SelectionStart - 1);
+                    _inputTextbox.Text = _inputTextbox.Text.Remove(_inputTextbox.SelectionStart - 1, 1);
                     _inputTextbox.SelectionStart--;
                 } else if (unicodecharacter != -1) {
                     // Throws for surrogate or out-of-range code points. That exception is reported
