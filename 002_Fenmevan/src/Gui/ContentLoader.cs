@@ -37,7 +37,7 @@ namespace Fenmevan.Gui
         {
             _bw = new BackgroundWorker
             {
-                WorkerSupportsCancellation = false,
+                WorkerSupportsCancellation = true,
                 WorkerReportsProgress = true
             };
             _bw.DoWork += BWDoWork;
@@ -70,8 +70,8 @@ namespace Fenmevan.Gui
 
         private void BWRunWorkerComplete(object sender, RunWorkerCompletedEventArgs e)
         {
-            // A cancelled load skips ContentLoaded, so listeners only hear about a complete load.
-            if (e.Cancelled)
+            // A cancelled or failed load skips ContentLoaded, so listeners only hear about a complete load.
+            if (e.Cancelled || e.Error != null)
                 return;
             ContentLoaded(this, EventArgs.Empty);
         }
