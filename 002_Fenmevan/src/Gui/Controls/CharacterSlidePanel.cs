@@ -38,17 +38,17 @@ namespace Fenmevan.Gui.Controls
 
             var imgPanel = this.CreatePanel();
 
-            // The button's first label is chosen by whether the account has any hero at all, not
-            // by whether slot 0 is filled. The arrow handlers set the label by slot.
+            // The button's first label is chosen by whether slot 0 is filled. The arrow handlers
+            // set the label by slot.
             _createDeleteBtn = Skin.Default.Create<Button>("square-button", c =>
             {
-                c.Content = (_heroes.Length > 0 ? DbManager.FindMessage("DeleteHero") : DbManager.FindMessage("CreateHero"));
+                c.Content = (_heroes.Any(f => f.Index == _selectedChar + 1) ? DbManager.FindMessage("DeleteHero") : DbManager.FindMessage("CreateHero"));
                 c.Size = new Size(100, 48);
                 c.Name = "CreateDeleteHero";
                 c.Margin = new Thickness(1);
                 // The Tag, not the shown text, decides which event a click raises, so text and Tag
                 // have to be changed together.
-                c.Tag = (_heroes.Length > 0 ? "DeleteHero" : "CreateHero");
+                c.Tag = (_heroes.Any(f => f.Index == _selectedChar + 1) ? "DeleteHero" : "CreateHero");
                 c.Clicked += (object sender, EventArgs args) => CreateDeleteHero(sender,args);
             });
 
