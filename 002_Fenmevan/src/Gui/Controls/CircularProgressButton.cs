@@ -155,12 +155,17 @@ namespace Fenmevan.Gui.Controls
                 if (_vertices.Length > 3)
                     renderer.DrawLine(Vector2.Zero, _vertices, RingColor, LineWidth, 1f);
 
-            // When the condition list is empty, the icon and text set here are not cleared.
+            // When the condition list empties, the badge's icon and count are cleared.
             if(_conditions.Count > 0)
             {
                 HotIcon = GameConfig.Atlas.GetRegion("pvp");
                 HotIconOffset = new Point(20, 20);
                 Text = _conditions.Count.ToString();
+            }
+            else if (HotIcon != null)
+            {
+                HotIcon = null;
+                Text = string.Empty;
             }
 
             base.Draw(context, renderer, deltaSeconds, clippingRectange);
