@@ -61,7 +61,7 @@ namespace Fenmevan.Gui.Controls
 
             // The descriptor takes a fixed 140 pixels; the item grid gets the width minus 150,
             // leaving 10 pixels between them.
-            _itemDesc = new ItemDescriptorControl(_game) { Size = new MonoGame.Extended.Size(140, stackPanel.Height), HorizontalAlignment = HorizontalAlignment.Left };
+            _itemDesc = new ItemDescriptorControl(_game) { Size = new MonoGame.Extended.Size(140, stackPanel.Height), HorizontalAlignment = HorizontalAlignment.Left, ShowSellPrice = _showSellPrice };
 
             _itemsPanel = new StackPanel { Name = "InventoryPanel", Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top, Width = stackPanel.Width - 150 };
             var sliderPanel = new SliderPanel
