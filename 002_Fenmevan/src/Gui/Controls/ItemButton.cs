@@ -37,14 +37,14 @@ namespace Fenmevan.Gui.Controls
         {
             int offset = 0;
             TextureAtlas texAtlas = null;
-            // The skin location picks the sheet: below 102 the first, 102 to 200 the second with
+            // The skin location picks the sheet: below 102 the first, 102 to 203 the second with
             // 1224 frames subtracted, 204 and above the third with 2448 subtracted. Each location
             // takes 12 frames, so location 102 maps to frame 0 of the second sheet.
             if (skin.Location < 102)
             {
                 texAtlas = TextureAtlas.Create("Animations/character", GameConfig.Textures["characters"], 20, 20);
             }
-            if (skin.Location >= 102 && skin.Location < 201)
+            if (skin.Location >= 102 && skin.Location < 204)
             {
                 offset = 1224;
                 texAtlas = TextureAtlas.Create("Animations/character2", GameConfig.Textures["characters2"], 20, 20);
@@ -136,8 +136,8 @@ namespace Fenmevan.Gui.Controls
         }
 
         /// <summary>
-        /// The slot array is kept from construction, so any slot the new item does not fill keeps
-        /// its old icon.
+        /// The slot array is rebuilt for the new item, so any slot the new item does not fill shows
+        /// as empty.
         /// </summary>
         public void SetItem(Item item)
         {
@@ -149,8 +149,11 @@ namespace Fenmevan.Gui.Controls
             TextOffset = new Vector2(-textSize.Width / 2 + 20, 15);
             Image = item.GetImage();
             HotIcon = !item.IsTradable ? GameConfig.Atlas.GetRegion("non-tradable") : null;
-            _upgrade = item.IsUpgradable ? item.Upgrade - ((int)Math.Ceiling(item.Upgrade / 5f) - 1) * 5 : 0;
+            _upgrade = item.IsUpgradable && item.Upgrade > 0 ? item.Upgrade - ((int)Math.Ceiling(item.Upgrade / 5f) - 1) * 5 : 0;
             _filledRuneCount = item.AttachedRunes.Count;
+            _slotIcons = new TextureRegion2D[_upgrade];
+            for (int i = 0; i < _slotIcons.Length; i++)
+                _slotIcons[i] = _emptySlotIcon;
 
             if (item.IsEquippable)
             {
@@ -161,7 +164,7 @@ namespace Fenmevan.Gui.Controls
                     _slotIcons[i] = GameConfig.Atlas.GetRegion("rune-fill" + runeLevel);
                 }
             }
-            else
+            else if (item.Id > 22000 && item.Id < 24000)
             {
                 int runeLevel = (int)Math.Ceiling(item.Upgrade / 5f);
                 for (int i = 0; i < _upgrade; i++)
