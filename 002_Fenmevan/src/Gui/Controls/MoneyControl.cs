@@ -40,6 +40,7 @@ namespace Fenmevan.Gui.Controls {
 
         public MoneyControl(Game game, int amount, string currencyString) {
             _game = game;
+            _amount = amount;
             Orientation = Orientation.Horizontal;
             VerticalAlignment = VerticalAlignment.Top;
             HorizontalAlignment = HorizontalAlignment.Left;
@@ -78,6 +79,7 @@ namespace Fenmevan.Gui.Controls {
 
         public MoneyControl(Game game, int amount, CurrencyType currency) {
             _game = game;
+            _amount = amount;
             Orientation = Orientation.Horizontal;
             VerticalAlignment = VerticalAlignment.Top;
             HorizontalAlignment = HorizontalAlignment.Left;
@@ -165,8 +167,8 @@ namespace Fenmevan.Gui.Controls {
         }
 
         /// <summary>
-        /// Rebuilds both children from scratch. Unlike the constructors it also stores the amount
-        /// and centres the panel.
+        /// Rebuilds both children from scratch. Like the constructors it stores the amount; unlike
+        /// them it also centres the panel.
         /// </summary>
         internal void Construct(float amount, string currencyString) {
 
