@@ -60,8 +60,10 @@ namespace Fenmevan.Gui.Controls
                 VerticalTextAlignment = VerticalAlignment.Top,
                 Text = "1"
             };
-            // This constructor builds the image but adds only the count label and hooks no pointer
-            // handlers.
+            // This constructor adds the image and the count label and hooks their pointer handlers.
+            img.PointerUp += OnPointUp;
+            _matlabel.PointerUp += OnPointUp;
+            Items.Add(img);
             Items.Add(_matlabel);
         }        
 
