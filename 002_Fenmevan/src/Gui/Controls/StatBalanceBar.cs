@@ -67,8 +67,8 @@ namespace Fenmevan.Gui.Controls
                     stat = (stat - 50 - (level * 5)) / 5 + level;
 
                 int val = stat - level;
-                // Half the level spans half the bar. At level 1, inc is 0 and 64f/0 is infinity.
-                int inc = level / 2;
+                // Half the level spans half the bar. Below level 2, inc is held at 1.
+                int inc = level < 2 ? 1 : level / 2;
                 float pixelInc = 64f / inc;
 
                 // From the HP example, val=10 and inc=5, so pos = 10*12.8+64 = 192, which is
