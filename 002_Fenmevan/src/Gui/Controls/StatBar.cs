@@ -15,6 +15,7 @@ namespace Fenmevan.Gui.Controls
         private int _maxPoints = 0;
         private System.Threading.Timer _timer;
         private int _pulseCount = 0;
+        private readonly object _sync = new object();
         private GuiStatType _statType;
         private MonoGame.Extended.Gui.Controls.Label _statLabel;
         /// <summary>
@@ -25,10 +26,13 @@ namespace Fenmevan.Gui.Controls
         {
             set
             {
-                _player = value;
-                SetExperience();
-                SetHealth();
-                SetMana();
+                lock (_sync)
+                {
+                    _player = value;
+                    SetExperience();
+                    SetHealth();
+                    SetMana();
+                }
             }
         }
 
@@ -71,6 +75,11 @@ namespace Fenmevan.Gui.Controls
         }
         protected override void Layout(MonoGame.Extended.Gui.IGuiContext context, Microsoft.Xna.Framework.Rectangle rectangle)
         {
+            lock (_sync)
+                LayoutCore(context, rectangle);
+        }
+        private void LayoutCore(MonoGame.Extended.Gui.IGuiContext context, Microsoft.Xna.Framework.Rectangle rectangle)
+        {
             if (_statType == GuiStatType.Health || _statType == GuiStatType.Mana)
             {
                 // Health and mana bars are capped at GuiWidth - 200 wide; the fill uses the same
@@ -110,9 +119,12 @@ namespace Fenmevan.Gui.Controls
         {
             // Stops any running timer and arms the flag; Update starts the 125 ms pulse on its
             // next call because _pulseCount is 0.
-            _timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
-            _flash = true;
-            _pulseCount = 0;
+            lock (_sync)
+            {
+                _timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+                _flash = true;
+                _pulseCount = 0;
+            }
         }
         /// <summary>
         /// Runs on a thread-pool thread every 125 ms. It cycles through steps 0 to 3: red and black
@@ -121,6 +133,17 @@ namespace Fenmevan.Gui.Controls
         /// </summary>
         private void Pulse(object state)
         {
+            lock (_sync)
+                PulseStep();
+        }
+        private void PulseStep()
+        {
+            if (!_flash)
+            {
+                _timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+                _pulseCount = 0;
+                return;
+            }
             if (_pulseCount > 3)
                 _pulseCount = 0;
             if (_pulseCount == 0)
@@ -257,13 +280,19 @@ namespace Fenmevan.Gui.Controls
         }
         public override void Draw(MonoGame.Extended.Gui.IGuiContext context, MonoGame.Extended.Gui.IGuiRenderer renderer, float deltaSeconds, Microsoft.Xna.Framework.Rectangle? clippingRectange)
         {
-            base.Draw(context, renderer, deltaSeconds, clippingRectange);
+            lock (_sync)
+                base.Draw(context, renderer, deltaSeconds, clippingRectange);
         }
         /// <summary>
         /// Must be called every frame. Spell and Progress bars do not read the player, so they run
         /// without one; the others return early until Player is set.
         /// </summary>
         public void Update(Microsoft.Xna.Framework.GameTime gameTime)
+        {
+            lock (_sync)
+                UpdateCore(gameTime);
+        }
+        private void UpdateCore(Microsoft.Xna.Framework.GameTime gameTime)
         {
             if (_player == null && _statType != GuiStatType.Spell && _statType != GuiStatType.Progress)
                 return;
