@@ -293,7 +293,7 @@ namespace Fenmevan.Gui.Controls
             {
                 c.TextColor = GetColor(StatIndex.Block);
                 c.Width = 200;
-                c.Text = DbManager.FindMessage("Block") + Math.Round(_character.Stats.Block, 1).ToString() + bonusBlock;
+                c.Text = DbManager.FindMessage("Block") + Math.Round(_character.Stats.Block * 100, 1).ToString() + "%" + bonusBlock;
             });
 
             var nameLabel = new Label { Width = 10 };
@@ -327,14 +327,14 @@ namespace Fenmevan.Gui.Controls
             }
             else
             {
-                // expLabel, statPanel and lineControl are null for other characters but are still
-                // placed in this list.
+                // expLabel, statPanel and lineControl are null for other characters, so empty
+                // panels take their place in this list.
                 Items.Add(new Control[]
                 {
                     levelLabel,                    
-                    expLabel ?? expLabel,
-                    statPanel ?? statPanel,
-                    lineControl ?? lineControl,
+                    expLabel ?? (Control)new StackPanel(),
+                    statPanel ?? new StackPanel(),
+                    lineControl ?? (Control)new StackPanel(),
                     new StackPanel { Orientation = Orientation.Horizontal }.With(c =>
                     {
                         c.Items.Add(labelHP);
