@@ -51,7 +51,7 @@ namespace Fenmevan.Gui.Dialogs
             // scrolls inside it.
             sliderPanel.Items.Add(label);
             // Placeholder checkbox so the panel always has an item in this slot; when acceptance
-            // is not required it is an empty, unwired box and the OK button is never enabled.
+            // is not required it is an empty, unwired box and the OK button starts enabled.
             var policyText = new MonoGame.Extended.Gui.Controls.CheckBox();
             if (_mustAccept)
             {
@@ -102,9 +102,9 @@ namespace Fenmevan.Gui.Dialogs
                         {
                             // OnChecked looks the button up by this name, so the two must match.
                             b.Name = "createBtn";
-                            // Starts disabled; OnChecked relies on this initial state to toggle
-                            // correctly.
-                            b.IsEnabled = false;
+                            // Starts disabled when acceptance is required; OnChecked relies on this
+                            // initial state to toggle correctly.
+                            b.IsEnabled = !_mustAccept;
                             b.Content = DbManager.FindMessage("OK");
                             b.Width = 120;
                             b.Height = 48;
