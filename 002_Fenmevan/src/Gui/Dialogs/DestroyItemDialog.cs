@@ -125,7 +125,7 @@ namespace Fenmevan.Gui.Dialogs
             stackPanel.Items.Add(_itemImage);
             stackPanel.Items.Add(itemDescriptor);
             // Shown only when more than one can be chosen; for runes the bar is hidden anyway.
-            stackPanel.Items.Add((_trackBar.Value > 1) ? _trackBar : null);
+            if (_trackBar.Value > 1) stackPanel.Items.Add(_trackBar);
             stackPanel.Items.Add(buttonsPanel);
 
             var stackPanelDialog = Skin.Default.Create<StackPanel>("dialog", c =>
