@@ -173,7 +173,7 @@ namespace Fenmevan.Gui.Dialogs
                     for (int i = 0; i < _dialogData.options.Count; i++)
                     {
                         buttonPanel.Items.Add(optionButts[i]);
-                        if (i != _dialogData.options.Count - 1)
+                        if (optionSpace != null && i != _dialogData.options.Count - 1)
                             buttonPanel.Items.Add(optionSpace[i]);
                     }
                 }
@@ -278,9 +278,10 @@ namespace Fenmevan.Gui.Dialogs
             {
                 int dId;
                 int.TryParse(option.Value.TrimStart('d'), out dId);
-                _dialogData = DbManager.FindDialog(dId);
-                if(_dialogData != null)
+                var nextDialog = DbManager.FindDialog(dId);
+                if(nextDialog != null)
                 {
+                    _dialogData = nextDialog;
                     LoadDialog();
                     return;
                 }
@@ -362,6 +363,8 @@ namespace Fenmevan.Gui.Dialogs
                     if (!Account.Instance.Player.Quests.CompletedQuests.Contains(questNum))
                         CharacterSend.CP_MAP_ACTION(MapActionType.Dialogue, _dialogData.dialogId, 0, 5, WorldContent.Position.Zero);
                     DialogResult = DialogResult.Option1;
+                    Hide();
+                    return;
                 }
             }
             DialogResult = DialogResult.Cancel;
