@@ -67,7 +67,7 @@ namespace Fenmevan.Gui.Dialogs
 
             // Finds the entry with the largest Time. The entries are read from that index down to
             // 0, then from the last entry down to just past it. With no entries, index stays 0 and
-            // the loop below still reads _data[0].
+            // the loop below adds no rows.
             var index = 0;
             var max = int.MinValue;
             for (int i = 0; i < _data.Length; i++)
@@ -82,7 +82,7 @@ namespace Fenmevan.Gui.Dialogs
                 }
             }
 
-            for (int i = index; i >= 0; i--)
+            for (int i = index; i >= 0 && i < _data.Length; i--)
             {
                 double diff = 0;
                 // The entry with the largest time has no neighbour in this ordering, so it shows
