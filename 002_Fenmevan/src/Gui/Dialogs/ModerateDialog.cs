@@ -113,7 +113,7 @@ namespace Fenmevan.Gui.Dialogs
 
 		void Bot(object sender, System.EventArgs e)
 		{
-			Hide();
+			Close();
 			var charName = (string)((Button)sender).Tag;
 			Network.Send.CP_BOT(charName);
 		}
