@@ -93,8 +93,11 @@ namespace Fenmevan.Gui.Dialogs {
 			});
 			Content = dialog;
 
-			if (Items != null) foreach (Item item in Items)
-				AddItem(new Item(item, item.Amount, item.IsTradable && item.CanUpgradeTier));
+			if (Items != null) foreach (Item item in Items) {
+				Item copy = new Item(item, item.Amount, item.IsTradable);
+				copy.CanUpgradeTier = item.CanUpgradeTier;
+				AddItem(copy);
+			}
 		}
 
 		private async void InventoryItemClicked(object sender, ItemClickedEventArgs e) {
