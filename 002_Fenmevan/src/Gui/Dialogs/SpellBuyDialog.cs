@@ -322,6 +322,7 @@ namespace Fenmevan.Gui.Dialogs
                 Button tappedBtn = (Button)sender;
                 AbilityData _clickedSpell = (AbilityData)tappedBtn.Tag;
                 _spell = _clickedSpell;
+                _level = 1;
                 tappedBtn.SetStyle("button-highlight");
                 string descString = _clickedSpell.desc;
                 // The [x] placeholder shows the total multiplier, so a value of 0.25 reads as
@@ -412,10 +413,11 @@ namespace Fenmevan.Gui.Dialogs
             int x = (-panel.SliderPosition.X) / 200;
             _level = x + 1;
             // The eleventh card is an empty spacer, so x can pass the last real card. In that case
-            // the panel is pushed back to -1800, the position of card 9 (level 10). _level has
-            // already been set above from the unclamped x.
+            // the panel is pushed back to -1800, the position of card 9 (level 10), and _level is
+            // set back to 10 to match.
             if (x > 9)
             {
+                _level = 10;
                 panel.SliderPosition = new Point(-1800, 0);
             }
             else
