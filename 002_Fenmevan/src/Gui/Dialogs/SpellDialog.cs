@@ -90,11 +90,11 @@ namespace Fenmevan.Gui.Dialogs
             MoneyControl MoneyControl = null;
             Button cancelBtn = null;
             // The price depends on how many active abilities the character already has: none costs
-            // 0, one costs 500, and so on. With 12 or more the index runs past the end of the
-            // table.
+            // 0, one costs 500, and so on. With 12 or more the last price in the table is
+            // used.
             var prices = new[] { 0, 500, 1000, 2000, 4000, 8000, 16000, 32000, 64000, 125000, 250000, 500000 };
             var countNoPassive = _character.Abilities.GetList().Count(f => !f.Data.passive);
-            MoneyControl = new MoneyControl(_game, prices[countNoPassive], Utils.Const.CurrencyType.aurum);
+            MoneyControl = new MoneyControl(_game, prices[Math.Min(countNoPassive, prices.Length - 1)], Utils.Const.CurrencyType.aurum);
             cancelBtn = Skin.Default.Create<Button>("square-button", c =>
             {
                 c.Content = DbManager.FindMessage("Back");
