@@ -588,8 +588,8 @@ namespace Fenmevan.Gui.Dialogs
         {
             var panel = FindControl<StackPanel>("ItemsPanel1");
             var panel2 = _slider2.FindControl<StackPanel>("ItemsPanel2");
-            foreach (ItemButton btn in panel.Items) btn.IsChecked = false;
-            foreach (ItemButton btn in panel2.Items) btn.IsChecked = false;
+            foreach (ItemButton btn in panel.Items.ToList()) btn.IsChecked = false;
+            foreach (ItemButton btn in panel2.Items.ToList()) btn.IsChecked = false;
             _itemDesc.Item1 = null;
             return true;
         }
