@@ -43,6 +43,7 @@ namespace Fenmevan.Gui
         private Button[] _quickButtons;
 
         private double _hudTextTime;
+        private double _chatWaitTime = -1;
         private string _hudText;
         private Label _hudLabel;
         private StackPanel _hudPanel;
@@ -367,23 +368,11 @@ namespace Fenmevan.Gui
             var chatScrn = GuiSystem.Screens.GetScreen(ScreenIndex.ChatScreen.ToString());
             if (chatScrn == null)
             {
-                // The chat screen is not in the screen list yet. A background task shows a wait
-                // dialog and polls every 50 ms, for at most 2000 ms (about 40 tries), then hides
-                // whatever screen is active. The local chatScrn captured here is the one the task
-                // updates. The check below runs right after Task.Run starts, so it sees the task's
-                // result only if the task has already finished.
-                Task.Run(() =>
-                {
-                    GuiSystem.ShowInfoDialog(DbManager.FindMessage("PleaseWait"));
-                    int counter = 0;
-                    while (chatScrn == null && counter < 2000)
-                    {
-                        chatScrn = GuiSystem.Screens.GetScreen(ScreenIndex.ChatScreen.ToString());
-                        counter += 50;
-                        Thread.Sleep(50);
-                    }
-                    GuiSystem.ActiveScreen.Hide();
-                });
+                // The chat screen is not in the screen list yet. A wait dialog is shown and
+                // UpdateChatWait polls for the screen every frame, for at most 2000 ms, then hides
+                // whatever screen is active and shows the chat screen if it was found.
+                GuiSystem.ShowInfoDialog(DbManager.FindMessage("PleaseWait"));
+                _chatWaitTime = 0;
             }
             // The screen is fetched again instead of using chatScrn, so this shows whatever is
             // registered under the chat name at this moment.
@@ -391,6 +380,22 @@ namespace Fenmevan.Gui
             {
                 GuiSystem.ActiveScreen.Hide();
                 GuiSystem.Screens.GetScreen(ScreenIndex.ChatScreen.ToString()).Show();
+            }
+        }
+
+        /// <summary>
+        /// Runs every frame from MainScreen, also while the wait dialog is the active screen.
+        /// </summary>
+        public void UpdateChatWait(GameTime gameTime)
+        {
+            if (_chatWaitTime < 0) return;
+            _chatWaitTime += gameTime.ElapsedGameTime.TotalMilliseconds;
+            var waitChat = GuiSystem.Screens.GetScreen(ScreenIndex.ChatScreen.ToString());
+            if (waitChat != null || _chatWaitTime >= 2000)
+            {
+                _chatWaitTime = -1;
+                GuiSystem.ActiveScreen.Hide();
+                waitChat?.Show();
             }
         }
 

@@ -115,6 +115,7 @@ namespace Fenmevan.Gui.GuiScreens
             FenmevanClient.Channel.Update(gameTime);
             FenmevanClient.Chat.Update(gameTime);
             Lighting.Update(gameTime);
+            _gameControls.UpdateChatWait(gameTime);
             if (WorldContent.Account.Instance.Player != null)
                 WorldContent.Account.Instance.Player.Party.Update(gameTime);
 
