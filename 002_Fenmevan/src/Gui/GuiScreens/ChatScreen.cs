@@ -44,11 +44,11 @@ namespace Fenmevan.Gui.GuiScreens {
 		}
 
 		public override void OnKeyPressed(KeyboardEventArgs e) {
-			if (e.Key == Keys.Enter)
-				_subscribedRooms[ActiveRoom].OnFocus(Parent);
-			else if (e.Key == Keys.Up) {
+			if (e.Key == Keys.Enter) {
+				if (_subscribedRooms.ContainsKey(ActiveRoom)) _subscribedRooms[ActiveRoom].OnFocus(Parent);
+			} else if (e.Key == Keys.Up) {
 				// Repeating the last message is limited to accounts with Authority below 2.
-				if (Account.Instance.Authority < 2) _subscribedRooms[ActiveRoom].RepeatLast();
+				if (Account.Instance.Authority < 2 && _subscribedRooms.ContainsKey(ActiveRoom)) _subscribedRooms[ActiveRoom].RepeatLast();
 			} else if (e.Key == Keys.Escape)
 				Exit();
 		}
@@ -310,7 +310,7 @@ namespace Fenmevan.Gui.GuiScreens {
 					ActiveRoom = _subscribedRooms.Keys.ToList()[0];
 					while (_mainPanel.Items.Count > 1) _mainPanel.Items.RemoveAt(0);
 					_mainPanel.Items.Insert(0, _subscribedRooms[ActiveRoom]);
-				}
+				} else ActiveRoom = 0;
 				var b = _roomSelector.FindControl<ToggleButton>(room.ToString());
 				_roomSelector.Items.Remove(b);
 			}
