@@ -286,10 +286,10 @@ namespace Fenmevan.Gui.GuiScreens
             }
 
             if (tb.Name == "Email")
-                _account = new UserSettings { Email = tb.Text, Password = _account.Password, SaveCredentials = _account.SaveCredentials };
+                _account = new UserSettings { Email = tb.Text, Password = _account.Password, SaveCredentials = _account.SaveCredentials, Keyboard = _account.Keyboard };
 
             else if (tb.Name == "Password")
-                _account = new UserSettings { Email = _account.Email, Password = tb.Text, SaveCredentials = _account.SaveCredentials };
+                _account = new UserSettings { Email = _account.Email, Password = tb.Text, SaveCredentials = _account.SaveCredentials, Keyboard = _account.Keyboard };
         }
 
         private async void RecoverAccount()
@@ -580,6 +580,7 @@ namespace Fenmevan.Gui.GuiScreens
         {
             if (e.Key == Keys.Tab)
             {
+                if (Parent.FocusedControl == null) return;
 
                 Parent.FocusedControl.IsFocused = false;
 
