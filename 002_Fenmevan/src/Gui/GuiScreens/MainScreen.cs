@@ -131,11 +131,12 @@ namespace Fenmevan.Gui.GuiScreens
 
         /// <summary>
         /// Any exception thrown while drawing is swallowed, so a failed frame is skipped rather
-        /// than crashing the game. If it happens between Begin and End, the sprite batch may be
-        /// left open.
+        /// than crashing the game. If it happens between Begin and End, the sprite batch is
+        /// ended, and the error is written to the debug output.
         /// </summary>
         public override void Draw(GameTime gameTime)
         {
+            bool batchOpen = false;
             try
             {
                 Game.GraphicsDevice.SetRenderTarget(_mainTarget);
@@ -175,9 +176,11 @@ namespace Fenmevan.Gui.GuiScreens
                             rasterizerState: RasterizerState.CullNone,
                             transformMatrix: viewMatrix,
                             effect: _alphaEffect);
+                batchOpen = true;
 
                 _entityRenderer.Draw(gameTime);
                 _spriteBatch.End();
+                batchOpen = false;
 
                 Game.GraphicsDevice.BlendState = BlendState.AlphaBlend;
                 // Top-level map layers still test depth but do not write it, so they overlay the
@@ -214,6 +217,7 @@ namespace Fenmevan.Gui.GuiScreens
                     null,
                     lightEffect,
                     null);
+                batchOpen = true;
 
                 _spriteBatch.Draw((Microsoft.Xna.Framework.Graphics.Texture2D)_mainTarget,
                     _mainTarget.DestinationRectangle,
@@ -235,8 +239,17 @@ namespace Fenmevan.Gui.GuiScreens
                     base.Draw(gameTime);
                 }
                 _spriteBatch.End();
+                batchOpen = false;
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine(ex);
+                if (batchOpen)
+                {
+                    try { _spriteBatch.End(); }
+                    catch (Exception endEx) { System.Diagnostics.Debug.WriteLine(endEx); }
+                }
+            }
         }
 
         public override void Draw(IGuiContext context, IGuiRenderer renderer, float deltaSeconds, Microsoft.Xna.Framework.Rectangle? clippingRectange)
