@@ -202,9 +202,14 @@ namespace Fenmevan.Gui.GuiScreens
             if ((await checkDlg.ShowDialog()) == DialogResult.OK)
             {
                 checkDlg.Hide();
-                // hero is not null-checked here, so an empty selected slot would fail when
-                // hero.Name is read.
+                // An empty selected slot returns to this screen before hero.Name is read.
                 WorldContent.Player hero = Account.Instance.GetCharacterByIndex((byte)(_selectCharPanel.SelectedCharacter + 1));
+                if (hero == null)
+                {
+                    await gs.ShowDialog(DbManager.FindMessage("SelectHero2"), DialogType.OK);
+                    Show();
+                    return;
+                }
                 InputDialog inputDlg = new InputDialog((FenmevanGame)_game, DbManager.FindMessage("Type") + hero.Name, 12);
                 gs.Screens.Add(inputDlg);
                 var name = "";
