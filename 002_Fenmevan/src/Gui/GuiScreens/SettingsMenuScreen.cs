@@ -87,9 +87,9 @@ namespace Fenmevan.Gui.GuiScreens
             });
             var panel2 = new StackPanel { Orientation = Orientation.Vertical };
             panel2.Items.Add(btnScaling);
-            // On non-PC platforms a null entry is added in place of the controls button, so the
-            // PvP button stays third in the list.
-            panel2.Items.Add(GameConfig.IsPC ? btnControls : null);
+            // On non-PC platforms the controls button is left out of the list.
+            if (GameConfig.IsPC)
+                panel2.Items.Add(btnControls);
             panel2.Items.Add(btnPvp);
             panel2.Items.Add(btnSupport);
             scrollPanel.Items.Add(panel2);
