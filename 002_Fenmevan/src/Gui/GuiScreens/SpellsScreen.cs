@@ -310,11 +310,11 @@ namespace Fenmevan.Gui.GuiScreens
 			{
 				_preventReload = false;
 				CharacterSend.CP_LEVEL_SPELL(_spell.Data.id);
-			}
 
-			// The placeholder content stays until something calls Show again, which rebuilds the
-			// screen through LoadScreen.
-			Content = new Label(DbManager.FindMessage("PleaseWait"));
+				// The placeholder content stays until something calls Show again, which rebuilds the
+				// screen through LoadScreen.
+				Content = new Label(DbManager.FindMessage("PleaseWait"));
+			}
 
 			_preventReload = false;
 		}
@@ -538,7 +538,7 @@ namespace Fenmevan.Gui.GuiScreens
 				}
 
 				// pointsArr[i - 1] is the cost shown on the panel for level i. At zero pointsLbl
-				// stays null, and a null label is what gets added below.
+				// stays null, and no cost label is added below.
 				if (pointsArr[i - 1] > 1) pointsLbl = new Label($"({pointsArr[i - 1].ToString()} pts)");
 				else if (pointsArr[i - 1] == 1) pointsLbl = new Label($"({pointsArr[i - 1].ToString()} pt)");
 
@@ -550,7 +550,7 @@ namespace Fenmevan.Gui.GuiScreens
 
 				panel1.Items.Add(new Label(DbManager.FindMessage("Level")));
 				panel1.Items.Add(new Label(i.ToString()));
-				panel1.Items.Add(pointsLbl ?? pointsLbl);
+				if (pointsLbl != null) panel1.Items.Add(pointsLbl);
 				pItems.Add(panel1);
 
 				panel.Items.Add(new LineControl() { Width = 180 });
