@@ -25,6 +25,7 @@ public class StatsScreen : Screen, IQuickItem, IScreen
   private Timer _timer;
   private Button _resetBtn;
   private Player _player;
+  private volatile bool _tickPending;
 
   public StatsScreen(Game game)
   {
@@ -97,10 +98,19 @@ public class StatsScreen : Screen, IQuickItem, IScreen
   }
 
   /// <summary>
-  /// Runs on a thread-pool thread, not the game loop, once per second while the timer lives.
+  /// Runs on a thread-pool thread, not the game loop, once per second while the timer lives. It
+  /// only marks the tick; Update refreshes the button on the game thread.
   /// </summary>
   private void OnResetTimerTick(object state)
   {
+    _tickPending = true;
+  }
+
+  public override void Update(GameTime gameTime)
+  {
+    base.Update(gameTime);
+    if (!_tickPending) return;
+    _tickPending = false;
     SetResetButton();
   }
 
