@@ -74,7 +74,9 @@ namespace Fenmevan.Map
                                 string[] newTileIds = obj.Properties.Where(f => f.Key.StartsWith(key)).Select(kv => kv.Value).ToArray();
                                 var tileUpdate = UpdateTile("switches", tileObj.Identifier, newTileIds);
                                 // UpdateTile can return null, for example when no new id differs,
-                                // and this line would then throw.
+                                // and then this target is skipped.
+                                if (tileUpdate == null)
+                                    continue;
                                 var pos = new Fenmevan.WorldContent.Position((int)tileUpdate.Tile.X, (int)tileUpdate.Tile.Y);
                                 // Only "switch" targets are reported to the server. The lever's
                                 // own tile change stays local.
