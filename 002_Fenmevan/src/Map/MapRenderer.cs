@@ -259,12 +259,14 @@ namespace Fenmevan.Map {
 		}
 
 		/// <summary>
-		/// The tile is looked up by comparing its local id with the global id given. Only the first
-		/// named object yields a collision. Otherwise the result is an empty (0,0) collision.
+		/// The id is the global id minus 1, as GetTileId gives it, and is converted to the tileset's local
+		/// id. Only the first named object yields a collision. Otherwise the result is an empty (0,0)
+		/// collision.
 		/// </summary>
 		public CollisionData GetCollision(TiledMapLayer mapLayer, int id) {
-			TiledMapTileset set = Map.GetTilesetByTileGlobalIdentifier(id);
-			var tile = set.Tiles.Where(f => f.LocalTileIdentifier == id).FirstOrDefault(); 
+			TiledMapTileset set = Map.GetTilesetByTileGlobalIdentifier(id + 1);
+			int localId = id + 1 - Map.GetTilesetFirstGlobalIdentifier(set);
+			var tile = set.Tiles.Where(f => f.LocalTileIdentifier == localId).FirstOrDefault(); 
 			if (tile != null && (tile.Objects.Count > 0 || tile.Properties.Count > 0)) {
 				foreach(var tiledObject in tile.Objects) {
 					if (!string.IsNullOrEmpty(tiledObject.Name))
