@@ -1461,7 +1461,7 @@ namespace Fenmevan.Network
                     FenmevanClient.Channel.Disconnect();
                     Task.Run(() =>
                     {
-                        FenmevanClient.Channel.Connect(GameConfig.IPAddress, FenmevanClient.Channel.Port);
+                        FenmevanClient.Channel.Connect(GameConfig.IPAddress, newPort);
                     });
                 }
                 GuiSystemExt.Alpha = 1f;
@@ -1929,8 +1929,9 @@ namespace Fenmevan.Network
                     player.Party.RemoveMemberCondition(handle, conditionId);
             }
 
-            // The id is always removed from the local player too, whatever handle came in.
-            Account.Instance.Player.Conditions.Remove(conditionId);
+            // The id is removed from the local player when its own handle came in, even if the condition is unknown.
+            if (handle == Account.Instance.Player.Handle)
+                Account.Instance.Player.Conditions.Remove(conditionId);
         }
 
         [PacketHandler((int)Client.SP_DIALOG)]
