@@ -103,10 +103,10 @@ namespace Fenmevan.Network.Chat
                                 else
                                 {
                                     p = new Packet((short)ClientPackets.CP_CHANNEL_WARP_VIA_NAME);
-                                    // The whole remaining text is sent here, including any
-                                    // coordinates, so "/warp town 5 6" sends the name "town 5 6"
-                                    // as well as x=5 and y=6.
-                                    p.PutString(rest, 12);
+                                    // When coordinates are given, only the first word is sent as
+                                    // the name, so "/warp town 5 6" sends the name "town" with
+                                    // x=5 and y=6.
+                                    p.PutString(x.Length > 2 ? x[0] : rest, 12);
                                     p.PutByte(xPos);
                                     p.PutByte(yPos);
                                     FenmevanClient.Channel.SendPacket(p);
@@ -123,10 +123,15 @@ namespace Fenmevan.Network.Chat
                             // itself is split on spaces.
                             if (parm.Length == 3)
                             {
+                                // A non-numeric value or one outside 0-255 shows the
+                                // unknown-command message.
+                                byte rank;
+                                if (!byte.TryParse(parm[2], out rank))
+                                {
+                                    UnknownCommand(); return;
+                                }
                                 p.PutString(parm[1].Replace("@", " "), 12);
-                                // Convert.ToByte throws on a non-numeric value or on one outside
-                                // 0-255.
-                                p.PutByte(Convert.ToByte(parm[2]));
+                                p.PutByte(rank);
                                 FenmevanClient.Channel.SendPacket(p);
                             }
                             break;
