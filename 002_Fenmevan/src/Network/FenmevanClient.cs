@@ -49,6 +49,7 @@ namespace Fenmevan.Network
         bool _canProcess, _newPacket = true;
 
         byte[] _buffer, _receiveBuffer;
+        byte[] _headerRemainder = new byte[0];
         int _size, _index, _startIndex, _pingLength;
 
         public CircularList<PacketData> SentPackets
@@ -103,6 +104,7 @@ namespace Fenmevan.Network
                 _connectDone.Reset();
                 // A new connection starts with a new packet, whatever the last one left half read.
                 _index = _startIndex = 0;
+                _headerRemainder = new byte[0];
                 _newPacket = true;
 
                 var asyncResult = _client.BeginConnect(ipAddress, port, ConnectCallback, null);
@@ -307,12 +309,23 @@ namespace Fenmevan.Network
         {
             try
             {
+                if (_headerRemainder.Length > 0 && _index == 0)
+                {
+                    var joined = new byte[_headerRemainder.Length + payloadSize];
+                    Buffer.BlockCopy(_headerRemainder, 0, joined, 0, _headerRemainder.Length);
+                    Buffer.BlockCopy(payload, 0, joined, _headerRemainder.Length, payloadSize);
+                    payload = joined;
+                    payloadSize = joined.Length;
+                    _headerRemainder = new byte[0];
+                }
                 if (_newPacket)
                 {
                     // Fewer than two bytes are left for an opcode, so the rest of the chunk is
-                    // discarded.
+                    // kept and joined to the front of the next chunk.
                     if (_index + 2 > payload.Length)
                     {
+                        _headerRemainder = new byte[payload.Length - _index];
+                        Buffer.BlockCopy(payload, _index, _headerRemainder, 0, _headerRemainder.Length);
                         _index = 0;
                         return;
                     }

@@ -81,6 +81,21 @@ namespace Fenmevan.Tests.Network
             Assert.InRange(reply.GetInt(), DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
         }
 
+        [Fact]
+        public void AFrameWhoseOpcodeIsSplitAcrossTwoReadsIsHandled()
+        {
+            var request = new Packet(Op.SP_GET_PACKETS);
+            request.PutLong(42);
+            var frame = Frame(request);
+            // The first read ends one byte into the second frame.
+            _stream.Write(frame.Append(frame[0]).ToArray());
+            Thread.Sleep(200);
+            _stream.Write(frame.Skip(1).ToArray());
+
+            Assert.Equal(Op.CP_RETURN_PACKETS, new Packet(ReadFrame()).OpCode);
+            Assert.Equal(Op.CP_RETURN_PACKETS, new Packet(ReadFrame()).OpCode);
+        }
+
         /// <summary>
         /// Reads one client frame by its opcode's size (or its size field) and checks its checksum. The
         /// pings that the game's update sends every 10 s of connection (a bare opcode) are passed over.
