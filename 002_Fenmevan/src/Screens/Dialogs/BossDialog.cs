@@ -137,8 +137,8 @@ namespace Fenmevan.Screens.Dialogs
     c.Text = Msg.FindMessage("BossInfo");
     c.Size = new Size(150,50);
    }));
-   // An empty party list adds a null item instead of the panel.
-   sections.Items.Add(partyMemberInfo.Items.Count > 0 ? partyMemberInfo : null);
+   // An empty party list adds no panel.
+   if (partyMemberInfo.Items.Count > 0) sections.Items.Add(partyMemberInfo);
 
    bossInfo = sections;
    Gui.Controls.StackPanel buttons2 = new Gui.Controls.StackPanel { Orientation = Gui.Orientation.Horizontal };
