@@ -3,7 +3,9 @@ using Fenmevan.Gui.GuiScreens;
 using Fenmevan.Network;
 using Fenmevan.Utils.Const;
 using Fenmevan.WorldContent;
+using Microsoft.Xna.Framework.Input;
 using MonoGame.Extended.Gui.Controls;
+using MonoGame.Extended.Input.InputListeners;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -17,6 +19,18 @@ namespace Fenmevan.Tests.Server
     {
         public AccountTests(GameFixture game) : base(game)
         {
+        }
+
+        [Fact]
+        public void EnterCreatesNoAccountBeforeTheRulesAreAccepted()
+        {
+            Press("NewAccount");
+            foreach (var name in new[] { "Email1", "Email2" })
+                Enter(Box(name), _email);
+            foreach (var name in new[] { "Password1", "Password2" })
+                Enter(Box(name), Password);
+            _game.OnGameThread(() => _game.Gui.ActiveScreen.OnKeyPressed(new KeyboardEventArgs(Keys.Enter, new KeyboardState())));
+            Assert.False(Box<Button>("createBtn").IsEnabled);
         }
 
         [Fact]

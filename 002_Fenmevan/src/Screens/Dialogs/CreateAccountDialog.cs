@@ -400,7 +400,7 @@ namespace Fenmevan.Screens.Dialogs
         /// </summary>
         public override void OnKeyPressed(KeyboardEventArgs e)
         {
-            if (e.Key == Microsoft.Xna.Framework.Input.Keys.Enter)
+            if (e.Key == Microsoft.Xna.Framework.Input.Keys.Enter && FindControl<Button>("createBtn")?.IsEnabled == true)
                 CreateAccount();
             else if (e.Key == Microsoft.Xna.Framework.Input.Keys.Escape)
                 Cancel();
