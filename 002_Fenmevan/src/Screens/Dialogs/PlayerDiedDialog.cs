@@ -153,7 +153,7 @@ namespace Fenmevan.Screens.Dialogs
             }));
             var buttonPanel = new StackPanel {Orientation = Orientation.Horizontal, Width = 250, HorizontalAlignment = HorizontalAlignment.Centre};
             // Any of these optional controls may be null here when the revive section was skipped.
-            buttonPanel.Items.Add(btnPotion ?? btnPotion);
+            if (btnPotion != null) buttonPanel.Items.Add(btnPotion);
             buttonPanel.Items.Add(Skin.Default.Create<Button>("square-button", c =>
             {
                 c.Text = DbManager.FindMessage("ToTown");
@@ -171,9 +171,9 @@ namespace Fenmevan.Screens.Dialogs
                 c.IsEnabled = _chatScreen != null;
             }));
             mainPanel.Items.Add(buttonPanel);
-            mainPanel.Items.Add(stReviveTimer ?? stReviveTimer);
-            mainPanel.Items.Add(_struggleTime ?? _struggleTime);
-            mainPanel.Items.Add(btnRevive ?? btnRevive);
+            if (stReviveTimer != null) mainPanel.Items.Add(stReviveTimer);
+            if (_struggleTime != null) mainPanel.Items.Add(_struggleTime);
+            if (btnRevive != null) mainPanel.Items.Add(btnRevive);
 
             var dialogPanel = Skin.Default.Create<StackPanel>("dialog", c =>
             {
