@@ -635,7 +635,10 @@ namespace Fenmevan.Screens.Dialogs
         public override void OnKeyPressed(KeyboardEventArgs e)
         {
             if (e.Key == Microsoft.Xna.Framework.Input.Keys.Enter)
-                OKClicked();
+            {
+                if (WorldContent.Account.Instance.Player != null)
+                    OKClicked();
+            }
             else if (e.Key == Microsoft.Xna.Framework.Input.Keys.Escape)
                 CancelClicked();
         }
