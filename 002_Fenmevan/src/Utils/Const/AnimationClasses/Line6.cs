@@ -97,11 +97,11 @@ namespace Fenmevan.Utils.Const.AnimationClasses
             var hash = new HashSet<Vector2>();
             foreach (var rect in buff)
             {
-                // Rectangle.Right and Bottom are exclusive edges, so <= also takes in one more
-                // column and row, making each square 4x4.
-                for (var x = rect.Left; x <= rect.Right; x++)
+                // Rectangle.Right and Bottom are exclusive edges, so < keeps each square
+                // at 3x3.
+                for (var x = rect.Left; x < rect.Right; x++)
                 {
-                    for (var y = rect.Top; y <= rect.Bottom; y++)
+                    for (var y = rect.Top; y < rect.Bottom; y++)
                     {
                         hash.Add(new Vector2(x, y));
                     }
