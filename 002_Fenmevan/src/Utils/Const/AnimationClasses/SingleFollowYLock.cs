@@ -38,7 +38,7 @@ namespace Fenmevan.Utils.Const.AnimationClasses
 
             Animations.AnimationData anim = data.Copy();
             anim.Pattern = this.Id;
-            anim.Position = () => new Vector2((position.X + anim.PositionOffset.X) * 20, (position.Y + anim.PositionOffset.Y) * 20);
+            anim.Position = () => new Vector2(position.X * 20 + anim.PositionOffset.X, position.Y * 20 + anim.PositionOffset.Y);
             animations.Add(anim);
 
             return animations.ToArray();
