@@ -153,9 +153,8 @@ namespace Fenmevan.WorldContent
                     continue;
 
                 // Upgrades fall into tiers of five: upgrade 7 gives tier 2, so values[1] is used;
-                // upgrade 5 still gives tier 1. Upgrade 0 gives tier 0, which would index
-                // values[-1].
-                int tierIndex = (int)Math.Ceiling(rune.Upgrade / 5F);
+                // upgrade 5 still gives tier 1. Upgrade 0 is treated as tier 1.
+                int tierIndex = Math.Max(1, (int)Math.Ceiling(rune.Upgrade / 5F));
                 int index = rune.Upgrade - ((int)Math.Ceiling(rune.Upgrade / 5F) - 1) * 5;
                 var equip = player.Inventory.GetEquipItem(EquipSlot.Weapon);
 
@@ -265,12 +264,16 @@ namespace Fenmevan.WorldContent
                             return;
 
                         ItemData iData = DbManager.FindItem(data.Id);
-                        int index = (int)Math.Ceiling(data.Upgrade / 5F);
+                        int index = Math.Max(1, (int)Math.Ceiling(data.Upgrade / 5F));
                         float val = iData.values[index - 1].val * data.Upgrade;
                         _supportMp = (int)Math.Max((player.Stats.Mp - player.Stats.BonusMP) * multipliers[memberCount - 1] * val, data.Upgrade);
                     }
-                    else if (player.Stats.Mp > player.Stats.MaxMp)
-                        player.Stats.Mp = (int)player.Stats.MaxMp;
+                    else
+                    {
+                        _supportMp = 0;
+                        if (player.Stats.Mp > player.Stats.MaxMp)
+                            player.Stats.Mp = (int)player.Stats.MaxMp;
+                    }
                 }
                 else _supportMp = 0;
 
