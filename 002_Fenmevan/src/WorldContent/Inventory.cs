@@ -371,7 +371,7 @@ namespace Fenmevan.WorldContent
         /// </summary>
         public InventoryResult Equip(EquipSlot slot, int worldId, bool updateCharacter = true)
         {
-            if (!Enum.IsDefined(typeof(EquipSlot), slot))
+            if (!Enum.IsDefined(typeof(EquipSlot), slot) || slot == EquipSlot.Null)
                 return InventoryResult.InvalidSlot;
 
             Item item = null;
