@@ -228,8 +228,12 @@ namespace Fenmevan.WorldContent
                         // would return to.
                         foreach (var scn in gs.Screens)
                             scn.ForceClose();
+                        return;
                     }
                 }
+
+                warpDlg.ReturnScreen.Show();
+                gs.Screens.Remove(warpDlg);
             }
             else if (Id == 18014)
             {
@@ -402,8 +406,7 @@ namespace Fenmevan.WorldContent
                     var gs = Game.Services.GetService<GuiSystem>();
                     // The dialog task is not awaited, so the method returns false before the
                     // player closes it.
-                    var task = Task.Run(async () =>
-                        await gs.ShowDialog(DbManager.FindMessage("EquipSecondary"), DialogType.OK));
+                    var task = gs.ShowDialog(DbManager.FindMessage("EquipSecondary"), DialogType.OK);
                     return false;
                 }
             }
@@ -428,8 +431,7 @@ namespace Fenmevan.WorldContent
                     if (Account.Instance.Player.Tile != TileTypes.Track)
                     {
                         var gs = Game.Services.GetService<GuiSystem>();
-                        var task = Task.Run(async () =>
-                            await gs.ShowDialog(DbManager.FindMessage("EquipTrack"), DialogType.OK));
+                        var task = gs.ShowDialog(DbManager.FindMessage("EquipTrack"), DialogType.OK);
                         return false;
                     }
 
