@@ -81,23 +81,23 @@ namespace Fenmevan.WorldContent
             PartyMember pm;
             if (_members.TryGetValue(id, out pm))
             {
-                // Looked up before removal; if no member is flagged captain the lines below throw
-                // on captain.Value.
+                // Looked up before removal; if no member is flagged captain, the name is empty.
                 var captain = _members.Where(f => f.Value.IsCaptain).FirstOrDefault();
+                string captainName = captain.Value != null ? captain.Value.Player.Name : string.Empty;
 
                 // The local player leaving, or the captain leaving, disbands the whole party
                 // instead of removing one entry.
                 if (id == Account.Instance.Player.Id)
-                    ClearParty(captain.Value.Player.Name);
-                else if(id == captain.Value.Player.Id)
-                    ClearParty(captain.Value.Player.Name);
+                    ClearParty(captainName);
+                else if(captain.Value != null && id == captain.Value.Player.Id)
+                    ClearParty(captainName);
                 else
                     _members.TryRemove(id, out pm);
 
                 // A party left with a single member is disbanded too; otherwise abilities are told
                 // the party changed.
                 if (_members.Count == 1)
-                    ClearParty(captain.Value.Player.Name);
+                    ClearParty(captainName);
                 else
                     _player.Abilities.PartyChanged();
             }
@@ -147,7 +147,7 @@ namespace Fenmevan.WorldContent
         {
             // A new captain strips the flag from every existing member so only one captain
             // remains.
-            if (isCaptain)
+            if (isCaptain && _members.Count < 4 && !_members.ContainsKey(id))
             {
                 foreach (var m in _members.Values)
                     m.IsCaptain = false;
