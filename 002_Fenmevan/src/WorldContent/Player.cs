@@ -411,9 +411,9 @@ namespace Fenmevan.WorldContent
             if (target.Handle == Account.Instance.Player.Handle)
                 Account.Instance.Player.AddAttacker(this);
 
-            // This reads the Target property, not the target parameter, so Target must already be
-            // set before Attack is called.
-            if (Target.EntityType == EntityType.Monster)
+            // This reads the target parameter, so the Target property need not be set before
+            // Attack is called.
+            if (target.EntityType == EntityType.Monster)
                 HasCollision = true;
         }
 
