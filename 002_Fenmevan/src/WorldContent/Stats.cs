@@ -70,13 +70,13 @@ namespace Fenmevan.WorldContent
 			switch (stat)
 			{
 				case StatIndex.Hp:
-					// One point of Hp or Mp adds 5 to the maximum. Setting through MaxHp adds the
-					// bonus back in, so the bonus goes into the base: base 100, bonus 10 and val 1
-					// give a base of 115.
-					this.MaxHp += val * 5;
+					// One point of Hp or Mp adds 5 to the maximum. Only the base is raised, so the
+					// bonus stays out of it: base 100, bonus 10 and val 1
+					// give a base of 105.
+					this._maxHp += val * 5;
 					break;
 				case StatIndex.Mp:
-					this.MaxMp += val * 5;
+					this._maxMp += val * 5;
 					break;
 				case StatIndex.Agility:
 					this.Agility += val;
