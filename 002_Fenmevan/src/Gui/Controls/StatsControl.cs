@@ -306,10 +306,10 @@ namespace Fenmevan.Gui.Controls
                 Items.Add(new Control[]
                 {
                     levelLabel,                    
-                    expLabel ?? expLabel,
-                    pvpPanel ?? pvpPanel,
-                    statPanel ?? statPanel,
-                    lineControl ?? lineControl,
+                    expLabel,
+                    pvpPanel,
+                    statPanel,
+                    lineControl,
                     labelHP,
                     labelMP,
                     labelDefense,

@@ -235,7 +235,7 @@ namespace Fenmevan.Gui.Dialogs
                         c.Text = _dialogData.name;
                         c.Name = "NPC";
                     }),
-                    img ?? img,
+                    img,
                     sScroll,
                     buttonPanel
                 }

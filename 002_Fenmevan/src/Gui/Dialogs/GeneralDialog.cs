@@ -67,9 +67,9 @@ namespace Fenmevan.Gui.Dialogs
             };
             // Buttons not created for this DialogType are added as null, in Cancel, spacer, OK
             // order.
-            panel.Items.Add(buttonCancel ?? buttonCancel);
-            panel.Items.Add(spacer ?? spacer);
-            panel.Items.Add(buttonOK ?? buttonOK);
+            panel.Items.Add(buttonCancel);
+            panel.Items.Add(spacer);
+            panel.Items.Add(buttonOK);
             var panel2 = new StackPanel
             {
                 Orientation = Orientation.Vertical

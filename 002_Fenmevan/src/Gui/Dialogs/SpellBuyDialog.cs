@@ -480,7 +480,7 @@ namespace Fenmevan.Gui.Dialogs
 
                 q1.Items.Add(new Label(DbManager.FindMessage("Level")));
                 q1.Items.Add(new Label(i.ToString()));
-                q1.Items.Add(pts ?? pts);
+                q1.Items.Add(pts);
 
                 qritems.Add(q1);
                 tmplt.Items.Add(new LineControl { Width = 180 });

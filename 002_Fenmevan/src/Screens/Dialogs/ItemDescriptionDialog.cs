@@ -50,7 +50,7 @@ namespace Fenmevan.Screens.Dialogs
                 Orientation = Orientation.Horizontal,
                 Items =
                         {
-                            okBtn ?? okBtn
+                            okBtn
                         }
             };
 
