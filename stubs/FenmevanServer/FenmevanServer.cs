@@ -202,7 +202,7 @@ namespace Fenmevan.Server
         }
 
         /// <summary>
-        /// The rows of one of the game's data files (002_Fenmevan/Data/name-en.txt, copied beside the program):
+        /// The rows of one of the game's data files (Fenmevan/Data/name-en.txt, copied beside the program):
         /// the JSON array after the version line.
         /// </summary>
         static JsonArray Table(string name)

@@ -408,7 +408,7 @@ namespace Fenmevan.Server
         }
 
         /// <summary>
-        /// A text of the game's messages (002_Fenmevan/Data/messages-en.txt, copied beside the program).
+        /// A text of the game's messages (Fenmevan/Data/messages-en.txt, copied beside the program).
         /// </summary>
         static string Message(string key)
         {
