@@ -51,8 +51,7 @@ namespace Fenmevan.Gui.Controls
             VerticalAlignment = VerticalAlignment.Top;
             HorizontalAlignment = HorizontalAlignment.Left;
 
-            Image img = null;
-            img = new Image(GameConfig.Atlas.GetRegion(item.Data.name));
+            Image img = new Image(GameConfig.Atlas.GetRegion(item.Data.name));
             _matlabel = new Label()
             {
                 BackgroundColor = Color.Transparent,              
@@ -87,8 +86,7 @@ namespace Fenmevan.Gui.Controls
             {
                 // Rebuilds the children so the image and count label belong to the new item.
                 Items.Clear();
-                Image img = null;
-                img = new Image(GameConfig.Atlas.GetRegion(item.Data.name));
+                Image img = new Image(GameConfig.Atlas.GetRegion(item.Data.name));
                 _matlabel = new Label()
                 {
                     BackgroundColor = Color.Transparent,

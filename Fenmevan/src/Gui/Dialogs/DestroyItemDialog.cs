@@ -39,8 +39,7 @@ namespace Fenmevan.Gui.Dialogs
 
         void LoadDialog()
         {
-            Button cancelButton = null;
-            cancelButton = Skin.Default.Create<Button>("square-button", d =>
+            Button cancelButton = Skin.Default.Create<Button>("square-button", d =>
            {
                d.Text = DbManager.FindMessage("Cancel");
                d.Size = new Size(75, 48);

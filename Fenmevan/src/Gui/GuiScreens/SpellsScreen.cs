@@ -572,8 +572,7 @@ namespace Fenmevan.Gui.GuiScreens
 			}
 
 			pnls[10] = new StackPanel() { Width = 200 };
-			var res = pnls;
-			return res;
+			return pnls;
 		}
 
 
