@@ -185,7 +185,7 @@ namespace Fenmevan.Gui.GuiScreens
             int jobId = 1001;
             // The job id is fixed at 1001. The zero-based selected slot is sent as-is, unlike
             // Enter and Delete, which add 1.
-            Network.Send.CP_CREATE_HERO(name, (int)jobId, _heroAppearanceDlg.Appearance, _selectCharPanel.SelectedCharacter);
+            Network.Send.CP_CREATE_HERO(name, jobId, _heroAppearanceDlg.Appearance, _selectCharPanel.SelectedCharacter);
         }
 
         /// <summary>
