@@ -170,7 +170,7 @@ namespace Fenmevan.Gui.GuiScreens
 
                 name = "";
                 // Names are capped at 12 characters and limited to letters and digits.
-                inputDlg = new InputDialog((FenmevanGame)_game, DbManager.FindMessage("InputHeroName"), 12);
+                inputDlg = new InputDialog((FenmevanGame)_game, DbManager.FindMessage("InputHeroName"), Globals.CharacterMaxNameLength);
                 inputDlg.AlphaNumericOnly = true;
                 gs.Screens.Add(inputDlg);
                 if ((await inputDlg.ShowDialog()) == DialogResult.OK)
@@ -210,7 +210,7 @@ namespace Fenmevan.Gui.GuiScreens
                     Show();
                     return;
                 }
-                InputDialog inputDlg = new InputDialog((FenmevanGame)_game, DbManager.FindMessage("Type") + hero.Name, 12);
+                InputDialog inputDlg = new InputDialog((FenmevanGame)_game, DbManager.FindMessage("Type") + hero.Name, Globals.CharacterMaxNameLength);
                 gs.Screens.Add(inputDlg);
                 var name = "";
                 if ((await inputDlg.ShowDialog()) == DialogResult.OK)
