@@ -97,34 +97,8 @@ namespace Fenmevan.Gui.Controls
                 HotIcon = GameConfig.Atlas.GetRegion("non-upgradable");
                 HotIconOffset = new Point(-12, 12);
             }
-            // The slot count is the upgrade level within its block of five, from 1 to 5. For
-            // example upgrade 7 gives 7 - 5 = 2 slots, and upgrade 10 gives 5.
-            _upgrade = item.IsUpgradable && item.Upgrade > 0 ? item.Upgrade - ((int)Math.Ceiling(item.Upgrade / 5f) - 1) * 5 : 0;
-            _filledRuneCount = item.AttachedRunes.Count;
             _emptySlotIcon = GameConfig.Atlas.GetRegion("rune-empty");
-            _slotIcons = new TextureRegion2D[_upgrade];
-            for (int i = 0; i < _slotIcons.Length; i++)
-                _slotIcons[i] = _emptySlotIcon;
-
-            // Equippable items fill one slot per attached rune and show that rune's tier. Ids from
-            // 22001 to 23999 fill every slot at their own tier.
-            if (item.IsEquippable)
-            {
-                for (int i = 0; i < item.AttachedRunes.Count; i++)
-                {
-                    RuneData rune = item.AttachedRunes[i];
-                    int runeLevel = (int)Math.Ceiling(rune.Upgrade / 5f);
-                    // The tier is the rune upgrade divided into blocks of five, rounded up, so
-                    // upgrade 6 gives rune-fill2.
-                    _slotIcons[i] = GameConfig.Atlas.GetRegion("rune-fill" + runeLevel);
-                }
-            }
-            else if (item.Id > 22000 && item.Id < 24000)
-            {
-                int runeLevel = (int)Math.Ceiling(item.Upgrade / 5f);
-                for (int i = 0; i < _upgrade; i++)
-                    _slotIcons[i] = GameConfig.Atlas.GetRegion("rune-fill" + runeLevel);
-            }
+            SetSlots(item);
         }
 
         public ItemButton(string name, Item item, Func<ToggleButton, bool> checkEvent) : this(item)
@@ -149,18 +123,32 @@ namespace Fenmevan.Gui.Controls
             TextOffset = new Vector2(-textSize.Width / 2 + 20, 15);
             Image = item.GetImage();
             HotIcon = !item.IsTradable ? GameConfig.Atlas.GetRegion("non-tradable") : null;
+            SetSlots(item);
+        }
+
+        /// <summary>
+        /// Builds the rune slots for the item; a slot it does not fill shows as empty.
+        /// </summary>
+        private void SetSlots(Item item)
+        {
+            // The slot count is the upgrade level within its block of five, from 1 to 5. For
+            // example upgrade 7 gives 7 - 5 = 2 slots, and upgrade 10 gives 5.
             _upgrade = item.IsUpgradable && item.Upgrade > 0 ? item.Upgrade - ((int)Math.Ceiling(item.Upgrade / 5f) - 1) * 5 : 0;
             _filledRuneCount = item.AttachedRunes.Count;
             _slotIcons = new TextureRegion2D[_upgrade];
             for (int i = 0; i < _slotIcons.Length; i++)
                 _slotIcons[i] = _emptySlotIcon;
 
+            // Equippable items fill one slot per attached rune and show that rune's tier. Ids from
+            // 22001 to 23999 fill every slot at their own tier.
             if (item.IsEquippable)
             {
                 for (int i = 0; i < item.AttachedRunes.Count; i++)
                 {
                     RuneData rune = item.AttachedRunes[i];
                     int runeLevel = (int)Math.Ceiling(rune.Upgrade / 5f);
+                    // The tier is the rune upgrade divided into blocks of five, rounded up, so
+                    // upgrade 6 gives rune-fill2.
                     _slotIcons[i] = GameConfig.Atlas.GetRegion("rune-fill" + runeLevel);
                 }
             }
