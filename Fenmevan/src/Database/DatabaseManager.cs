@@ -156,9 +156,14 @@ namespace Fenmevan.Database
                 var hasStagedVersion = hasFallbackStage && File.Exists(fileEntry.Value.LocalFile);
                 if (!hasStagedVersion || deleteLanguages)
                 {
-                    // Once set, every later entry is also rewritten. Entries already passed
-                    // earlier in the loop stay untouched.
-                    deleteLanguages = true;
+                    // Once set, every entry is rewritten. The first missing copy starts the loop
+                    // again, so the entries already passed read English too.
+                    if (!deleteLanguages)
+                    {
+                        deleteLanguages = true;
+                        i = -1;
+                        continue;
+                    }
                     FenmevanFiles[fileEntry.Key] = new DbFile
                     {
                         LocalFile = fallBackLocal,

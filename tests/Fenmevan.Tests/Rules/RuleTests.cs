@@ -75,6 +75,14 @@ namespace Fenmevan.Tests.Rules
             Assert.True(DbManager.LanguageManager.HasLanguage(Languages.pt));
             File.Delete(Path.Combine(data, "messages-pt.txt"));
             Assert.False(DbManager.LanguageManager.HasLanguage(Languages.pt));
+
+            // A pack that lacks a later file falls back to English for the files before it too.
+            File.Copy(Path.Combine(data, "messages-en.txt"), Path.Combine(data, "messages-pt.txt"));
+            File.Delete(Path.Combine(data, "conditions-pt.txt"));
+            DbManager.LanguageManager.ChangeLanguage(Languages.pt);
+            Assert.Equal(Languages.en, GameConfig.Language);
+            Assert.Equal(english, DbManager.FindMessage("Login"));
+            DbManager.LanguageManager.ChangeLanguage(Languages.en);
         }
 
         [Fact]
