@@ -47,10 +47,10 @@ namespace Fenmevan.Entities.Systems.Update
             _collisionMapper = mapperService.GetMapper<CollisionComponent>();
             _transformMapper = mapperService.GetMapper<Transform2>();
 
-            // _keys order is up, down-or-left, and so on, following the layout. ProcessKeys and
-            // CheckJump read index 0 as up.
+            // _keys order is up, down, left, right, in every layout. ProcessKeys and CheckJump read
+            // index 0 as up.
             if (GameConfig.KeyboardLayout == Keyboards.ZQSD)
-                _keys = new[] { Keys.Z, Keys.Q, Keys.S, Keys.D };
+                _keys = new[] { Keys.Z, Keys.S, Keys.Q, Keys.D };
             else
                 _keys = new[] { Keys.W, Keys.S, Keys.A, Keys.D};
         }
@@ -276,7 +276,7 @@ namespace Fenmevan.Entities.Systems.Update
         internal void SetKeys(Keyboards keyboard)
         {
             if (keyboard == Keyboards.ZQSD)
-                _keys = new[] { Keys.Z, Keys.Q, Keys.S, Keys.D };
+                _keys = new[] { Keys.Z, Keys.S, Keys.Q, Keys.D };
             else
                 _keys = new[] { Keys.W, Keys.S, Keys.A, Keys.D };
         }
