@@ -258,10 +258,13 @@ namespace Fenmevan.WorldContent
                     {
                         float[] multipliers = new float[] { 0, 0.25f, 0.6f, 1f };
                         RuneData data = player.Inventory.GetEquipRune(10060);
-                        // Returning here skips adding _supportMp back, so the old bonus stays
-                        // subtracted.
+                        // Without the rune the old bonus stays subtracted and is forgotten, so a
+                        // later call does not subtract it again.
                         if (data == null)
+                        {
+                            _supportMp = 0;
                             return;
+                        }
 
                         ItemData iData = DbManager.FindItem(data.Id);
                         int index = Math.Max(1, (int)Math.Ceiling(data.Upgrade / 5F));
