@@ -477,8 +477,10 @@ namespace Fenmevan.Entities.Systems.Update
                     player.Movements.TryPeek(out Movement movement1);
 
                     player.Direction = movement1.Direction;
-                    // The next slide aims at the end of the following queued movement.
+                    // The next slide aims at the end of the following queued movement, and its
+                    // distance is measured afresh.
                     player.Position = movement1.EndPosition;
+                    player.Distance = float.MaxValue;
                 }
             }
         }
