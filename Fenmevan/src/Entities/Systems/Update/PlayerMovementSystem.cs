@@ -191,9 +191,9 @@ namespace Fenmevan.Entities.Systems.Update
         {
             if (player.Character.Mount != MountIds.None)
             {
-                // A jump starts only if up (the first layout key or the Up arrow) is held while a
-                // walk is already in progress.
-                if (InputManager.Instance.CurrentPressedKeys.Any(f => f == _keys[0] || f == Keys.Up))
+                // A jump of the account's own character starts only if up (the first layout key or
+                // the Up arrow) is held while a walk is already in progress.
+                if (WorldContent.Account.Instance.Player.Handle == player.Character.Handle && InputManager.Instance.CurrentPressedKeys.Any(f => f == _keys[0] || f == Keys.Up))
                 {
                     if (player.IsMoving && !player.IsJumping)
                     {
