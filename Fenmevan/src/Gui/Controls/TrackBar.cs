@@ -71,7 +71,7 @@ namespace Fenmevan.Gui.Controls
 		{
 			IsLayoutRequired = true;
 			_min = 0;
-			_max = 100;
+			Max = 100;
 			_range = 100;
 		}
 
@@ -131,18 +131,19 @@ namespace Fenmevan.Gui.Controls
 			{
 				_sliderRange = Height - (Width * 3) - 4;
 				var plusButton = Skin.Default.Create<Button>("square-button", c => {
-					c.Content = "-";
-					c.Size = new MonoGame.Extended.Size(Height, Height);
+					c.Content = "+";
+					c.Size = new MonoGame.Extended.Size(Width, Width);
+					c.Position = Position + new Point(0, Height - Width);
 				});
 				var minusButton = Skin.Default.Create<Button>("square-button", c => {
-					c.Content = "+";
-					c.Size = new MonoGame.Extended.Size(Height, Height);
-					c.Position = new Point(Height + Width, 0);
+					c.Content = "-";
+					c.Size = new MonoGame.Extended.Size(Width, Width);
+					c.Position = Position;
 				});
 				_slideButton = Skin.Default.Create<Button>("square-button", c => {
 					c.Content = " ";
-					c.Size = new MonoGame.Extended.Size(Height, Height);
-					c.Position = new Point(0, (int)(Width + 2 + (_sliderRange / (Value/_range))));
+					c.Size = new MonoGame.Extended.Size(Width, Width);
+					c.Position = Position + new Point(0, (int)(Width + 2 + (_sliderRange / _range * (Value - Min))));
 				});
 
 				minusButton.PointerUp += MinusPointerUp;
@@ -158,7 +159,9 @@ namespace Fenmevan.Gui.Controls
 			_slideButton.PointerDown += SlidePointerDown;
 			// Listening on the active screen keeps a drag tracking and ending even after the
 			// pointer leaves the knob. The context must be a GuiSystem.
+			screen.ActiveScreen.PointerUp -= SlidePointerUp;
 			screen.ActiveScreen.PointerUp += SlidePointerUp;
+			screen.ActiveScreen.PointerMoved -= SlidePointerMoved;
 			screen.ActiveScreen.PointerMoved += SlidePointerMoved;
 			IsLayoutRequired = false;
 		}
@@ -175,8 +178,8 @@ namespace Fenmevan.Gui.Controls
 			}
 			else
 			{
-				int rv = (int)Math.Round(_slideButton.Position.X + (_range / _sliderRange), 0);
-				float sBY = Math2.Clamp((float)(Position.Y + Width + 2), Position.X + Width + 2 + _sliderRange, rv);
+				int rv = (int)Math.Round(_slideButton.Position.Y + (_sliderRange / _range), 0);
+				float sBY = Math2.Clamp((float)(Position.Y + Width + 2), Position.Y + Width + 2 + _sliderRange, rv);
 				_slideButton.Position = new Point(_slideButton.Position.X, (int)sBY);
 			}
 
@@ -200,8 +203,8 @@ namespace Fenmevan.Gui.Controls
 			}
 			else
 			{
-				int rv = (int)Math.Round((_slideButton.Position.Y - Width - 2) / _sliderRange * _range, 0);
-				float sBY = Math2.Clamp((float)(Position.Y + Width + 2), Position.X + Width + 2 + _sliderRange, rv);
+				int rv = (int)Math.Round(_slideButton.Position.Y - (_sliderRange / _range), 0);
+				float sBY = Math2.Clamp((float)(Position.Y + Width + 2), Position.Y + Width + 2 + _sliderRange, rv);
 				_slideButton.Position = new Point(_slideButton.Position.X, (int)sBY);
 			}
 
@@ -227,8 +230,8 @@ namespace Fenmevan.Gui.Controls
 			}
 			else
 			{
-				float delta = Math2.Clamp((float)(_slideButton.Position.Y - Width - 2), (_sliderRange + Width + 2),
-					e.Position.Y - _pointerPosition.Y);
+				float delta = Math2.Clamp((float)(Position.Y + Width + 2), Position.Y + Width + 2 + _sliderRange,
+					_slideButton.Position.Y + (e.Position.Y - _pointerPosition.Y));
 				if ((delta > _slideButton.Position.Y) && (MaxSlide <= 0)) return;
 				_slideButton.Position = new Point(_slideButton.Position.X, (int)delta);
 			}
@@ -283,10 +286,10 @@ namespace Fenmevan.Gui.Controls
 			else
 			{
 				renderer.DrawRectangle(
-					new Rectangle((int)pos.X + 1, (int)pos.Y, (int)Width - 60, 4),
+					new Rectangle((int)pos.X + (Width / 2) - 2, (int)pos.Y + Width + 1, 6, (int)Height - Width * 2 - 2),
 					Color.Black);
 				renderer.FillRectangle(
-					new Rectangle((int)pos.X + 3, (int)pos.Y + 1, (int)Width - 62, 2),
+					new Rectangle((int)pos.X + (Width / 2) - 1, (int)pos.Y + Width + 2, 4, (int)Height - Width * 2 - 4),
 					Color.Gray);
 			}
 			base.Draw(context, renderer, deltaSeconds, clippingRectange);
